@@ -334,8 +334,8 @@ public class FollowVehicle : MonoBehaviour
 				val = 1;
 			}
 
-			sourceOffset = _camInterpSourceStart + (_camInterpSource - _camInterpSourceStart) * val;
-			targetOffset = _camInterpTargetStart + (_camInterpTarget - _camInterpTargetStart) * val;
+			this.sourceOffset = _camInterpSourceStart + (_camInterpSource - _camInterpSourceStart) * val;
+			this.targetOffset = _camInterpTargetStart + (_camInterpTarget - _camInterpTargetStart) * val;
 
 			if (val == 1) {
 				_camInterpTimer = -1;

@@ -526,7 +526,9 @@ public class RR_GameManager : MonoBehaviour
         Show,
         Race,
         EndGood,
-        EndBad
+        EndBad,
+        Challenge,
+        Intro
     }
 
     public enum GameOverTypes

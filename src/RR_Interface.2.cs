@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using MiniJSON;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.geom;
 using pumpkin.swf;
 using UnityEngine;
 

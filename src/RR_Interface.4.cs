@@ -1,14 +1,9 @@
 using UnityEngine;
-using Parameters;
-using SmartLocalization.Editor;
 using System;
-using CommonExtensionMethods;
 using pumpkin.swf;
 using pumpkin.display;
-using pumpkin.geom;
 using pumpkin.text;
 using pumpkin.events;
-using ui;
 
 public partial class RR_Interface : FiniteStateMachine
 {

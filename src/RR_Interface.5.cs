@@ -309,7 +309,7 @@ public partial class RR_Interface : FiniteStateMachine {
             RR_GameManager.VehicleSetupInfo setupInfo; vehiclesRaceData.TryGetValue(vehicle, out setupInfo);
             mcLine.getChildByName<Text>("tfPilotName").text = GetPilotName(setupInfo);
             mcLine.getChildByName<MovieClip>("mcColor").gotoAndStop(GetVehicleFrameLabel(setupInfo));
-            mcLine.getChildByName<Text>("tfTime").text = SBS.Core.StringUtils.MillisecondsToTime(vehicle.RaceTime, true);
+            mcLine.getChildByName<Text>("tfTime").text = DALTETEC.Core.StringUtils.MillisecondsToTime(vehicle.RaceTime, true);
             int scoreRank = GetPlacementRankScore(position2);
             mcLine.getChildByName<Text>("tfPts").text = scoreRank.ToString();
             if (gameManager.persistentData.SpecialChampionshipMode) {

@@ -13,16 +13,12 @@ using UnityEngine;
 using System;
 using System.IO.IsolatedStorage;
 using System.Collections.Generic;
-using StringExtensions;
 
 using pumpkin.swf;
 using pumpkin.display;
 using pumpkin.text;
 using pumpkin.events;
-using pumpkin.geom;
-using DALTETECPack;
 using DALTETEC.Core;
-using pumpkin.media;
 
 public partial class RR_Interface : FiniteStateMachine {
     public void CreateFlyier(FlyiersOptions flyierOptions)

@@ -1,14 +1,9 @@
 using System;
-using BridaTec.ExtensionPoolMarket;
 using UnityEngine;
-using BridaTec.ConfigContent;
-using BridaTec.SimplePoolMarket;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.utils;
 using pumpkin.swf;
-using pumpkin.printing;
 
 public partial class RR_Interface : FiniteStateMachine
 {
@@ -701,7 +696,9 @@ public partial class RR_Interface : FiniteStateMachine
 
     public enum UnlockPopupType
     {
+        None,
         CarUnlocked,
+        Vehicle = CarUnlocked,
         WonderingModeUnloked
     }
 
@@ -715,7 +712,7 @@ public partial class RR_Interface : FiniteStateMachine
 
         public enum FlyierType
         {
-            GoodEnd, BadEnd, Bonus, Malus, MoreTime, HurryUp, Text, ReadyGo, Points, SpeedGood, SpeedBad, Turbo, CheckFlag, CollisionText
+            GoodEnd, BadEnd, Bonus, Malus, MoreTime, HurryUp, Text, ReadyGo, Points, SpeedGood, SpeedBad, Turbo, CheckFlag, CollisionText, Default
         }
 
         public FlyiersOptions(FlyierType _type, string _text, int _x, int _y)

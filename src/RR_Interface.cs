@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.geom;
 using pumpkin.swf;
 using pumpkin.text;
-using pumpkin.utils;
 
 public partial class RR_Interface : FiniteStateMachine 
 {
@@ -147,11 +145,6 @@ public partial class RR_Interface : FiniteStateMachine
 	private UnityEngine.GameObject buggyAssets;
 	private UnityEngine.GameObject quadAssets;
 
-	// 2 possible types
-	public enum LangSelectorType{multi_small, mono};
-	/// <summary>
-	/// Selects one of the two language-selector layouts listed in LangSelectorType.
-	/// </summary>
 	public LangSelectorType langSelType = LangSelectorType.mono;
 
 	public bool firstTimeInStartPage = true;
@@ -234,12 +227,6 @@ public partial class RR_Interface : FiniteStateMachine
 	protected TextField tfFeedbackLabel;
 
 	// REWARD PAGE
-	protected enum UnlockPopupType {
-		None,
-		Car,
-		Primer,
-	};
-
 	protected bool lastReward = false;
 	protected UnlockPopupType unlockPopupType = UnlockPopupType.None;
 	protected float showUnlockPopupTime = 0.0f;

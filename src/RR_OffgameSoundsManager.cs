@@ -1,8 +1,5 @@
-using BridaTec.ExtensionPoolMarket;
 using UnityEngine;
 using pumpkin.text;
-using BridaTec.ConfigContent;
-using BridaTec.SimplePoolMarket;
 
 
 

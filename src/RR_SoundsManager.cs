@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DALTETEC.Core;
-using DALTETEC.Utils;
-using DALTETEC.Racing.AI;
 
 /// <summary>
 /// Owns the in-race audio sources, which are all created in Awake, so any method below that touches
@@ -143,7 +141,7 @@ public class RR_SoundsManager : MonoBehaviour
 			switch(soundType)
 			{
 				case GeneralGameSounds.HurryUp:
-				if(gameManager.GameOverType != GameManager.GameOverTypes.None)
+				if(gameManager.GameOverType != RR_GameManager.GameOverTypes.None)
 					source.clip = null;
 
 				source.clip = hurryUp;

@@ -639,7 +639,7 @@ public class RR_VehicleAi : MonoBehaviour {
         {
             targetTrasv = targetSensorTrasv;
         }
-        RacingManager.Instance.track.EvaluateAt(trackBranch, trackData.TrackPosition + lookAheadDistance, targetTrasv, trackData.branchesMask, ref dalteTecVector3, ref dalteTecVector4);
+        RacingManager.Instance.track.EvaluateAt(trackBranch, trackData.TrackPosition + lookAheadDistance, targetTrasv, trackData.branchesMask, out dalteTecVector3, out dalteTecVector4);
         aiBase.targetSpeed = limitSpeed;
         aiBase.targetPosition = (Vector3)dalteTecVector3;
 

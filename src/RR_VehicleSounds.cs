@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DALTETEC;
 using DALTETEC.Core;
-using DALTETEC.Utils;
-using DALTETEC.Utils.Constants;
 
 /// <summary>
 /// Per-car audio: one engine loop, four tyre slide loops (one per wheel), plus out-of-track,

@@ -1,5 +1,4 @@
 using System;
-using RaceManager;
 using DALTETEC.Core;
 using UnityEngine;
 

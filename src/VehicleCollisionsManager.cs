@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RaceManager;
 using DALTETEC.Core;
 using UnityEngine;
 

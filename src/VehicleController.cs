@@ -38,7 +38,7 @@ using System;
 		
 		
 		
-		protected SBS.Racing.Differential[] differentials;
+		protected DALTETEC.Racing.Differential[] differentials;
 		
 		protected float finalDriveOrig;
 	
@@ -453,8 +453,8 @@ using System;
 			
 			VehicleTrackData trackData = restoreGo.GetComponent<VehicleTrackData>();
 			
-			SBS.Math.SBSVector3 longitudinal = new SBS.Math.SBSVector3();
-			SBS.Math.SBSVector3 trasversal = new SBS.Math.SBSVector3();
+			DALTETEC.Math.DALTETECVector3 longitudinal = new DALTETEC.Math.DALTETECVector3();
+			DALTETEC.Math.DALTETECVector3 trasversal = new DALTETEC.Math.DALTETECVector3();
 			trackData.Token.TokenToWorld (trackData.Longitudinal, trackData.Trasversal, out longitudinal, out trasversal);
 			Vector3 pos = longitudinal;
 			

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SBS.Racing;
+using DALTETEC.Racing;
 
 /// <summary>
 /// Turns engine throttle and gear state into edge-triggered messages: each is sent once on change,
