@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DALTETEC.Core.FSM
+{
+	/// <summary>
+	/// A finite state machine kept in a plain object. T is the derived machine class (handed to
+	/// the handlers as self) and S the state type, usually an enum. Each state has an enter, an
+	/// exec and an exit handler, each called with the machine and the current time (UnityEngine
+	/// Time.time).
+	/// </summary>
+	public class Object<T, S> where T : Object<T, S>
+	{
+		public delegate void Function(T self, float time);
+
+		protected class StateHandlers
+		{
+			public Function onEnter;
+			public Function onExec;
+			public Function onExit;
+		}
+
+		protected Dictionary<S, StateHandlers> states = new Dictionary<S, StateHandlers>();
+
+		protected S state;
+
+		// False until the first state is set: there is no state to exit before that.
+		protected bool hasState;
+
+		public void AddState(S id, Function onEnter, Function onExec, Function onExit)
+		{
+			StateHandlers handlers = new StateHandlers();
+			handlers.onEnter = onEnter;
+			handlers.onExec = onExec;
+			handlers.onExit = onExit;
+			states[id] = handlers;
+		}
+
+		/// <summary>
+		/// The current state. Setting another state runs the old state's exit handler, then the
+		/// new state's enter handler; setting the current state again leaves and enters it again
+		/// (as FiniteStateMachine does). A state without handlers can be set; it simply does
+		/// nothing while current.
+		/// </summary>
+		public S State
+		{
+			get { return state; }
+			set
+			{
+				float time = Time.time;
+				StateHandlers handlers;
+				if (hasState && states.TryGetValue(state, out handlers) && handlers.onExit != null)
+				{
+					handlers.onExit((T)this, time);
+				}
+				state = value;
+				hasState = true;
+				if (states.TryGetValue(state, out handlers) && handlers.onEnter != null)
+				{
+					handlers.onEnter((T)this, time);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs the current state's exec handler; the owner calls it once a frame.
+		/// </summary>
+		public void Update()
+		{
+			StateHandlers handlers;
+			if (hasState && states.TryGetValue(state, out handlers) && handlers.onExec != null)
+			{
+				handlers.onExec((T)this, Time.time);
+			}
+		}
+	}
+}

@@ -1,0 +1,293 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The garage's rules (on the object tagged "GameManagers"): the four vehicles, which of them
+/// the player has unlocked, the one shown in the garage and the one the player races with.
+///
+/// Unlock rule: the rally car and the buggy are free; the truck unlocks on reaching track 4 of
+/// the championship and the quad on reaching track 6 (championship level 3 and 5, counted from
+/// 0, RR_GameManager.PlayerPersistentData.Level). An unlock is kept for good, also through a new
+/// championship; it and whether its unlock has been shown are saved in PlayerPrefs.
+///
+/// In the garage scene it also starts the garage camera on the shown vehicle, ticks the camera's
+/// state machine each frame (the camera waits for ForceUpdate), and runs a vehicle change:
+/// "ChangeVehicle(+1/-1)" (broadcast from the level root by the arrows) tells the interface
+/// OnChangeVehicleEnter, swings the camera to the next vehicle, and tells the interface
+/// OnChangeVehicleExit when the camera is done.
+/// </summary>
+public class Garage : MonoBehaviour
+{
+    public class VehicleConfiguration
+    {
+        public int id;
+        /// <summary>
+        /// Championship level (from 0) on whose reaching the vehicle unlocks; 0 for free ones.
+        /// </summary>
+        public int unlockLevel;
+        public bool unlocked;
+
+        private bool showed;
+
+        public VehicleConfiguration(int id, int unlockLevel)
+        {
+            this.id = id;
+            this.unlockLevel = unlockLevel;
+            showed = unlockLevel == 0 || PlayerPrefs.GetInt(ShowedKey, 0) == 1;
+        }
+
+        /// <summary>
+        /// Whether the garage has played this vehicle's unlock (lock opening, fireworks). Free
+        /// vehicles count as shown.
+        /// </summary>
+        public bool unlockedShowed
+        {
+            get { return showed; }
+            set
+            {
+                showed = value;
+                PlayerPrefs.SetInt(ShowedKey, value ? 1 : 0);
+                PlayerPrefs.Save();
+            }
+        }
+
+        private string ShowedKey
+        {
+            get { return "garage_unlock_showed_" + id; }
+        }
+    }
+
+    /// <summary>
+    /// Saved highest championship level reached, which keeps the unlocks.
+    /// </summary>
+    private const string ReachedLevelKey = "garage_reached_level";
+
+    /// <summary>
+    /// Unlock level by vehicle id: rally, truck, buggy, quad (the ids of
+    /// RR_GameManager.GetVehicleStringId).
+    /// </summary>
+    public static readonly int[] unlockLevels = { 0, 3, 0, 5 };
+
+    private List<VehicleConfiguration> vehicles;
+    private RR_GameManager gameManager;
+
+    /// <summary>
+    /// The vehicle shown in the garage; -1 until a garage visit picks one.
+    /// </summary>
+    private int visualizedId = -1;
+
+    private bool inGarage = false;
+    private bool cameraInitPending = false;
+    private bool cameraReady = false;
+    private bool changing = false;
+
+    /// <summary>
+    /// The vehicle the player races with, saved with the progress.
+    /// </summary>
+    public int CurrentVehicleId
+    {
+        get { return GameManager.persistentData.Vehicle; }
+        set
+        {
+            GameManager.persistentData.Vehicle = value;
+            GameManager.persistentData.Save();
+        }
+    }
+
+    public VehicleConfiguration GetVisualizedVehicleConfiguration()
+    {
+        Refresh();
+        if (visualizedId < 0)
+        {
+            visualizedId = FirstShownVehicle();
+        }
+        return vehicles[visualizedId];
+    }
+
+    /// <summary>
+    /// Whether finishing this championship level (from 0) unlocks a vehicle the player does not
+    /// have yet.
+    /// </summary>
+    public bool IsNewCarUnlocked(int level)
+    {
+        Refresh();
+        foreach (VehicleConfiguration vehicle in vehicles)
+        {
+            if (!vehicle.unlocked && vehicle.unlockLevel == level + 1)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Whether a vehicle is unlocked whose unlock the garage has not shown yet.
+    /// </summary>
+    public bool UnlockedCarUnshowed()
+    {
+        Refresh();
+        foreach (VehicleConfiguration vehicle in vehicles)
+        {
+            if (vehicle.unlocked && !vehicle.unlockedShowed)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private RR_GameManager GameManager
+    {
+        get
+        {
+            if (gameManager == null)
+            {
+                gameManager = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<RR_GameManager>();
+            }
+            return gameManager;
+        }
+    }
+
+    /// <summary>
+    /// Works out the unlocks from the championship level reached so far.
+    /// </summary>
+    private void Refresh()
+    {
+        if (vehicles == null)
+        {
+            vehicles = new List<VehicleConfiguration>();
+            for (int id = 0; id < unlockLevels.Length; id++)
+            {
+                vehicles.Add(new VehicleConfiguration(id, unlockLevels[id]));
+            }
+        }
+
+        int reached = PlayerPrefs.GetInt(ReachedLevelKey, 0);
+        int level = GameManager.persistentData.Level;
+        if (level > reached)
+        {
+            reached = level;
+            PlayerPrefs.SetInt(ReachedLevelKey, reached);
+            PlayerPrefs.Save();
+        }
+
+        foreach (VehicleConfiguration vehicle in vehicles)
+        {
+            vehicle.unlocked = reached >= vehicle.unlockLevel;
+        }
+    }
+
+    /// <summary>
+    /// A garage visit opens on a vehicle whose unlock is still to be shown, else on the player's
+    /// vehicle.
+    /// </summary>
+    private int FirstShownVehicle()
+    {
+        foreach (VehicleConfiguration vehicle in vehicles)
+        {
+            if (vehicle.unlocked && !vehicle.unlockedShowed)
+            {
+                return vehicle.id;
+            }
+        }
+        int current = CurrentVehicleId;
+        return current >= 0 && current < vehicles.Count ? current : 0;
+    }
+
+    private GarageCam FindGarageCam()
+    {
+        GameCamera gameCamera = GameCamera.Instance;
+        return gameCamera != null ? gameCamera.GetComponent<GarageCam>() : null;
+    }
+
+    private void SendToInterface(string message)
+    {
+        GameObject ui = GameObject.FindGameObjectWithTag("Interface");
+        if (ui != null)
+        {
+            ui.SendMessage(message);
+        }
+    }
+
+    // Messages
+
+    private void OnGarageStarted()
+    {
+        visualizedId = -1;
+        inGarage = true;
+        // The camera is set up on the next frame: the camera gets this broadcast too and resets
+        // its states on it.
+        cameraInitPending = true;
+        cameraReady = false;
+        changing = false;
+    }
+
+    private void OnGarageEnd()
+    {
+        inGarage = false;
+        cameraInitPending = false;
+        cameraReady = false;
+        changing = false;
+    }
+
+    private void OnLevelStarted()
+    {
+        OnGarageEnd();
+    }
+
+    /// <summary>
+    /// Steps the shown vehicle: +1 next, -1 previous, wrapping round the four.
+    /// </summary>
+    private void ChangeVehicle(int direction)
+    {
+        if (changing)
+        {
+            return;
+        }
+        int count = unlockLevels.Length;
+        int from = GetVisualizedVehicleConfiguration().id;
+        visualizedId = ((from + direction) % count + count) % count;
+
+        changing = true;
+        SendToInterface("OnChangeVehicleEnter");
+        GarageCam garageCam = FindGarageCam();
+        if (cameraReady && garageCam != null)
+        {
+            garageCam.OnChangeVehicle(visualizedId);
+        }
+    }
+
+    private void Update()
+    {
+        if (!inGarage || !cameraInitPending)
+        {
+            return;
+        }
+        GarageCam garageCam = FindGarageCam();
+        if (garageCam != null)
+        {
+            cameraInitPending = false;
+            garageCam.Init(GetVisualizedVehicleConfiguration().id);
+            cameraReady = true;
+        }
+    }
+
+    private void LateUpdate()
+    {
+        GameCamera gameCamera = GameCamera.Instance;
+        if (inGarage && cameraReady && gameCamera != null)
+        {
+            gameCamera.ForceUpdate();
+        }
+        if (changing)
+        {
+            GarageCam garageCam = FindGarageCam();
+            if (!cameraReady || garageCam == null || garageCam.HasDone())
+            {
+                changing = false;
+                SendToInterface("OnChangeVehicleExit");
+            }
+        }
+    }
+}

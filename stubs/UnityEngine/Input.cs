@@ -1,0 +1,176 @@
+// Stand-in for the Unity engine (UnityEngine): Input (keyboard and mouse state the host sets between frames) and KeyCode. Not the real engine.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_pressedPending = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_releasedPending = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_pressed = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> s_released = new HashSet<KeyCode>();
+        static Vector3 s_mousePosition;
+
+        // ---- host side (not engine API) ----
+
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (down)
+            {
+                if (s_held.Add(key)) s_pressedPending.Add(key);
+            }
+            else if (s_held.Remove(key))
+            {
+                s_releasedPending.Add(key);
+            }
+        }
+
+        public static void SetMousePosition(Vector3 position) { s_mousePosition = position; }
+
+        public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
+
+        // The changes since the last frame become this frame's Down/Up edges.
+        internal static void BeginFrame()
+        {
+            s_pressed.Clear();
+            s_released.Clear();
+            s_pressed.UnionWith(s_pressedPending);
+            s_released.UnionWith(s_releasedPending);
+            s_pressedPending.Clear();
+            s_releasedPending.Clear();
+        }
+
+        internal static void EndFrame()
+        {
+            s_pressed.Clear();
+            s_released.Clear();
+        }
+
+        internal static void Reset()
+        {
+            s_held.Clear();
+            s_pressedPending.Clear();
+            s_releasedPending.Clear();
+            s_pressed.Clear();
+            s_released.Clear();
+            s_mousePosition = Vector3.zero;
+        }
+
+        // ---- engine API ----
+
+        public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return s_pressed.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return s_released.Contains(key); }
+        public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
+        public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
+        public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
+
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
+
+        public static Vector3 mousePosition { get { return s_mousePosition; } }
+
+        public static bool anyKey { get { return s_held.Count > 0; } }
+        public static bool anyKeyDown { get { return s_pressed.Count > 0; } }
+
+        // The default axes: arrow keys (and a/d, w/s), -1, 0 or 1.
+        public static float GetAxis(string axisName)
+        {
+            switch (axisName)
+            {
+                case "Horizontal":
+                    return Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
+                case "Vertical":
+                    return Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
+                default:
+                    return 0f;
+            }
+        }
+
+        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
+
+        static float Axis(KeyCode plus, KeyCode plusAlt, KeyCode minus, KeyCode minusAlt)
+        {
+            float v = 0f;
+            if (GetKey(plus) || GetKey(plusAlt)) v += 1f;
+            if (GetKey(minus) || GetKey(minusAlt)) v -= 1f;
+            return v;
+        }
+
+        // Key names as the engine's string overloads take them ("a", "1", "space", "left", "left shift", "f1" ...).
+        static KeyCode KeyFromName(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return KeyCode.None;
+            string n = name.ToLowerInvariant();
+            if (n.Length == 1)
+            {
+                char ch = n[0];
+                if (ch >= 'a' && ch <= 'z') return (KeyCode)((int)KeyCode.A + (ch - 'a'));
+                if (ch >= '0' && ch <= '9') return (KeyCode)((int)KeyCode.Alpha0 + (ch - '0'));
+            }
+            if (n.Length >= 2 && n.Length <= 3 && n[0] == 'f' && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15)
+            {
+                return (KeyCode)((int)KeyCode.F1 + f - 1);
+            }
+            switch (n)
+            {
+                case "space": return KeyCode.Space;
+                case "return": case "enter": return KeyCode.Return;
+                case "escape": return KeyCode.Escape;
+                case "tab": return KeyCode.Tab;
+                case "backspace": return KeyCode.Backspace;
+                case "delete": return KeyCode.Delete;
+                case "left": return KeyCode.LeftArrow;
+                case "right": return KeyCode.RightArrow;
+                case "up": return KeyCode.UpArrow;
+                case "down": return KeyCode.DownArrow;
+                case "left shift": return KeyCode.LeftShift;
+                case "right shift": return KeyCode.RightShift;
+                case "left ctrl": return KeyCode.LeftControl;
+                case "right ctrl": return KeyCode.RightControl;
+                case "left alt": return KeyCode.LeftAlt;
+                case "right alt": return KeyCode.RightAlt;
+                case "mouse 0": return KeyCode.Mouse0;
+                case "mouse 1": return KeyCode.Mouse1;
+                case "mouse 2": return KeyCode.Mouse2;
+                default: return KeyCode.None;
+            }
+        }
+    }
+
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Return = 13,
+        Escape = 27,
+        Space = 32,
+        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
+        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
+        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106,
+        K = 107, L = 108, M = 109, N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116,
+        U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
+        Delete = 127,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Insert = 277,
+        Home = 278,
+        End = 279,
+        PageUp = 280,
+        PageDown = 281,
+        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289,
+        F9 = 290, F10 = 291, F11 = 292, F12 = 293, F13 = 294, F14 = 295, F15 = 296,
+        RightShift = 303,
+        LeftShift = 304,
+        RightControl = 305,
+        LeftControl = 306,
+        RightAlt = 307,
+        LeftAlt = 308,
+        Mouse0 = 323, Mouse1 = 324, Mouse2 = 325, Mouse3 = 326, Mouse4 = 327, Mouse5 = 328, Mouse6 = 329
+    }
+}
