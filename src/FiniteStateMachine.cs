@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the state-driven behaviours (the interface pages, the game camera). A state is an int
-/// with three callbacks registered on fsmObject: enter, exec and exit. Setting State runs the old
-/// state's exit, switches, then runs the new state's enter; setting the state it is already in
+/// with three callbacks registered on fsmObject: enter, exec and exit. Setting State switches,
+/// then runs the old state's exit and the new state's enter; setting the state it is already in
 /// leaves and enters it again. Exec runs once a frame from Update, or only on ForceUpdate() when
 /// manualUpdate is set. Every callback gets the master clock's total time.
 /// </summary>
@@ -51,22 +51,23 @@ public class FiniteStateMachine : MonoBehaviour
         }
 
         /// <summary>
-        /// Exit of the current state, then the switch, then enter of the new one. The state is
-        /// already the new one while its enter runs. A state with no callbacks registered is
-        /// switched to silently.
+        /// The switch, then exit of the old state, then enter of the new one: both callbacks
+        /// see the new state in State (an exit can tell where the machine is going). A state with
+        /// no callbacks registered is switched to silently.
         /// </summary>
         public void ChangeState(int newState, float time)
         {
             StateFunctions old;
-            if (states.TryGetValue(state, out old) && old.exit != null)
+            states.TryGetValue(state, out old);
+            state = newState;
+
+            if (old != null && old.exit != null)
             {
                 old.exit(this, time);
             }
 
-            state = newState;
-
             StateFunctions next;
-            if (states.TryGetValue(state, out next) && next.enter != null)
+            if (states.TryGetValue(newState, out next) && next.enter != null)
             {
                 next.enter(this, time);
             }

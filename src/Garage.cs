@@ -10,8 +10,9 @@ using UnityEngine;
 /// 0, RR_GameManager.PlayerPersistentData.Level). An unlock is kept for good, also through a new
 /// championship; it and whether its unlock has been shown are saved in PlayerPrefs.
 ///
-/// In the garage scene it also starts the garage camera on the shown vehicle, ticks the camera's
-/// state machine each frame (the camera waits for ForceUpdate), and runs a vehicle change:
+/// In the garage scene it also starts the garage camera on the shown vehicle ("OnGarageStarted"),
+/// ticks the camera's state machine each frame while the camera shows the garage (the camera
+/// waits for ForceUpdate), and runs a vehicle change:
 /// "ChangeVehicle(+1/-1)" (broadcast from the level root by the arrows) tells the interface
 /// OnChangeVehicleEnter, swings the camera to the next vehicle, and tells the interface
 /// OnChangeVehicleExit when the camera is done.
@@ -76,9 +77,7 @@ public class Garage : MonoBehaviour
     /// </summary>
     private int visualizedId = -1;
 
-    private bool inGarage = false;
     private bool cameraInitPending = false;
-    private bool cameraReady = false;
     private bool changing = false;
 
     /// <summary>
@@ -215,25 +214,24 @@ public class Garage : MonoBehaviour
     private void OnGarageStarted()
     {
         visualizedId = -1;
-        inGarage = true;
+        changing = false;
         // The camera is set up on the next frame: the camera gets this broadcast too and resets
         // its states on it.
         cameraInitPending = true;
-        cameraReady = false;
-        changing = false;
     }
 
+    /// <summary>
+    /// The garage page has closed: a vehicle change still running is dropped with it.
+    /// </summary>
     private void OnGarageEnd()
     {
-        inGarage = false;
-        cameraInitPending = false;
-        cameraReady = false;
         changing = false;
     }
 
     private void OnLevelStarted()
     {
-        OnGarageEnd();
+        cameraInitPending = false;
+        changing = false;
     }
 
     /// <summary>
@@ -252,7 +250,7 @@ public class Garage : MonoBehaviour
         changing = true;
         SendToInterface("OnChangeVehicleEnter");
         GarageCam garageCam = FindGarageCam();
-        if (cameraReady && garageCam != null)
+        if (garageCam != null && GameCamera.Instance.State == (int)GameCamera.States.GarageCam)
         {
             garageCam.OnChangeVehicle(visualizedId);
         }
@@ -260,7 +258,7 @@ public class Garage : MonoBehaviour
 
     private void Update()
     {
-        if (!inGarage || !cameraInitPending)
+        if (!cameraInitPending)
         {
             return;
         }
@@ -269,25 +267,25 @@ public class Garage : MonoBehaviour
         {
             cameraInitPending = false;
             garageCam.Init(GetVisualizedVehicleConfiguration().id);
-            cameraReady = true;
         }
     }
 
+    /// <summary>
+    /// Ticks the camera while it shows the garage, and ends a vehicle change when the camera has
+    /// arrived.
+    /// </summary>
     private void LateUpdate()
     {
-        GameCamera gameCamera = GameCamera.Instance;
-        if (inGarage && cameraReady && gameCamera != null)
+        GarageCam garageCam = FindGarageCam();
+        bool cameraInGarage = garageCam != null && GameCamera.Instance.State == (int)GameCamera.States.GarageCam;
+        if (cameraInGarage)
         {
-            gameCamera.ForceUpdate();
+            GameCamera.Instance.ForceUpdate();
         }
-        if (changing)
+        if (changing && (!cameraInGarage || garageCam.HasDone()))
         {
-            GarageCam garageCam = FindGarageCam();
-            if (!cameraReady || garageCam == null || garageCam.HasDone())
-            {
-                changing = false;
-                SendToInterface("OnChangeVehicleExit");
-            }
+            changing = false;
+            SendToInterface("OnChangeVehicleExit");
         }
     }
 }

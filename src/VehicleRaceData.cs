@@ -15,9 +15,17 @@ public class VehicleRaceData : MonoBehaviour
 	protected bool raceEnded;
 	protected int finishLineCounter;
 
+	/// <summary>Place in the race, 1 for the leader (ranked by the RacingManager).</summary>
 	public int Position
 	{
-		get { return position; }
+		get
+		{
+			if (position == 0 && RacingManager.Instance != null)
+			{
+				RacingManager.Instance.UpdatePositions();
+			}
+			return position;
+		}
 	}
 
 	public float RaceTime

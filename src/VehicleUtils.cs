@@ -21,14 +21,14 @@ public static class VehicleUtils
 	}
 
 	/// <summary>
-	/// Wheel slots as the vehicle physics indexes them: 0 front left, 1 front right, 2 rear right,
-	/// 3 rear left.
+	/// Wheel slots as the vehicle physics indexes them: 0 front left, 1 front right, 2 rear left,
+	/// 3 rear right.
 	/// </summary>
 	public enum WheelPos
 	{
 		FRONT_LEFT,
 		FRONT_RIGHT,
-		REAR_RIGHT,
-		REAR_LEFT
+		REAR_LEFT,
+		REAR_RIGHT
 	}
 }

@@ -3,22 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PlayMode
-    {
-        StopSameLayer = 0,
-        StopAll = 4
-    }
-
-    public enum WrapMode
-    {
-        Default = 0,
-        Once = 1,
-        Clamp = 1,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8
-    }
-
     public sealed class AnimationState
     {
         public string name;
@@ -27,20 +11,11 @@ namespace UnityEngine
         public int layer;
         public float weight;
         public bool enabled;
-        public float length = 1f;
-        public WrapMode wrapMode;
 
-        public float time
-        {
-            get { return normalizedTime * length; }
-            set { normalizedTime = length > 0f ? value / length : 0f; }
-        }
     }
 
     public sealed class Animation : Behaviour
     {
-        public bool playAutomatically = true;
-        public WrapMode wrapMode;
         readonly Dictionary<string, AnimationState> m_states = new Dictionary<string, AnimationState>();
         string m_current;
 
@@ -60,16 +35,9 @@ namespace UnityEngine
             }
         }
 
-        // The name of the state playing now (null when stopped).
-        public string currentState { get { return m_current; } }
-
         public bool isPlaying { get { return m_current != null; } }
 
-        public bool Play() { return m_current != null || m_states.Count > 0 && Play(new List<string>(m_states.Keys)[0]); }
-        public bool Play(PlayMode mode) { return Play(); }
-        public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
-
-        public bool Play(string animation, PlayMode mode)
+        public bool Play(string animation)
         {
             Start(animation);
             return true;
@@ -77,8 +45,6 @@ namespace UnityEngine
 
         public void CrossFade(string animation) { Start(animation); }
         public void CrossFade(string animation, float fadeLength) { Start(animation); }
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) { Start(animation); }
-        public void Blend(string animation, float targetWeight = 1f, float fadeLength = 0.3f) { this[animation].weight = targetWeight; }
 
         void Start(string animation)
         {
@@ -103,8 +69,6 @@ namespace UnityEngine
         }
 
         public bool IsPlaying(string name) { return m_current == name; }
-
-        public void Sample() { }
     }
 
     // The engine gives every particle system its renderer.
@@ -112,16 +76,10 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         public float emissionRate = 10f;
-        public bool enableEmission = true;
         public bool playOnAwake = true;
         public bool loop = true;
         public float duration = 5f;
-        public float startSpeed = 5f;
-        public float startSize = 1f;
         public float startLifetime = 5f;
-        public float startDelay;
-        public float playbackSpeed = 1f;
-        public Color startColor = Color.white;
 
         bool m_playing;
         double m_startTime;
@@ -141,11 +99,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStopped { get { return !isPlaying; } }
-        public bool isPaused { get { return false; } }
-        public int particleCount { get { return isPlaying ? (int)emissionRate : 0; } }
-        public float time { get { return m_playing ? (float)(Time.s_time - m_startTime) : 0f; } }
-
         public void Play() { Play(true); }
 
         public void Play(bool withChildren)
@@ -162,12 +115,6 @@ namespace UnityEngine
             m_playing = false;
             if (withChildren) foreach (ParticleSystem p in ChildSystems()) p.Stop(false);
         }
-
-        public void Pause() { m_playing = false; }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
-        public void Emit(int count) { }
-        public void Simulate(float t) { }
 
         List<ParticleSystem> ChildSystems()
         {

@@ -66,10 +66,6 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName, object parameter) { m_gameObject.BroadcastMessage(methodName, parameter); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, options); }
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, parameter, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            m_gameObject.SendMessageUpwards(methodName, value, options);
-        }
     }
 
     public class Behaviour : Component
@@ -92,8 +88,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout = true;
-
         internal override void EngineAwake() { Messages.CallLifecycle(this, "Awake"); }
         internal override void EngineOnEnable() { Messages.CallLifecycle(this, "OnEnable"); }
         internal override void EngineOnDisable() { Messages.CallLifecycle(this, "OnDisable"); }
@@ -112,15 +106,6 @@ namespace UnityEngine
             Runtime.StartCoroutine(co);
             return co;
         }
-
-        public void StopAllCoroutines() { Runtime.StopCoroutines(this); }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null) routine.m_done = true;
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction
@@ -153,10 +138,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     // A scene load started by Application.LoadLevelAsync; done in the frame after.
     public class AsyncOperation : YieldInstruction
     {
@@ -165,7 +146,5 @@ namespace UnityEngine
 
         public bool isDone { get { return m_isDone; } }
         public float progress { get { return m_progress; } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 }

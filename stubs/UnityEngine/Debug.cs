@@ -8,11 +8,8 @@ namespace UnityEngine
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { Console.WriteLine(Text(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Console.WriteLine(Text(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Console.WriteLine(Text(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
 
         // An exception thrown by a script callback: the engine logs it and goes on.
         public static void LogException(Exception exception)
@@ -25,15 +22,5 @@ namespace UnityEngine
             }
             Console.WriteLine(exception.GetType().Name + ": " + exception.Message + where);
         }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
-
-        public static bool isDebugBuild { get { return true; } }
     }
 }

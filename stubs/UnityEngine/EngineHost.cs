@@ -36,6 +36,8 @@ namespace UnityEngine
 
         static readonly List<GameObject> s_objects = new List<GameObject>();
         static readonly List<Component> s_components = new List<Component>();
+        static readonly List<Collider> s_colliders = new List<Collider>();
+        static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         static readonly List<Component> s_pending = new List<Component>();
         static readonly HashSet<Component> s_pendingSet = new HashSet<Component>();
@@ -54,7 +56,23 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) { s_objects.Add(go); }
 
-        internal static void Register(Component c) { s_components.Add(c); }
+        internal static void Register(Component c)
+        {
+            s_components.Add(c);
+            if (c is Collider) s_colliders.Add((Collider)c);
+            if (c is Rigidbody) s_bodies.Add((Rigidbody)c);
+        }
+
+        internal static Collider[] Colliders() { return s_colliders.ToArray(); }
+
+        internal static Rigidbody[] Bodies() { return s_bodies.ToArray(); }
+
+        static void Unregister(Predicate<Component> gone)
+        {
+            s_components.RemoveAll(gone);
+            s_colliders.RemoveAll(gone);
+            s_bodies.RemoveAll(gone);
+        }
 
         internal static GameObject[] Snapshot() { return s_objects.ToArray(); }
 
@@ -147,7 +165,7 @@ namespace UnityEngine
             if (c.m_awoken) c.EngineOnDestroy();
             c.m_destroyed = true;
             c.m_gameObject.m_components.Remove(c);
-            s_components.Remove(c);
+            Unregister(x => ReferenceEquals(x, c));
             if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c);
         }
 
@@ -192,7 +210,7 @@ namespace UnityEngine
             }
             HashSet<GameObject> dead = new HashSet<GameObject>(tree);
             s_objects.RemoveAll(g => dead.Contains(g));
-            s_components.RemoveAll(c => c.m_destroyed);
+            Unregister(c => c.m_destroyed);
         }
 
         static void CollectTree(GameObject go, List<GameObject> list)
@@ -306,7 +324,6 @@ namespace UnityEngine
             }
             s_destroyQueue.RemoveAll(r => Object.IsNull(r.target));
             Application.s_loadedLevelName = name;
-            Time.s_levelLoadTime = Time.s_time;
             BeginDefer();
             try
             {
@@ -405,6 +422,8 @@ namespace UnityEngine
             }
             s_objects.Clear();
             s_components.Clear();
+            s_colliders.Clear();
+            s_bodies.Clear();
             s_coroutines.Clear();
             s_pending.Clear();
             s_pendingSet.Clear();

@@ -72,9 +72,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return s_mousePosition; } }
 
-        public static bool anyKey { get { return s_held.Count > 0; } }
-        public static bool anyKeyDown { get { return s_pressed.Count > 0; } }
-
         // The default axes: arrow keys (and a/d, w/s), -1, 0 or 1.
         public static float GetAxis(string axisName)
         {
@@ -88,8 +85,6 @@ namespace UnityEngine
                     return 0f;
             }
         }
-
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
         static float Axis(KeyCode plus, KeyCode plusAlt, KeyCode minus, KeyCode minusAlt)
         {

@@ -173,16 +173,6 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + name + " has no receiver!");
         }
 
-        internal static void Upwards(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
-        {
-            bool received = false;
-            for (Transform t = go.transform; t != null; t = t.m_parent)
-            {
-                if (DeliverToObject(t.gameObject, name, value, hasValue)) received = true;
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + name + " has no receiver!");
-        }
-
         static void Collect(GameObject go, List<GameObject> list)
         {
             list.Add(go);

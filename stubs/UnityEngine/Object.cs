@@ -23,8 +23,6 @@ namespace UnityEngine
         internal virtual string GetName() { return m_name; }
         internal virtual void SetName(string value) { m_name = value ?? ""; }
 
-        public int GetInstanceID() { return m_id; }
-
         internal static bool IsNull(Object o)
         {
             return ReferenceEquals(o, null) || o.m_destroyed;
@@ -66,11 +64,6 @@ namespace UnityEngine
             return Cloner.Clone(original, true, position, rotation);
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Instantiate((Object)original);
-        }
-
         // Copy for plain assets (materials, textures, clips ...).
         internal virtual Object CloneAsset()
         {
@@ -93,8 +86,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             Runtime.DestroyNow(obj);
         }
-
-        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -124,22 +115,6 @@ namespace UnityEngine
             Array arr = Array.CreateInstance(type.IsSubclassOf(typeof(Object)) || type == typeof(Object) ? type : typeof(Object), found.Count);
             for (int i = 0; i < found.Count; i++) arr.SetValue(found[i], i);
             return (Object[])arr;
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            Object[] all = FindObjectsOfType(type);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return (T[])FindObjectsOfType(typeof(T));
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T));
         }
     }
 
@@ -265,8 +240,9 @@ namespace UnityEngine
                 foreach (object item in src) dst.Add(Remap(item, map, depth + 1));
                 return dst;
             }
-            if (type.IsClass && type.IsSerializable && type.Namespace != null && type.Namespace.StartsWith("System")) return value;
-            if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
+            bool serializable = type.IsDefined(typeof(SerializableAttribute), false);
+            if (type.IsClass && serializable && type.Namespace != null && type.Namespace.StartsWith("System")) return value;
+            if (type.IsClass && serializable && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 // Serializable plain classes are copied as the engine's serializer would.
                 object dst = Activator.CreateInstance(type, true);

@@ -34,8 +34,6 @@ namespace UnityEngine
         public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
-        public bool detectCollisions = true;
-        public bool freezeRotation;
         public float maxAngularVelocity = 7f;
         public RigidbodyConstraints constraints;
         public Vector3 velocity;
@@ -97,8 +95,6 @@ namespace UnityEngine
         public void AddRelativeForce(Vector3 force, ForceMode mode) { AddForce(transform.TransformDirection(force), mode); }
         public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
         public void AddTorque(Vector3 torque, ForceMode mode) { m_dw += AngularDelta(torque, mode); }
-        public void AddRelativeTorque(Vector3 torque) { AddTorque(transform.TransformDirection(torque), ForceMode.Force); }
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode) { AddTorque(transform.TransformDirection(torque), mode); }
         public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
@@ -112,8 +108,6 @@ namespace UnityEngine
             return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
         }
 
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint) { return GetPointVelocity(transform.TransformPoint(relativePoint)); }
-
         public void MovePosition(Vector3 position)
         {
             m_hasMovePosition = true;
@@ -125,10 +119,6 @@ namespace UnityEngine
             m_hasMoveRotation = true;
             m_moveRotation = rot;
         }
-
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
-        public bool IsSleeping() { return false; }
 
         // One fixed step: forces, gravity, drag, constraints, then the move.
         internal void Integrate(float dt)
@@ -152,7 +142,6 @@ namespace UnityEngine
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionZ) != 0) velocity.z = 0f;
-            if (freezeRotation) angularVelocity = Vector3.zero;
             if ((constraints & RigidbodyConstraints.FreezeRotationX) != 0) angularVelocity.x = 0f;
             if ((constraints & RigidbodyConstraints.FreezeRotationY) != 0) angularVelocity.y = 0f;
             if ((constraints & RigidbodyConstraints.FreezeRotationZ) != 0) angularVelocity.z = 0f;
@@ -166,8 +155,6 @@ namespace UnityEngine
     public class PhysicMaterial : Object
     {
         public float dynamicFriction = 0.6f;
-        public float staticFriction = 0.6f;
-        public float bounciness;
 
         public PhysicMaterial() { }
         public PhysicMaterial(string name) { this.name = name; }
@@ -230,22 +217,6 @@ namespace UnityEngine
                 return b;
             }
         }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-        {
-            hitInfo = new RaycastHit();
-            float d;
-            Vector3 n;
-            if (!bounds.IntersectRay(ray.origin, ray.direction, out d, out n) || d > distance) return false;
-            hitInfo = new RaycastHit(this, ray.GetPoint(d), n, d);
-            return true;
-        }
-
-        public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            Bounds b = bounds;
-            return Vector3.Max(b.min, Vector3.Min(b.max, position));
-        }
     }
 
     public class BoxCollider : Collider
@@ -264,43 +235,13 @@ namespace UnityEngine
         internal override Vector3 LocalSize { get { return Vector3.one * (radius * 2f); } }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        public float height = 2f;
-        public int direction = 1;
-        internal override Vector3 LocalCenter { get { return center; } }
-        internal override Vector3 LocalSize
-        {
-            get
-            {
-                Vector3 s = Vector3.one * (radius * 2f);
-                s[direction] = Math.Max(height, radius * 2f);
-                return s;
-            }
-        }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-        public bool convex;
-        internal override Vector3 LocalCenter { get { return sharedMesh != null && sharedMesh.vertexCount > 0 ? sharedMesh.bounds.center : Vector3.zero; } }
-        internal override Vector3 LocalSize { get { return sharedMesh != null && sharedMesh.vertexCount > 0 ? sharedMesh.bounds.size : Vector3.one; } }
-    }
-
     public struct ContactPoint
     {
         internal Vector3 m_point;
         internal Vector3 m_normal;
-        internal Collider m_thisCollider;
-        internal Collider m_otherCollider;
 
         public Vector3 point { get { return m_point; } }
         public Vector3 normal { get { return m_normal; } }
-        public Collider thisCollider { get { return m_thisCollider; } }
-        public Collider otherCollider { get { return m_otherCollider; } }
     }
 
     // What a receiver learns about the other side of a contact.
@@ -313,7 +254,6 @@ namespace UnityEngine
         public Collider collider { get { return m_collider; } }
         public GameObject gameObject { get { return m_collider != null ? m_collider.gameObject : null; } }
         public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
         public Vector3 relativeVelocity { get { return m_relativeVelocity; } }
         public ContactPoint[] contacts { get { return m_contacts; } }
     }
@@ -334,11 +274,9 @@ namespace UnityEngine
         }
 
         public Collider collider { get { return m_collider; } }
-        public Vector3 point { get { return m_point; } set { m_point = value; } }
-        public Vector3 normal { get { return m_normal; } set { m_normal = value; } }
-        public float distance { get { return m_distance; } set { m_distance = value; } }
-        public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
+        public Vector3 point { get { return m_point; } }
+        public Vector3 normal { get { return m_normal; } }
+        public float distance { get { return m_distance; } }
     }
 
     public struct LayerMask
@@ -349,13 +287,6 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "", "", ""
         };
 
-        int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
@@ -365,18 +296,12 @@ namespace UnityEngine
             s_names.Add(layerName);
             return s_names.Count - 1;
         }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_names.Count ? s_names[layer] : "";
-        }
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
@@ -392,20 +317,18 @@ namespace UnityEngine
         static List<Collider> LiveColliders()
         {
             List<Collider> list = new List<Collider>();
-            foreach (Component c in Runtime.Components())
+            foreach (Collider col in Runtime.Colliders())
             {
-                Collider col = c as Collider;
-                if (col != null && !col.m_destroyed && col.enabled && col.gameObject.activeInHierarchy) list.Add(col);
+                if (!col.m_destroyed && col.enabled && col.gameObject.activeInHierarchy) list.Add(col);
             }
             return list;
         }
 
         internal static void Step(float dt)
         {
-            foreach (Component c in Runtime.Components())
+            foreach (Rigidbody rb in Runtime.Bodies())
             {
-                Rigidbody rb = c as Rigidbody;
-                if (rb != null && !rb.m_destroyed && rb.gameObject.activeInHierarchy) rb.Integrate(dt);
+                if (!rb.m_destroyed && rb.gameObject.activeInHierarchy) rb.Integrate(dt);
             }
             DetectContacts();
         }
@@ -507,8 +430,6 @@ namespace UnityEngine
             ContactPoint cp = new ContactPoint();
             cp.m_point = point;
             cp.m_normal = normal;
-            cp.m_thisCollider = self;
-            cp.m_otherCollider = other;
             c.m_contacts = new ContactPoint[] { cp };
             return c;
         }
@@ -534,11 +455,6 @@ namespace UnityEngine
             return hits.ToArray();
         }
 
-        public static RaycastHit[] RaycastAll(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return RaycastAll(ray.origin, ray.direction, distance, layerMask);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             RaycastHit[] hits = RaycastAll(origin, direction, distance, layerMask);
@@ -550,27 +466,6 @@ namespace UnityEngine
         {
             RaycastHit hit;
             return Raycast(origin, direction, out hit, distance, layerMask);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);
-        }
-
-        public static bool Raycast(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(ray.origin, ray.direction, out hit, distance, layerMask);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(start, end - start, (end - start).magnitude, layerMask);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask);
         }
     }
 }

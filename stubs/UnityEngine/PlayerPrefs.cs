@@ -99,7 +99,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, 's', value ?? ""); }
 
         public static int GetInt(string key) { return GetInt(key, 0); }
 
@@ -119,26 +118,6 @@ namespace UnityEngine
             return defaultValue;
         }
 
-        public static string GetString(string key) { return GetString(key, ""); }
-
-        public static string GetString(string key, string defaultValue)
-        {
-            KeyValuePair<char, string> v;
-            if (Values.TryGetValue(key, out v) && v.Key == 's') return v.Value;
-            return defaultValue;
-        }
-
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
         internal static double s_time;
         internal static double s_fixedTime;
         internal static double s_realtime;
-        internal static double s_levelLoadTime;
         internal static float s_deltaTime;
         internal static int s_frameCount;
         internal static bool s_inFixedStep;
@@ -29,7 +28,6 @@ namespace UnityEngine
             s_time = 0;
             s_fixedTime = 0;
             s_realtime = 0;
-            s_levelLoadTime = 0;
             s_deltaTime = 0f;
             s_frameCount = 0;
             s_inFixedStep = false;
@@ -40,10 +38,6 @@ namespace UnityEngine
         // Game time; inside FixedUpdate the time of the fixed step, as the engine does.
         public static float time { get { return (float)(s_inFixedStep ? s_fixedTime : s_time); } }
         public static float deltaTime { get { return s_inFixedStep ? s_fixedDeltaTime : s_deltaTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float unscaledDeltaTime { get { return (float)FrameSeconds; } }
-        public static float fixedTime { get { return (float)s_fixedTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_time - s_levelLoadTime); } }
         public static float realtimeSinceStartup { get { return (float)s_realtime; } }
         public static int frameCount { get { return s_frameCount; } }
 

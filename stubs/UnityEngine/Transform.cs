@@ -30,9 +30,8 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
-
-        public void SetParent(Transform newParent, bool worldPositionStays)
+        
+        internal void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (ReferenceEquals(newParent, null) || newParent.m_destroyed) newParent = null;
             if (newParent == m_parent) return;
@@ -88,11 +87,6 @@ namespace UnityEngine
 
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in m_children.ToArray()) child.parent = null;
-        }
-
         // A name or a path "a/b/c" of child names (inactive children included).
         public Transform Find(string name)
         {
@@ -116,17 +110,6 @@ namespace UnityEngine
             return current;
         }
 
-        public Transform FindChild(string name) { return Find(name); }
-
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-            {
-                if (t == parent) return true;
-            }
-            return false;
-        }
-
         // ---- local pose ----
 
         public Vector3 localPosition
@@ -145,12 +128,6 @@ namespace UnityEngine
         {
             get { return m_localScale; }
             set { m_localScale = value; }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_localRotation.eulerAngles; }
-            set { m_localRotation = Quaternion.Euler(value); }
         }
 
         // ---- world pose ----
@@ -200,17 +177,6 @@ namespace UnityEngine
             set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
-                return m_parent == null ? local : m_parent.localToWorldMatrix * local;
-            }
-        }
-
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
         // ---- conversions ----
 
         public Vector3 TransformPoint(Vector3 p)
@@ -232,8 +198,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
 
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 

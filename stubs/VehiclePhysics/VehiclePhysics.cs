@@ -19,6 +19,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 	public float trackWidth = 1.6f;
 	public float wheelHeight = -0.2f;       // local height of the wheel centres
 	public float suspensionTravel = 0.3f;
+	public float bodyClearance = 0.3f;      // how high the body origin rests when it lies on the ground
 	public float springCoeff = 35000.0f;
 	public float maxSteerAngle = 35.0f;     // degrees, at low speed
 	public float highSpeedSteerAngle = 8.0f;
@@ -110,7 +111,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		float halfBase = wheelBase * 0.5f;
 		Vector3[] defaults = {
 			new Vector3(-halfWidth, wheelHeight, halfBase), new Vector3(halfWidth, wheelHeight, halfBase),
-			new Vector3(halfWidth, wheelHeight, -halfBase), new Vector3(-halfWidth, wheelHeight, -halfBase) };
+			new Vector3(-halfWidth, wheelHeight, -halfBase), new Vector3(halfWidth, wheelHeight, -halfBase) };
 		for (int i = 0; i < 4; i++)
 		{
 			wheelLocal[i] = wheelGraphics[i] != null ? transform.InverseTransformPoint(wheelGraphics[i].position) : defaults[i];
@@ -289,6 +290,10 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 			{
 				HoldOnGround(dt);
 			}
+			else
+			{
+				KeepBodyAboveGround(dt);
+			}
 			if (!yawFrozen && yawRate != 0.0f)
 			{
 				transform.rotation = Quaternion.AngleAxis(yawRate * dt / Mathf.Deg2Rad, transform.up) * transform.rotation;
@@ -344,18 +349,26 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		}
 	}
 
-	/// <summary>A ray down from above each wheel centre; a hit within the wheel radius plus travel is a contact.</summary>
+	/// <summary>
+	/// A ray down the car's own up axis from above each wheel centre; a hit within the wheel radius
+	/// plus travel is a contact. A car on its side or roof has none.
+	/// </summary>
 	protected void UpdateContacts()
 	{
 		wheelsOnGround = 0;
+		bool upright = transform.up.y > 0.3f;
 		for (int i = 0; i < 4; i++)
 		{
 			wheelCentres[i] = transform.TransformPoint(wheelLocal[i]);
 			contacts[i] = null;
+			if (!upright)
+			{
+				continue;
+			}
 			RaycastHit hit;
-			Vector3 origin = wheelCentres[i] + Vector3.up * 0.5f;
+			Vector3 origin = wheelCentres[i] + transform.up * 0.5f;
 			float reach = 0.5f + wheelRadius + suspensionTravel;
-			if (CastDown(origin, reach, out hit))
+			if (CastDown(origin, -transform.up, reach, out hit))
 			{
 				Collider ground = hit.collider;
 				ContactData.SurfaceType surface = ground.gameObject.name.ToLower().Contains("grass") ? ContactData.SurfaceType.Grass : ContactData.SurfaceType.Dynamic;
@@ -365,12 +378,12 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		}
 	}
 
-	/// <summary>Nearest solid hit below `origin`, passing through triggers and this vehicle's own colliders.</summary>
-	protected bool CastDown(Vector3 origin, float reach, out RaycastHit hit)
+	/// <summary>Nearest solid hit from `origin` along `direction`, passing through triggers and this vehicle's own colliders.</summary>
+	protected bool CastDown(Vector3 origin, Vector3 direction, float reach, out RaycastHit hit)
 	{
 		Transform root = transform.parent != null ? transform.parent : transform;
 		int layers = ~(1 << LayerMask.NameToLayer("Ignore Raycast"));
-		RaycastHit[] hits = Physics.RaycastAll(origin, -Vector3.up, reach, layers);
+		RaycastHit[] hits = Physics.RaycastAll(origin, direction, reach, layers);
 		bool found = false;
 		hit = new RaycastHit();
 		for (int i = 0; i < hits.Length; i++)
@@ -434,6 +447,37 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 			{
 				body.angularVelocity = Vector3.zero;
 			}
+		}
+	}
+
+	/// <summary>
+	/// With no wheel down (on its side or roof) the body itself rests on the ground: it does not
+	/// sink, and it slides to a stop.
+	/// </summary>
+	protected void KeepBodyAboveGround(float dt)
+	{
+		RaycastHit hit;
+		if (!CastDown(transform.position + Vector3.up * 1.5f, -Vector3.up, 1.5f + bodyClearance, out hit))
+		{
+			return;
+		}
+		float lift = hit.point.y + bodyClearance - transform.position.y;
+		if (lift <= 0.0f)
+		{
+			return;
+		}
+		transform.position = transform.position + Vector3.up * lift;
+		float vU = Vector3.Dot(velocity, Vector3.up);
+		Vector3 flat = velocity - Vector3.up * vU;
+		float flatSpeed = flat.magnitude;
+		if (flatSpeed > 0.0001f)
+		{
+			flat = flat * (Mathf.MoveTowards(flatSpeed, 0.0f, 6.0f * dt) / flatSpeed);
+		}
+		velocity = flat + Vector3.up * Mathf.Max(vU, 0.0f);
+		if (body != null)
+		{
+			body.angularVelocity = body.angularVelocity * Mathf.Max(0.0f, 1.0f - 3.0f * dt);
 		}
 	}
 

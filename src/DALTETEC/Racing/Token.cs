@@ -7,9 +7,9 @@ namespace DALTETEC.Racing
 	/// <summary>
 	/// A straight road segment of the track. Its transform holds the start of the centre line; the
 	/// segment runs to the first token of nextLinks, or, for the last token, `length` metres on in
-	/// the direction of the token before it (its own forward when it is alone). The road is `width` metres wide; across it the trasversal coordinate runs
-	/// from -1 (left edge) to 1 (right edge). The parent object carries the ObstaclesHandler of the
-	/// stretch the token belongs to.
+	/// the direction of the token before it (its own forward when it is alone). The road is `width`
+	/// metres wide; across it the trasversal coordinate runs from -1 (left edge) to 1 (right edge).
+	/// The parent object carries the ObstaclesHandler of the stretch the token belongs to.
 	/// </summary>
 	public class Token : MonoBehaviour
 	{
