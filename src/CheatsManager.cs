@@ -5,8 +5,14 @@ using DALTETEC.Core;
 public class CheatsManager: MonoBehaviour {
   protected RR_GameManager gameManager;
 	/// <summary>
-	/// Debug hotkeys; nothing in this class calls HandleCheats.
+	/// Debug hotkeys, read every frame of a race.
 	/// </summary>
+	void Update () {
+		if(gameManager != null && gameManager.GameState == RR_GameManager.GameStates.Race) {
+			HandleCheats();
+		}
+	}
+
 	void  HandleCheats () {
 		if(Input.GetKeyDown("1") ) {
 		  // Broadcast reaches every object under the level root; receivers are optional.

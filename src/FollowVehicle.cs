@@ -589,7 +589,7 @@ public class FollowVehicle : MonoBehaviour
 			if (isUsingTurbo) {
 				float noiseVal = velForward * 0.025f;
 				if (noiseVal > 15f) {
-					noiseIntensity = 15;
+					noiseVal = 15f;
 				}
 
 				GameCamera.ShakeData sData = new GameCamera.ShakeData(time, 0.5f, noiseVal , false);
@@ -597,7 +597,7 @@ public class FollowVehicle : MonoBehaviour
 			} else {
 				float noiseVal = velForward * 0.015f;
 				if (noiseVal > 15f) {
-					noiseIntensity = 15;
+					noiseVal = 15f;
 				}
 				if (noiseVal >= 1f) {
 					GameCamera.ShakeData sData = new GameCamera.ShakeData(time, 0.5f, noiseVal , false);

@@ -7,8 +7,9 @@ using UnityEngine;
 ///
 /// Unlock rule: the rally car and the buggy are free; the truck unlocks on reaching track 4 of
 /// the championship and the quad on reaching track 6 (championship level 3 and 5, counted from
-/// 0, RR_GameManager.PlayerPersistentData.Level). An unlock is kept for good, also through a new
-/// championship; it and whether its unlock has been shown are saved in PlayerPrefs.
+/// 0, RR_GameManager.PlayerPersistentData.Level). The unlocks follow the championship's saved
+/// level, so a new championship locks them again (and sets the rally car); whether an unlock has
+/// been shown is saved in PlayerPrefs and cleared while the vehicle is locked.
 ///
 /// In the garage scene it also starts the garage camera on the shown vehicle ("OnGarageStarted"),
 /// ticks the camera's state machine each frame while the camera shows the garage (the camera
@@ -57,11 +58,6 @@ public class Garage : MonoBehaviour
             get { return "garage_unlock_showed_" + id; }
         }
     }
-
-    /// <summary>
-    /// Saved highest championship level reached, which keeps the unlocks.
-    /// </summary>
-    private const string ReachedLevelKey = "garage_reached_level";
 
     /// <summary>
     /// Unlock level by vehicle id: rally, truck, buggy, quad (the ids of
@@ -149,7 +145,7 @@ public class Garage : MonoBehaviour
     }
 
     /// <summary>
-    /// Works out the unlocks from the championship level reached so far.
+    /// Works out the unlocks from the championship level reached.
     /// </summary>
     private void Refresh()
     {
@@ -162,18 +158,14 @@ public class Garage : MonoBehaviour
             }
         }
 
-        int reached = PlayerPrefs.GetInt(ReachedLevelKey, 0);
         int level = GameManager.persistentData.Level;
-        if (level > reached)
-        {
-            reached = level;
-            PlayerPrefs.SetInt(ReachedLevelKey, reached);
-            PlayerPrefs.Save();
-        }
-
         foreach (VehicleConfiguration vehicle in vehicles)
         {
-            vehicle.unlocked = reached >= vehicle.unlockLevel;
+            vehicle.unlocked = level >= vehicle.unlockLevel;
+            if (!vehicle.unlocked && vehicle.unlockedShowed)
+            {
+                vehicle.unlockedShowed = false;
+            }
         }
     }
 

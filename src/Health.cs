@@ -67,9 +67,9 @@ public class Health : MonoBehaviour {
 				}
 			}
 
-			// Shake only for the keyboard player. Damage 100 gives intensity 4 and decay 2; both
+			// Shake only for the player. Damage 100 gives intensity 4 and decay 2; both
 			// caps are reached at 250.
-			if(this.gameObject.GetComponent<PlayerKeyboardInputs>() != null) {
+			if(this.gameObject.transform.parent.CompareTag("Player")) {
 				float time = TimeManager.Instance.MasterSource.TotalTime;
 				float intensity = damage * 0.04f;
 				if(intensity > 10.0f) { intensity = 10.0f; }
@@ -97,7 +97,7 @@ public class Health : MonoBehaviour {
 	}
 
 	void OnBonusEnergy() {
-		if(this.gameObject.GetComponent<PlayerKeyboardInputs>() == null) {
+		if(!this.gameObject.transform.parent.CompareTag("Player")) {
 			return;
 		}
 

@@ -31,8 +31,7 @@ public class RR_Achievements : MonoBehaviour {
     }
 
     /// <summary>
-    /// Indexed by gameManager.LevelId, so entry 0 is level 1; a LevelId of 7 or more throws in
-    /// every lookup here.
+    /// Indexed by gameManager.LevelId, so entry 0 is level 1.
     /// </summary>
     protected List<Dictionary<AchievementType, AchievementInfo>> achievementsList;
     protected bool achievementsAlreadyCompleted;
@@ -97,6 +96,11 @@ public class RR_Achievements : MonoBehaviour {
         Dictionary<AchievementType, AchievementInfo> levelAchievements_7 = new Dictionary<AchievementType, AchievementInfo>();
         levelAchievements_7.Add(AchievementType.COLLISIONS_WITH_TURBO, new AchievementInfo(PlayerPrefs.GetInt("lev7_COLLISIONS_WITH_TURBO", 0) == 1, 10));
         achievementsList.Add(levelAchievements_7);
+
+        //LEVEL 8
+        Dictionary<AchievementType, AchievementInfo> levelAchievements_8 = new Dictionary<AchievementType, AchievementInfo>();
+        levelAchievements_8.Add(AchievementType.ENERGY_MIN, new AchievementInfo(PlayerPrefs.GetInt("lev8_ENERGY_MIN", 0) == 1, 50));
+        achievementsList.Add(levelAchievements_8);
     }
 
     private void Update() {

@@ -50,6 +50,7 @@ public partial class RR_Interface : FiniteStateMachine
     // Pantallas
 	public void InitOffgame(string offgameLabel)
 	{
+	    stage.removeChild(mcOffgame);
 	    mcOffgame = new MovieClip(SWFPath + "mcOffgameClass");
 	    stage.addChild(mcOffgame);
 	    mcPopupOffgame = mcOffgame.getChildByName<MovieClip>("mcPopupOffgame");
@@ -231,9 +232,9 @@ public partial class RR_Interface : FiniteStateMachine
 	public void OnOffgameBtnsClick(CEvent evt)
 	{
 		MovieClip movieClip = evt.currentTarget as MovieClip;
-		// A click counts only when the same button first got MOUSE_DOWN while in "ov"; a release
-		// dragged in from elsewhere is ignored.
-		if (!movieClip.currentLabel.Equals("dn"))
+		// A release counts only when the same button first got MOUSE_DOWN while in "ov"; a release
+		// dragged in from elsewhere is ignored. A CLICK (the logo's only listener) is a whole press.
+		if (evt.type != MouseEvent.CLICK && !movieClip.currentLabel.Equals("dn"))
 		{
 			return;
 		}
@@ -369,7 +370,7 @@ public partial class RR_Interface : FiniteStateMachine
 		float startLevelTime = Time.realtimeSinceStartup;
 		int currentLevel = (!this.gameManager.persistentData.SpecialChampionshipMode) ? this.gameManager.persistentData.Level : this.gameManager.persistentData.LevelSpecialChampionship;
 		string loadingTextPrefix = string.Empty;
-		loadingTextPrefix += ((!this.gameManager.persistentData.SpecialChampionshipModeEnabled) ? Localizations.Instance.getString("play_championship") : Localizations.Instance.getString("play_endurance"));
+		loadingTextPrefix += ((!this.gameManager.persistentData.SpecialChampionshipMode) ? Localizations.Instance.getString("play_championship") : Localizations.Instance.getString("play_endurance"));
 		loadingTextPrefix += " | ";
 		loadingTextPrefix = loadingTextPrefix + Localizations.Instance.getString("track") + " " + (currentLevel + 1) + "/" + this.gameManager.levelMax;
 		loadingTextPrefix += " | ";

@@ -309,7 +309,7 @@ public partial class RR_Interface : FiniteStateMachine
 
         string text = string.Empty;
 
-        text += gameManager.persistentData.SpecialChampionshipModeEnabled ? Localizations.Instance.getString("play_endurance") : Localizations.Instance.getString("play_championship");
+        text += gameManager.persistentData.SpecialChampionshipMode ? Localizations.Instance.getString("play_endurance") : Localizations.Instance.getString("play_championship");
         text += " | ";
         // The level index is zero-based, so level 0 with levelMax 10 shows "1/10".
         text += Localizations.Instance.getString("track") + " " + (level + 1) + "/" + gameManager.levelMax;
@@ -340,6 +340,11 @@ public partial class RR_Interface : FiniteStateMachine
         UpdateFade();
 
         StartFadeIn(0.5f);
+
+        // A debug level button races its level as the current one, which the loading page, HUD,
+        // reward and progression read.
+        if (loadingFromCheat)
+            gameManager.persistentData.Level = levelToLoadFromCheat;
 
         InitializeLoadingPage();
 
@@ -786,16 +791,18 @@ public partial class RR_Interface : FiniteStateMachine
         {
             if (Input.GetKeyDown(KeyCode.LeftArrow))
             {
-                // Arrow keys build a fake MOUSE_DOWN event aimed at the arrow button, so they
-                // share the click handler.
+                // Arrow keys press the arrow button ("dn") and build a fake MOUSE_DOWN event aimed
+                // at it, so they share the click handler.
                 CEvent evtData = new CEvent(pumpkin.events.MouseEvent.MOUSE_DOWN);
                 evtData.currentTarget = btChooseLeft;
+                btChooseLeft.gotoAndStop("dn");
                 OnGarageBtChooseRightLeft(evtData);
             }
             if (Input.GetKeyDown(KeyCode.RightArrow))
             {
                 CEvent evtData = new CEvent(pumpkin.events.MouseEvent.MOUSE_DOWN);
                 evtData.currentTarget = btChooseRight;
+                btChooseRight.gotoAndStop("dn");
                 OnGarageBtChooseRightLeft(evtData);
             }
         }

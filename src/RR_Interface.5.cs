@@ -217,12 +217,10 @@ public partial class RR_Interface : FiniteStateMachine {
             btRewardGarage.getChildByName<MovieClip>("mcButtonLeft").getChildByName<MovieClip>("mcGlow").visible = false;
         }
         btRewardGarageTranslationButton = localizationUtils.AddTranslationButton(btRewardGarage, "{garage}", LocalizedButton.ButtonType.small, LocalizedButton.Alignment.left, true);
-        // The continue button's visibility is set to true and then to false a few lines later.
-        // Only the final assignment takes effect on entry.
+        // Continue shows on entry (it moves on to the second page); Menu waits for that page.
         btRewardContinue.visible = true;
         btRewardGarage.visible = true;
         btMenuReward.visible = false;
-        btRewardContinue.visible = false;
         MovieClip mcNorronorBonus = mcRewDatas.getChildByName<MovieClip>("mcNorronorBonus");
         MovieClip norronorBonus1 = mcNorronorBonus.getChildByName<MovieClip>("norronorBonus1");
         MovieClip norronorBonus2 = mcNorronorBonus.getChildByName<MovieClip>("norronorBonus2");

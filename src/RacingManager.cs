@@ -51,7 +51,8 @@ public class RacingManager : MonoBehaviour
 		}
 	}
 
-	void Update()
+	// Ranked after every vehicle's track data has taken this frame's moves.
+	void LateUpdate()
 	{
 		UpdatePositions();
 	}

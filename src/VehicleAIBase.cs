@@ -16,7 +16,7 @@ public class VehicleAIBase : VehicleInputs
 	public float timeToStartStuck = 2.0f;
 
 	/// <summary>Angle to the target, in degrees, that gives full steering.</summary>
-	public float fullSteerAngle = 30.0f;
+	public float fullSteerAngle = 15.0f;
 	/// <summary>Seconds spent reversing to get unstuck.</summary>
 	public float unstuckDuration = 1.5f;
 

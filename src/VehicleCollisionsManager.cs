@@ -266,12 +266,12 @@ public class VehicleCollisionsManager : MonoBehaviour
     public void OnCollision(GameObject go, Collision collision)
     {
         // unicidad
-        string s1 = go.name;
-        string s2 = collision.gameObject.name;
-        // Keys join the two names in both orders, so A-hits-B and B-hits-A in the same step are
-        // processed once. Vehicles with the same name would share a key.
-        string key1 = s1 + s2;
-        string key2 = s2 + s1;
+        string s1 = go.GetInstanceID().ToString();
+        string s2 = collision.gameObject.GetInstanceID().ToString();
+        // Keys join the two objects' ids in both orders, so A-hits-B and B-hits-A in the same step
+        // are processed once.
+        string key1 = s1 + "-" + s2;
+        string key2 = s2 + "-" + s1;
 
         if (collisions.ContainsKey(key1) || collisions.ContainsKey(key2))
         {

@@ -36,6 +36,7 @@ public static partial class Scenes
         GameObject managers = Obj("Managers", root, null, typeof(Managers), typeof(TimeManager), typeof(SoundsManager), typeof(Localizations));
         GameObject gameManagers = Obj("GameManagers", managers, "GameManagers", typeof(RR_GameManager), typeof(Garage),
             typeof(LocalizationUtils), typeof(RR_Achievements), typeof(CheatsManager), typeof(NorronorAPIManager));
+        SetPrefabs(gameManagers.GetComponent<RR_GameManager>());
         RR_OffgameSoundsManager sounds = gameManagers.AddComponent<RR_OffgameSoundsManager>();
         sounds.click = new AudioClip("click", 0.2f);
         sounds.music = new AudioClip("music", 90f);

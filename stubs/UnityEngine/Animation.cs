@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): animation and particle state only (Animation, AnimationState, ParticleSystem). Not the real engine.
+// Stand-in for the Unity engine (UnityEngine): animation and particle state only (Animation, AnimationState whose time runs while it plays, ParticleSystem). Not the real engine.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,12 +6,31 @@ namespace UnityEngine
     public sealed class AnimationState
     {
         public string name;
-        public float normalizedTime;
         public float speed = 1f;
         public int layer;
         public float weight;
         public bool enabled;
 
+        // The clip is missing: a placeholder of one second.
+        public float length { get { return 1f; } }
+
+        // While enabled, time runs at speed from where it was last set.
+        float m_normalizedTime;
+        double m_setTime;
+
+        public float normalizedTime
+        {
+            get
+            {
+                if (!enabled) return m_normalizedTime;
+                return m_normalizedTime + (float)(Time.s_time - m_setTime) * speed / length;
+            }
+            set
+            {
+                m_normalizedTime = value;
+                m_setTime = Time.s_time;
+            }
+        }
     }
 
     public sealed class Animation : Behaviour

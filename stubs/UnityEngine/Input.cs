@@ -11,6 +11,8 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_pressed = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_released = new HashSet<KeyCode>();
         static Vector3 s_mousePosition;
+        static float s_horizontal;
+        static float s_vertical;
 
         // ---- host side (not engine API) ----
 
@@ -39,6 +41,24 @@ namespace UnityEngine
             s_released.UnionWith(s_releasedPending);
             s_pressedPending.Clear();
             s_releasedPending.Clear();
+            float dt = (float)Time.FrameSeconds;
+            s_horizontal = Smooth(s_horizontal, Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A), dt);
+            s_vertical = Smooth(s_vertical, Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S), dt);
+        }
+
+        // The engine's default key axes: toward the pressed direction at 3 a second (snapping to 0
+        // first when it reverses), back to 0 at 3 a second when released.
+        static float Smooth(float value, float target, float dt)
+        {
+            if (target == 0f)
+            {
+                return Mathf.MoveTowards(value, 0f, 3f * dt);
+            }
+            if (value * target < 0f)
+            {
+                value = 0f;
+            }
+            return Mathf.MoveTowards(value, target, 3f * dt);
         }
 
         internal static void EndFrame()
@@ -55,6 +75,8 @@ namespace UnityEngine
             s_pressed.Clear();
             s_released.Clear();
             s_mousePosition = Vector3.zero;
+            s_horizontal = 0f;
+            s_vertical = 0f;
         }
 
         // ---- engine API ----
@@ -72,15 +94,15 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return s_mousePosition; } }
 
-        // The default axes: arrow keys (and a/d, w/s), -1, 0 or 1.
+        // The default axes: arrow keys (and a/d, w/s), -1..1, smoothed as the engine does for keys.
         public static float GetAxis(string axisName)
         {
             switch (axisName)
             {
                 case "Horizontal":
-                    return Axis(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
+                    return s_horizontal;
                 case "Vertical":
-                    return Axis(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
+                    return s_vertical;
                 default:
                     return 0f;
             }

@@ -48,6 +48,8 @@ namespace UnityEngine
 
         public override int GetHashCode() { return m_id; }
 
+        public int GetInstanceID() { return m_id; }
+
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         // ---- creation and destruction ----

@@ -29,10 +29,18 @@ namespace UnityEngine
 
     public class Shader : Object
     {
+        static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
+
+        // One shader object per name, as the engine has.
         public static Shader Find(string name)
         {
-            Shader s = new Shader();
-            s.name = name;
+            Shader s;
+            if (!s_shaders.TryGetValue(name, out s))
+            {
+                s = new Shader();
+                s.name = name;
+                s_shaders[name] = s;
+            }
             return s;
         }
     }
@@ -70,6 +78,12 @@ namespace UnityEngine
         }
 
         public void SetMatrix(string propertyName, Matrix4x4 matrix) { m_properties[propertyName] = matrix; }
+
+        public Matrix4x4 GetMatrix(string propertyName)
+        {
+            object value;
+            return m_properties.TryGetValue(propertyName, out value) ? (Matrix4x4)value : Matrix4x4.identity;
+        }
     }
 
     public class Texture : Object

@@ -378,7 +378,10 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		}
 	}
 
-	/// <summary>Nearest solid hit from `origin` along `direction`, passing through triggers and this vehicle's own colliders.</summary>
+	/// <summary>
+	/// Nearest solid hit from `origin` along `direction`, passing through triggers, this vehicle's own
+	/// colliders and, as the engine's ray does, colliders the origin lies inside.
+	/// </summary>
 	protected bool CastDown(Vector3 origin, Vector3 direction, float reach, out RaycastHit hit)
 	{
 		Transform root = transform.parent != null ? transform.parent : transform;
@@ -388,7 +391,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		hit = new RaycastHit();
 		for (int i = 0; i < hits.Length; i++)
 		{
-			if (hits[i].collider.isTrigger || IsUnder(hits[i].collider.transform, root))
+			if (hits[i].collider.isTrigger || hits[i].distance <= 0.0f || IsUnder(hits[i].collider.transform, root))
 			{
 				continue;
 			}
@@ -413,7 +416,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		return false;
 	}
 
-	/// <summary>Lifts the body so that the wheels in contact stand on the ground, and tilts it to the ground.</summary>
+	/// <summary>Lifts the body so that the wheels in contact stand on the ground, and settles it on the ground under them.</summary>
 	protected void HoldOnGround(float dt)
 	{
 		float lift = 0.0f;
@@ -439,7 +442,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 				velocity = velocity - Vector3.up * vU;
 			}
 		}
-		if (count >= 3 && normal.magnitude > 0.001f)
+		if (normal.magnitude > 0.001f)
 		{
 			Quaternion target = Quaternion.FromToRotation(transform.up, normal / normal.magnitude) * transform.rotation;
 			transform.rotation = Quaternion.Slerp(transform.rotation, target, Mathf.Min(1.0f, dt * 8.0f));
