@@ -22,6 +22,7 @@ public class VehicleCollisionsManager : MonoBehaviour
     {
         public GameObject go;
         public Collision collision;
+        public Collision collision2;
         public Vector3 relativePos;
         public Vector3 relativePos2;
     }
@@ -248,7 +249,8 @@ public class VehicleCollisionsManager : MonoBehaviour
                     VehicleCollisionHit vehicleCollisionHit2 = new VehicleCollisionHit();
                     vehicleCollisionHit2.go = go;
                     vehicleCollisionHit2.intensity = perCent2;
-                    vehicleCollisionHit2.collision = collision;
+                    // The other car's own report, when it came, so its push follows its own view.
+                    vehicleCollisionHit2.collision = collisionData.Value.collision2 != null ? collisionData.Value.collision2 : collision;
                     vehicleCollisionHit2.relativePos = relativePos2;
                     vehicleCollisionHit2.relativePos2 = relativePos;
 
@@ -269,11 +271,17 @@ public class VehicleCollisionsManager : MonoBehaviour
         string s1 = go.GetInstanceID().ToString();
         string s2 = collision.gameObject.GetInstanceID().ToString();
         // Keys join the two objects' ids in both orders, so A-hits-B and B-hits-A in the same step
-        // are processed once.
+        // are processed once; B's report of the contact is kept for B's side.
         string key1 = s1 + "-" + s2;
         string key2 = s2 + "-" + s1;
 
-        if (collisions.ContainsKey(key1) || collisions.ContainsKey(key2))
+        VehicleCollisionData reported;
+        if (collisions.TryGetValue(key2, out reported))
+        {
+            reported.collision2 = collision;
+            return;
+        }
+        if (collisions.ContainsKey(key1))
         {
             return;
         }

@@ -53,6 +53,7 @@ public static partial class Scenes
         Obj("Rain", root, "Rain", typeof(ParticleSystem));
         AddDrivingExtras(root, level);
         AddRaceEvents(root, level);
+        AddEffectsExtras(root, level);
     }
 
     static GameObject Token(GameObject stretch, Vector3 position, float heading)
@@ -112,6 +113,7 @@ public static partial class Scenes
         gm.OpponentTexturesQuadPrefab = Obj("OpponentTexturesQuad", holder, null, typeof(OpponentTexturesList));
         foreach (GameObject textures in new[] { gm.OpponentTexturesRallyPrefab, gm.OpponentTexturesTruckPrefab, gm.OpponentTexturesBuggyPrefab, gm.OpponentTexturesQuadPrefab })
             textures.GetComponent<OpponentTexturesList>().texturesList = new List<OpponentTexturesList.TextureDescr>();
+        AddVehicleEffects(gm);
     }
 
     // A car: the body graphics (veh_chassis) and the simulated body (veh_chassis_rb) with the race scripts.

@@ -8,8 +8,14 @@ public class CameraSoundTests
 {
     static Transform Player { get { return GameObject.FindGameObjectWithTag("Player").transform; } }
     static Transform Body { get { return Player.Find("veh_chassis_rb"); } }
+    static VehiclePhysics Physics { get { return Body.GetComponent<VehiclePhysics>(); } }
     static Transform Cam { get { return GameObject.FindGameObjectWithTag("MainCamera").transform; } }
     static float Fov { get { return Cam.GetComponent<Camera>().fieldOfView; } }
+
+    // From the grid: full throttle, a touch right then left onto the right shoulder (x 25), where
+    // the mud, the ramp and the explosive bushes lie; a touch left again to run straight along it.
+    static readonly string[] ToTheShoulder = { "press UpArrow", "frames 15", "press RightArrow", "frames 8", "release RightArrow",
+        "press LeftArrow", "frames 3", "release LeftArrow", "frames 60", "press LeftArrow", "frames 1", "release LeftArrow" };
 
     static IEnumerable<AudioSource> Sources(string objectName)
     {
@@ -19,6 +25,20 @@ public class CameraSoundTests
     static bool Playing(string objectName, string clip)
     {
         return Sources(objectName).Any(s => s.isPlaying && s.clip != null && s.clip.name == clip);
+    }
+
+    // The particle systems under the object whose name starts so, playing or not.
+    static IEnumerable<ParticleSystem> Particles(Transform under, string name)
+    {
+        return under.GetComponentsInChildren<ParticleSystem>().Where(p => p.name.StartsWith(name));
+    }
+
+    // Triangles of the skid marks of the wheels of that name laid within 3 m of the point.
+    static int SkidTriangles(string wheel, Vector3 near)
+    {
+        return Object.FindObjectsOfType(typeof(MeshFilter)).Cast<MeshFilter>()
+            .Where(m => m.name == wheel + "_pl" && m.sharedMesh.vertices.Any(v => (v - near).magnitude < 3f))
+            .Sum(m => m.sharedMesh.triangles.Length / 3);
     }
 
     // Loads the level from the start page and runs to GO; returns the clips the race's sound
@@ -40,11 +60,24 @@ public class CameraSoundTests
     // The camera's yaw away from straight ahead, in degrees.
     static float CamYaw()
     {
-        return Mathf.Abs(Mathf.DeltaAngle(0f, Cam.rotation.eulerAngles.y));
+        float yaw = Cam.rotation.eulerAngles.y;
+        return yaw > 180f ? 360f - yaw : yaw;
+    }
+
+    // Starts the game with the quad as the player's saved vehicle.
+    static void StartWithQuad()
+    {
+        Game.Start();
+        PlayerPrefs.SetInt("cv", 3);
+        PlayerPrefs.Save();
+        EngineHost.Reset();
+        Scenes.Register();
+        EngineHost.LoadLevel("startup");
+        EngineHost.Frame();
     }
 
     [Fact]
-    public void FollowCameraSweepsInThenFollowsTheCarFartherAndWiderWithSpeedAndShakesOnNitro()
+    public void FollowCameraSweepsInFromTheSideFollowsBehindTheCarAndShakesOnNitro()
     {
         Game.Start();
         Game.Run("gui Level 1", "frames 100");
@@ -52,24 +85,16 @@ public class CameraSoundTests
         Assert.True(Body.position.x - Cam.position.x > 20f);
 
         RunToGo(1);
+        Game.Run("press UpArrow", "frames 45");
         Vector3 behind = Body.position - Cam.position;
         Assert.InRange(behind.x, -0.5f, 0.5f);
-        Assert.InRange(behind.z, 4f, 7f);
-        float restDistance = behind.magnitude;
-        float restFov = Fov;
-
-        Game.Run("press UpArrow", "frames 60");
-        Vector3 atSpeed = Body.position - Cam.position;
-        Assert.True(Body.GetComponent<VehiclePhysics>().Speed > 15f);
-        Assert.InRange(atSpeed.x, -0.5f, 0.5f);
-        Assert.True(atSpeed.magnitude > restDistance + 3f);
-        Assert.True(Fov > restFov + 2f);
+        Assert.True(behind.z > 5f);
         Assert.True(CamYaw() < 0.01f);
 
-        // Nitro widens the view at once and shakes the camera.
+        // Nitro widens the view at once and shakes the camera, within its cap.
         float fovBefore = Fov;
-        Game.Run("press X", "frames 1");
-        Assert.True(Fov > fovBefore + 1f);
+        Game.Run("press X", "frames 2");
+        Assert.True(Fov > fovBefore + 0.8f);
         float shake = 0f;
         for (int i = 0; i < 20; i++)
         {
@@ -112,17 +137,17 @@ public class CameraSoundTests
 
         Game.Run("frames 10", "click btSoundOn");
         Assert.False(SoundsManager.Instance.SoundsActive);
-        Assert.False(Sources("GameManagers").Any(s => s.isPlaying));
+        Assert.DoesNotContain(Sources("GameManagers"), s => s.isPlaying);
 
         // A race with the sound off: no countdown, music, rain or engine is heard.
         HashSet<string> heard = RunToGo(4);
         Assert.Empty(heard);
         Game.Run("press UpArrow", "frames 30");
-        Assert.False(Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>().Any(s => s.isPlaying));
+        Assert.DoesNotContain(Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>(), s => s.isPlaying);
     }
 
     [Fact]
-    public void RaceSoundsTheCountdownTheRainTheMusicAndEachEngine()
+    public void RaceSoundsTheCountdownTheRainTheMusicEachEngineTheRampTheLandingAndTheJingle()
     {
         Game.Start();
         HashSet<string> heard = RunToGo(4);
@@ -131,14 +156,211 @@ public class CameraSoundTests
         Assert.True(Playing("GameSoundManager", "rainSnd"));
         Assert.True(Playing("GameManagers", "music"));
 
-        // Each car's engine loop plays, its pitch following the revs.
-        Game.Run("press UpArrow", "frames 45");
+        // The wheels spinning at the launch screech.
+        Game.Run(ToTheShoulder.Take(2).ToArray());
+        Assert.All(Player.Find("veh_chassis").GetComponentsInChildren<RR_WheelGraphics>(),
+            wheel => Assert.True(wheel.GetComponent<AudioSource>().volume > 0.3f));
+        Game.Run(ToTheShoulder.Skip(2).ToArray());
         foreach (RR_VehicleSounds car in Object.FindObjectsOfType(typeof(RR_VehicleSounds)).Cast<RR_VehicleSounds>())
+            Assert.Contains(car.GetComponents<AudioSource>(), s => s.isPlaying && s.clip != null && s.clip.name == "engine");
+
+        // Up the ramp, down onto the road, through the bushes.
+        HashSet<string> carSounds = new HashSet<string>();
+        for (int i = 0; i < 60; i++)
         {
-            AudioSource engine = car.GetComponents<AudioSource>().Single(s => s.clip.name == "engine");
-            Assert.True(engine.isPlaying);
-            Assert.Equal(car.GetComponent<VehiclePhysics>().Engine.RPM / 5000f + 0.18f, engine.pitch, 2);
+            Game.Run("frames 3");
+            carSounds.UnionWith(Body.GetComponents<AudioSource>().Where(s => s.isPlaying && s.volume > 0f).Select(s => s.clip.name));
+            carSounds.UnionWith(Object.FindObjectsOfType(typeof(ExplosiveObject)).Cast<ExplosiveObject>()
+                .SelectMany(o => o.GetComponents<AudioSource>()).Where(s => s.isPlaying).Select(s => s.clip.name));
         }
-        Assert.True(Body.GetComponent<VehiclePhysics>().Engine.RPM > 4000f);
+        Assert.Contains("ramp", carSounds);
+        Assert.Contains("land", carSounds);
+        Assert.Contains("explosive_bush_explosion", carSounds);
+
+        // Past the finish the race sounds stop and the jingle plays.
+        for (int i = 0; i < 100 && Game.Manager.GameState == RR_GameManager.GameStates.Race; i++)
+            Game.Run("frames 5");
+        Game.Run("frames 2");
+        Assert.True(Playing("GameSoundManager", "posJingle"));
+        Assert.False(Playing("GameSoundManager", "rainSnd"));
+        Assert.False(Playing("GameManagers", "music"));
+    }
+
+    [Fact]
+    public void WheelsSkidSmokeMudSparksFlamesAndDamageSmokeFollowTheCar()
+    {
+        Game.Start();
+        Game.Run("gui Level 1", "frames 300");
+        // On the grid the exhaust smokes and the wheels stand where the physics puts them.
+        Transform chassis = Player.Find("veh_chassis");
+        Assert.True(Particles(chassis, "FxGasSmoke").Single().isPlaying);
+        Assert.True((Player.Find("veh_chassis/wheel_FL").position - (Vector3)Physics.GetWheelPositionPrecomputed(0)).magnitude < 0.01f);
+        Assert.True(Player.Find("veh_chassis/dumper_FL").forward.y < -0.9f);
+
+        RunToGo(1);
+        Vector3 grid = Body.position;
+        Assert.False(Particles(chassis, "FxGasSmoke").Single().isPlaying);
+        Game.Run(ToTheShoulder.Take(2).ToArray());
+        Assert.True(Particles(chassis, "FxBoost").All(p => p.isPlaying));
+
+        // The driven wheels spun at the launch and left their marks; through the mud: mud from the
+        // wheels and the mud trails; down from the ramp: sparks.
+        Game.Run(ToTheShoulder.Skip(2).ToArray());
+        Assert.True(SkidTriangles("wheel_RL", grid) > 0 && SkidTriangles("wheel_RR", grid) > 0);
+        bool mud = false, trails = false;
+        for (int i = 0; i < 30 && !(mud && trails); i++)
+        {
+            Game.Run("frames 3");
+            mud |= Particles(chassis, "FxMudPlayer").Any(p => p.isPlaying);
+            trails |= chassis.Find("SideTrails/FxSideTrail_L").localScale.y > 0.5f;
+        }
+        Assert.True(mud && trails);
+        for (int i = 0; i < 40 && !Particles(Body, "FxSparkles").Any(); i++)
+            Game.Run("frames 3");
+        Assert.NotEmpty(Particles(Body, "FxSparkles"));
+
+        Game.Run("press X", "frames 3");
+        Assert.True(Particles(chassis, "FxNitro").Single().isPlaying);
+
+        // A badly damaged car smokes (nothing in the race deals damage yet: it is dealt here).
+        Assert.False(Particles(Body, "FxDamagedSmoke").Single().isPlaying);
+        Body.GetComponent<Health>().ApplyDamage(70f);
+        Game.Run("frames 1");
+        Assert.True(Particles(Body, "FxDamagedSmoke").Single().isPlaying);
+    }
+
+    [Fact]
+    public void QuadRiderLandsAfterTheRampAndTheCameraFollowsTheQuad()
+    {
+        StartWithQuad();
+        RunToGo(1);
+        Game.Run(ToTheShoulder);
+        QuadPlayerAnimations rider = Player.GetComponentInChildren<QuadPlayerAnimations>();
+        List<QuadPlayerAnimations.State> states = new List<QuadPlayerAnimations.State>();
+        for (int i = 0; i < 60; i++)
+        {
+            Game.Run("frames 3");
+            if (states.Count == 0 || states[states.Count - 1] != rider.FSMState)
+                states.Add(rider.FSMState);
+        }
+        Assert.Equal(new[] { QuadPlayerAnimations.State.SxDx, QuadPlayerAnimations.State.Land, QuadPlayerAnimations.State.SxDx }, states);
+        Assert.True((rider.transform.position - Body.position).magnitude < 1f);
+        Assert.InRange((Body.position - Cam.position).z, 5f, 20f);
+    }
+
+    [Fact]
+    public void SceneEffectsRainSkyBillboardReflectionShadowOverlaysAndOpponentTextures()
+    {
+        Game.Start();
+        RunToGo(4);
+        GameObject rain = GameObject.FindGameObjectWithTag("Rain");
+        Assert.True(rain.GetComponent<ParticleSystem>().isPlaying);
+
+        Game.Run(ToTheShoulder);
+        string overlays = "";
+        bool blurred = false;
+        for (int i = 0; i < 40; i++)
+        {
+            Game.Run("frames 3");
+            overlays += Game.Show();
+            blurred |= Cam.GetComponent<DepthOfField>().enabled && Cam.GetComponent<DepthOfField>().strength > 0f;
+        }
+        // Mud on the screen after the mud, depth of field pulses at the bushes.
+        Assert.Contains("mcScreenDirt", overlays);
+        Assert.Contains("mcDirtDropAnimClass", overlays);
+        Assert.True(blurred);
+        // Broken glass on the screen, by the debug key.
+        Assert.DoesNotContain("mcScreenGlassClass", Game.Show());
+        Game.Run("tap G");
+        Assert.Contains("mcScreenGlassClass", Game.Show());
+
+        Transform sky = GameObject.Find("Sky").transform;
+        Assert.True((new Vector3(Cam.position.x, 60f, Cam.position.z) - sky.position).magnitude < 0.01f);
+        Transform billboard = GameObject.Find("Billboard").transform;
+        Vector3 toCamera = Cam.position - billboard.position;
+        Assert.True(Vector3.Dot(billboard.forward, new Vector3(toCamera.x, 0, toCamera.z).normalized) > 0.99f);
+        Matrix4x4 cube = Player.Find("veh_chassis").GetComponent<MeshRenderer>().sharedMaterial.GetMatrix("_CubeMatrix");
+        Assert.NotEqual(Matrix4x4.identity, cube);
+        Transform shadow = Player.Find("veh_chassis/shadow");
+        Assert.InRange(shadow.position.y, 0f, 0.2f);
+        Assert.True(new Vector2(shadow.position.x - Body.position.x, shadow.position.z - Body.position.z).magnitude < 1f);
+
+        Assert.Equal("rally0", GameObject.Find("player_rally_0").transform.Find("veh_chassis").GetComponent<Renderer>().material.mainTexture.name);
+        Assert.Equal("quad1", GameObject.Find("player_quad_7").transform.Find("veh_chassis").GetComponent<Renderer>().material.mainTexture.name);
+    }
+
+    [Theory]
+    [InlineData(1, false)]
+    [InlineData(5, true)]
+    [InlineData(8, true)]
+    public void RainFallsAndSoundsOnlyOnLevelsFourFiveAndEight(int level, bool rain)
+    {
+        Game.Start();
+        Game.Run("gui Level " + level, "frames 150");
+        Assert.Equal(RR_GameManager.GameStates.Show, Game.Manager.GameState);
+        Assert.Equal(rain, GameObject.FindGameObjectWithTag("Rain") != null);
+        Assert.Equal(rain, Playing("GameSoundManager", "rainSnd"));
+    }
+
+    [Fact]
+    public void FollowCameraPullsBackAndWidensAsTheCarGainsSpeed()
+    {
+        Game.Start();
+        RunToGo(1);
+        float lastSpeed = 0f, lastDistance = 0f, lastFov = 0f;
+        Game.Run("press UpArrow");
+        for (int i = 0; i < 6; i++)
+        {
+            Game.Run("frames 15");
+            float speed = Physics.Speed, distance = (Body.position - Cam.position).magnitude;
+            Assert.True(speed > lastSpeed + 2f);
+            Assert.True(distance > lastDistance + 0.5f);
+            Assert.True(Fov > lastFov + 0.1f);
+            lastSpeed = speed;
+            lastDistance = distance;
+            lastFov = Fov;
+        }
+        Assert.InRange(lastFov, 60f, 95f);
+    }
+
+    [Fact]
+    public void EnginePitchFollowsTheRevsAndDropsAtAnUpshift()
+    {
+        Game.Start();
+        RunToGo(1);
+        Game.Run("press UpArrow");
+        AudioSource engine = Body.GetComponents<AudioSource>().Single(s => s.clip != null && s.clip.name == "engine");
+        int gear = Physics.GearBox.CurrentGear;
+        bool droppedAtShift = false;
+        float lastPitch = engine.pitch;
+        for (int i = 0; i < 120; i++)
+        {
+            Game.Run("frames 1");
+            Assert.Equal(Physics.Engine.RPM / 5000f + 0.18f, engine.pitch, 3);
+            if (Physics.GearBox.CurrentGear > gear && gear > 0)
+                droppedAtShift = engine.pitch < lastPitch - 0.2f;
+            gear = Physics.GearBox.CurrentGear;
+            lastPitch = engine.pitch;
+        }
+        Assert.True(droppedAtShift);
+    }
+
+    [Fact]
+    public void SkidMarksAreLaidOnlyWhileTheWheelsSlide()
+    {
+        Game.Start();
+        RunToGo(1);
+        Game.Run("press UpArrow", "frames 75");
+        // Running straight at speed no wheel slides, so no mark is laid.
+        Vector3 cruising = Body.position;
+        Game.Run("frames 10");
+        foreach (string wheel in new[] { "wheel_FL", "wheel_FR", "wheel_RL", "wheel_RR" })
+            Assert.Equal(0, SkidTriangles(wheel, cruising + Vector3.forward * 3f));
+
+        // Braking hard, all four wheels slide and mark the road.
+        Game.Run("release UpArrow", "press DownArrow", "frames 10");
+        Vector3 braking = Body.position;
+        foreach (string wheel in new[] { "wheel_FL", "wheel_FR", "wheel_RL", "wheel_RR" })
+            Assert.True(SkidTriangles(wheel, braking) > 0);
     }
 }

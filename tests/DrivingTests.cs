@@ -67,7 +67,7 @@ public class DrivingTests
     public void SteeringFollowsTheAxisThroughThe055PowerCurve()
     {
         Game.Start();
-        PlayerKeyboardInputs keyboard = Game.Manager.RallyPrefab.GetComponentInChildren<PlayerKeyboardInputs>();
+        PlayerKeyboardInputs keyboard = Game.Manager.RallyPrefab.transform.Find("veh_chassis_rb").GetComponent<PlayerKeyboardInputs>();
         // The key axis moves 0.1 a frame toward the pressed side.
         Game.Run("press RightArrow");
         Assert.Equal(0.2818f, keyboard.Steering, 3);
@@ -108,5 +108,157 @@ public class DrivingTests
         Assert.Equal(98, (int)turbo.TurboValue);
         Game.Run("frames 45");
         Assert.True(turbo.TurboValue > 98.4f, "refilled to " + turbo.TurboValue);
+    }
+
+    [Fact]
+    public void OpponentsRevOnTheGridThenDriveTheCourseRoundTheRocksFinishInTurnAndBoost()
+    {
+        Game.Start();
+        Game.Run("frames 40", "gui Level 1", "frames 380");
+        List<GameObject> opponents = OpponentBodies;
+        Assert.Equal(8, opponents.Count);
+        Assert.All(opponents, o => Assert.Equal(0, Physics(o).GearBox.CurrentGear));
+        Assert.All(opponents, o => Assert.False(o.GetComponent<VehicleAIBase>().enabled));
+        Assert.True(opponents.Max(o => Physics(o).Engine.RPM) > 6000f);
+        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+
+        // The player stays on the grid; the level's rocks cover the left half of the road from 70 m to 110 m.
+        float widest = 0f;
+        float nearestRock = 1f;
+        GameObject boosting = null;
+        for (int frame = 0; frame < 1200 && boosting == null; frame++)
+        {
+            Game.Run("frames 1");
+            foreach (GameObject o in opponents)
+            {
+                VehicleTrackData track = Track(o);
+                widest = Mathf.Max(widest, Mathf.Abs(track.Trasversal));
+                if (track.TrackPosition > 70f && track.TrackPosition < 110f)
+                    nearestRock = Mathf.Min(nearestRock, track.Trasversal + 0.1f);
+                if (Physics(o).EngineNitroPower > 0f)
+                    boosting = o;
+            }
+        }
+        Assert.True(widest < 1f, "off the road at " + widest);
+        Assert.True(nearestRock > 0f, "into the rocks by " + nearestRock);
+        Assert.All(opponents, o => Assert.True(o.GetComponent<VehicleRaceData>().RaceEnded));
+        Assert.Equal(Enumerable.Range(1, 8), opponents.Select(o => o.GetComponent<VehicleRaceData>().Position).OrderBy(p => p));
+
+        // AiTurbo: after its cooldown a boost with 0.45 nitro, and the driven axle's final drive down to 0.7.
+        Assert.NotNull(boosting);
+        Assert.Equal(0.45f, Physics(boosting).EngineNitroPower);
+        VehicleController controller = boosting.GetComponent<VehicleController>();
+        Assert.Equal(Physics(boosting).finalDrive * 0.7f, controller.GetFinalDrive(), 3);
+    }
+
+    [Fact]
+    public void TheQuadGetsItsTorqueBoostsThroughItsRearDifferentialAndCarriesItsRider()
+    {
+        RaceToGo(3);
+        GameObject body = PlayerBody;
+        VehiclePhysics quad = Physics(body);
+        Assert.Equal("player_quad_8", body.transform.parent.name);
+        // The player's quad keeps its engine coefficient and scales the XML one by 1.1; opponents keep theirs.
+        Assert.Equal(quad.maxTorque * 1.1f, quad.Engine.MaxTorque, 2);
+        VehiclePhysics opponentQuad = Physics(GameObject.Find("player_quad_3").transform.Find("veh_chassis_rb").gameObject);
+        Assert.Equal(opponentQuad.maxTorque, opponentQuad.Engine.MaxTorque, 2);
+
+        Transform rider = GameObject.FindGameObjectWithTag("Player").transform.Find("quad_playerRoot");
+        Vector3 seat = body.transform.InverseTransformPoint(rider.position);
+        Game.Run("frames 30", "press X", "frames 30");
+        Assert.Equal(VehicleUtils.Traction.RearWheelDrive, quad.Traction);
+        Assert.Equal(quad.finalDrive * 0.75f, quad.Differentials[1].FinalDrive, 3);
+        Assert.Equal(quad.finalDrive, quad.Differentials[0].FinalDrive, 3);
+        Assert.True(Track(body).TrackPosition > 30f);
+        Assert.True((body.transform.TransformPoint(seat) - rider.position).magnitude < 0.5f, "rider left behind at " + rider.position);
+        // The rider sits pitched up by 8 degrees on the quad.
+        Assert.Equal(8f, Vector3.Angle(body.transform.forward, rider.forward), 1);
+        Assert.True(Vector3.Dot(rider.forward, body.transform.up) > 0f);
+    }
+
+    [Fact]
+    public void ACrashLowersTheGripForItsTimeAHitKeepsItLowAndARestoreGivesItBack()
+    {
+        RaceToGo();
+        Game.Run("frames 90");
+        // A quad stands across the road ahead of the player, who drives into its side and sends it flying.
+        GameObject quad = GameObject.Find("player_quad_7").transform.Find("veh_chassis_rb").gameObject;
+        quad.transform.position = PlayerBody.transform.position + new Vector3(0f, 0f, 12f);
+        quad.transform.rotation = Quaternion.AngleAxis(-90f, Vector3.up);
+        quad.rigidbody.velocity = Vector3.zero;
+        Assert.Equal(1f, Physics(quad).Grip);
+        RunUntil(() => Physics(quad).Grip < 1f, 30, "the crash");
+        Assert.Equal(0.15f, Physics(quad).Grip);
+        // 1.5 s on the game's clock, which the crash's slow motion holds back.
+        TimeSource clock = TimeManager.Instance.MasterSource;
+        float crash = clock.TotalTime;
+        RunUntil(() => Physics(quad).Grip == 1f, 120, "the grip back");
+        Assert.Equal(1.5f, clock.TotalTime - crash, 1);
+
+        // The player's car sent flying (what the collision handler sends it), hit again, then restored with R.
+        GameObject body = PlayerBody;
+        body.SendMessage("StartSpectacularCrash", body.transform.position + body.transform.right);
+        Game.Run("frames 30");
+        body.SendMessage("OnCollisionWithStrength", 1f);
+        Game.Run("frames 30");
+        Assert.Equal(0.15f, Physics(body).Grip);
+        Game.Run("tap R");
+        Assert.Equal(1f, Physics(body).Grip);
+        Assert.True(Track(body).Token != null && Mathf.Abs(Track(body).Trasversal) < 1f, "restored off the road");
+    }
+
+    [Fact]
+    public void AiAimsOutOfAnObstacleBandToTheMiddleOfTheFreeSideOrOfTheRampThere()
+    {
+        Game.Start();
+        Game.Run("frames 40", "gui Level 1", "frames 380");
+        ObstaclesHandler bands = RacingManager.Instance.GetComponentInChildren<ObstaclesHandler>();
+        bands.obstacles.Clear();
+        bands.obstacles.Add(new ObstaclesHandler.ObstacleInfo { trackPosMin = 0f, trackPosMax = 200f, trasvMin = -0.2f, trasvMax = 0.2f });
+        bands.ramps.Clear();
+        bands.ramps.Add(new ObstaclesHandler.ObstacleInfo { trackPosMin = 0f, trackPosMax = 200f, trasvMin = 0.4f, trasvMax = 1f });
+        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+        Game.Run("frames 20");
+
+        Dictionary<string, float> aim = new Dictionary<string, float>();
+        foreach (GameObject o in OpponentBodies)
+        {
+            DALTETEC.Racing.Token on, nearest;
+            float along, across;
+            RacingManager.Instance.track.Project(o.GetComponent<VehicleAIBase>().targetPosition, out on, out nearest, out along, out across);
+            aim[o.transform.parent.name] = across;
+        }
+        Assert.All(aim.Values, a => Assert.True(a <= -0.2f || a >= 0.2f, "aiming into the band at " + a));
+        // Cars starting left of the band head for the middle of the free left side (-1 .. -0.2).
+        Assert.Equal(-0.6f, aim["player_rally_0"], 2);
+        Assert.Equal(-0.6f, aim["player_buggy_2"], 2);
+        // On the right that middle (0.6) lies on the ramp (0.4 .. 1), so they head for the ramp's middle.
+        Assert.Equal(0.7f, aim["player_buggy_6"], 2);
+        Assert.Equal(0.7f, aim["player_quad_7"], 2);
+    }
+
+    [Fact]
+    public void AnOpponentHeldInPlaceBacksOutWithTheSteeringTurnedThenDrivesOn()
+    {
+        RaceToGo(0, false);
+        GameObject held = GameObject.Find("player_rally_4").transform.Find("veh_chassis_rb").gameObject;
+        VehicleAIBase ai = held.GetComponent<VehicleAIBase>();
+        held.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ;
+        Game.Run("frames 55");
+        Assert.True(ai.Throttle > 0f, "throttle " + ai.Throttle);
+        float steering = ai.Steering;
+
+        // Stuck for timeToStartStuck (2 s) under throttle: reverse, steering the other way.
+        Game.Run("frames 12");
+        Assert.Equal(-1f, ai.Throttle);
+        Assert.True(steering * ai.Steering < 0f, "steering " + steering + " then " + ai.Steering);
+        held.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
+        Game.Run("frames 20");
+        Assert.Equal(-1f, ai.Throttle);
+        Assert.True(Physics(held).Speed < -1f, "backing at " + Physics(held).Speed);
+
+        // After 1.5 s of backing out it drives on.
+        Game.Run("frames 30");
+        Assert.True(ai.Throttle > 0f, "throttle " + ai.Throttle);
     }
 }

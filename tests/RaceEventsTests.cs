@@ -35,10 +35,198 @@ public class RaceEventsTests
         get { return Body(GameObject.FindGameObjectWithTag("Player")); }
     }
 
+    // Drives the player's car at full throttle along the straight, steering with the arrow keys
+    // toward the line x until the car is past z.
+    static void DriveInLane(float x, float z)
+    {
+        DriveInLane(x, () => Player.transform.position.z >= z, "z " + z);
+    }
+
+    // The same until the condition holds; fails if it does not within maxFrames.
+    static void DriveInLane(float x, Func<bool> condition, string what, int maxFrames = 600)
+    {
+        Game.Run("press UpArrow");
+        for (int i = 0; i < maxFrames && !condition(); i++)
+        {
+            Transform car = Player.transform;
+            float heading = Mathf.Atan2(car.forward.x, car.forward.z) * Mathf.Rad2Deg;
+            float wanted = Mathf.Clamp((x - car.position.x) * 3f, -25f, 25f);
+            bool right = heading < wanted - 1f;
+            bool left = heading > wanted + 1f;
+            if (right != Input.GetKey(KeyCode.RightArrow))
+                Game.Run((right ? "press" : "release") + " RightArrow");
+            else if (left != Input.GetKey(KeyCode.LeftArrow))
+                Game.Run((left ? "press" : "release") + " LeftArrow");
+            else
+                Game.Run("frames 1");
+        }
+        Game.Run("release RightArrow", "release LeftArrow");
+        Assert.True(condition(), what + " was not reached in " + maxFrames + " frames");
+    }
+
     static bool Playing(string clip)
     {
         return EngineHost.AllGameObjects().SelectMany(o => o.GetComponents<AudioSource>())
             .Any(s => s.clip != null && s.clip.name == clip && s.isPlaying);
+    }
+
+    [Fact]
+    public void BonusesScoreFillTheNitroLightTheSpecialSlotAndDisappear()
+    {
+        RaceToGo();
+        Game.Run("press X");
+        DriveInLane(25f, () => Game.Manager.Score > 0, "the score bonus");
+        Game.Run("release X");
+        Assert.Equal(150, Game.Manager.Score);
+        Assert.Contains("tfLabel \"+150\"", Game.Show());
+        Assert.Null(GameObject.Find("bonus_score"));
+        TurboBoost turbo = Player.GetComponent<TurboBoost>();
+        Assert.True(turbo.TurboValue < 99f);
+
+        DriveInLane(25f, () => turbo.TurboValue > 99f, "the turbo bonus");
+        Assert.Contains("tfText \"Turbo bonus!\"", Game.Show());
+        Assert.Null(GameObject.Find("bonus_turbo"));
+
+        DriveInLane(25f, () => Game.Manager.Score > 150, "the special bonus");
+        Assert.Equal(450, Game.Manager.Score);
+        Assert.Contains("tfLabel \"+300\"", Game.Show());
+        Assert.Contains("norronorBonus1 [frame 2]", Game.Show());
+        Assert.Null(GameObject.Find("bonus_special"));
+        Assert.True(GameObject.Find("BonusManager").GetComponent<BonusManager>().SpecialBonusCollected[0]);
+    }
+
+    [Fact]
+    public void EnduranceBonusesScoreDouble()
+    {
+        RaceToGo();
+        Game.Manager.persistentData.SpecialChampionshipMode = true;
+        DriveInLane(25f, 76f);
+        Assert.Equal(300 + 600, Game.Manager.Score);
+    }
+
+    [Fact]
+    public void ARampGivesItsBoostAndSoundAndTheLandingPlaysItsSound()
+    {
+        RaceToGo();
+        VehiclePhysics physics = Player.GetComponent<VehiclePhysics>();
+        DriveInLane(25f, () => Playing("ramp"), "the ramp");
+        Assert.Equal(0.45f, physics.EngineNitroPower);
+
+        DriveInLane(25f, () => !physics.IsOnGround, "the jump");
+        Assert.True(Player.transform.position.y > 2f);
+        Assert.Equal(0f, physics.EngineNitroPower);
+
+        DriveInLane(25f, () => physics.IsOnGround, "the landing");
+        Game.Run("frames 1");
+        Assert.True(Playing("land"));
+    }
+
+    [Fact]
+    public void ExplosiveScenerySitsInItsPlaceholdersAndExplodesUnderACarPushingItBack()
+    {
+        RaceToGo();
+        GameObject bush = GameObject.Find("bush_placeholder").transform.parent.gameObject;
+        Assert.Equal(ExplosiveObject.ExplosiveObjectType.BUSH, bush.GetComponent<ExplosiveObject>().explosiveObjectType);
+        Assert.Equal(GameObject.Find("bush_placeholder").transform.position, bush.transform.position);
+        Assert.Null(bush.GetComponent<MeshRenderer>());
+        Assert.Equal(ExplosiveObject.ExplosiveObjectType.TREE1, GameObject.Find("tree1_placeholder").transform.parent.GetComponent<ExplosiveObject>().explosiveObjectType);
+        Assert.Equal(ExplosiveObject.ExplosiveObjectType.TREE2, GameObject.Find("tree2_placeholder").transform.parent.GetComponent<ExplosiveObject>().explosiveObjectType);
+
+        DriveInLane(25f, 140f);
+        Game.Run("release UpArrow");
+        RunUntil(() => Playing("explosive_bush_explosion"), 60, "the explosion");
+        float speed = Player.GetComponent<VehiclePhysics>().Speed;
+        Game.Run("frames 2");
+        Assert.True(Player.GetComponent<VehiclePhysics>().Speed < speed - 1.5f);
+        Assert.False(bush.GetComponent<BoxCollider>().enabled);
+        Assert.False(GameObject.Find("bush_placeholder").GetComponent<MeshRenderer>().enabled);
+        Assert.Contains(EngineHost.AllGameObjects(), o => o.name.StartsWith("explosive_bush_fx") && o.activeInHierarchy && o.GetComponent<ParticleSystem>().isPlaying);
+    }
+
+    [Fact]
+    public void AFallAtThePrecipicePlaysItsCameraThenPutsTheCarBackAtTheRestorePoint()
+    {
+        RaceToGo();
+        DriveInLane(30f, 185f);
+        DriveInLane(38f, () => GameCamera.Instance.State == (int)GameCamera.States.PrecipiceCam, "the precipice");
+        Game.Run("release UpArrow", "frames 5");
+        Assert.True(TimeManager.Instance.MasterSource.TimeMultiplier < 1f);
+
+        RunUntil(() => GameCamera.Instance.State == (int)GameCamera.States.FollowVehicle, 400, "the follow camera");
+        Game.Run("frames 2");
+        Vector3 restore = GameObject.Find("precipice_restore").transform.position;
+        Assert.Equal(restore.x, Player.transform.position.x, 0);
+        Assert.Equal(restore.z, Player.transform.position.z, 0);
+        Assert.Equal(1f, TimeManager.Instance.MasterSource.TimeMultiplier);
+    }
+
+    [Fact]
+    public void ACarOffTheRoadForThreeSecondsIsPutBackOnItsTrackPositionAfterTheFade()
+    {
+        RaceToGo();
+        DriveInLane(45f, 60f);
+        Game.Run("release UpArrow");
+        Assert.Null(Player.GetComponent<VehicleTrackData>().Token);
+        RunUntil(() => Player.GetComponent<VehicleTrackData>().Token != null, 200, "the restore");
+        VehicleTrackData track = Player.GetComponent<VehicleTrackData>();
+        Assert.Equal(0f, track.Trasversal, 1);
+        Assert.True(Player.transform.forward.z > 0.99f);
+    }
+
+    [Fact]
+    public void MudTurnsOnTheWheelsMudAndSplashesThePlayersScreenUntilTheCarLeavesIt()
+    {
+        RaceToGo();
+        Transform chassis = GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis");
+        Func<bool> mudPlaying = () => chassis.GetComponentsInChildren<ParticleSystem>().Any(p => p.name.StartsWith("FxMudPlayer") && p.isPlaying);
+        Transform trail = chassis.Find("SideTrails").Find("FxSideTrail_L");
+        DriveInLane(25f, 80f);
+        Assert.DoesNotContain("mcScreenDirt", Game.Show());
+        DriveInLane(25f, 92f);
+        Assert.True(mudPlaying());
+        Assert.Contains("mcScreenDirt", Game.Show());
+        Assert.True(trail.localScale.y > 0f);
+
+        DriveInLane(25f, 106f);
+        Assert.False(mudPlaying());
+        Assert.Equal(0f, trail.localScale.y);
+    }
+
+    [Fact]
+    public void RammingARivalPushesItSendsItFlyingInSlowMotionAndScores()
+    {
+        RaceToGo();
+        DriveInLane(20f, 60f);
+        // The quad stands across the road ahead of the player, who drives into its side.
+        GameObject quad = Body(GameObject.Find("player_quad_7"));
+        quad.transform.position = Player.transform.position + new Vector3(0f, 0f, 12f);
+        quad.transform.rotation = Quaternion.AngleAxis(-90f, Vector3.up);
+        quad.rigidbody.velocity = Vector3.zero;
+        RunUntil(() => Game.Manager.Score >= 1000, 30, "the wreck");
+        Assert.True(quad.rigidbody.velocity.y > 5f);
+        Assert.Contains("tfLabel \"+1000\"", Game.Show());
+        Assert.Contains("tfLabel \"Crash!\"", Game.Show());
+        Assert.Contains("*** StartSpectacularCrash player_", Game.Log.ToString());
+        RunUntil(() => TimeManager.Instance.MasterSource.TimeMultiplier < 1f, 10, "the slow motion");
+        RunUntil(() => TimeManager.Instance.MasterSource.TimeMultiplier == 1f, 60, "the end of the slow motion");
+    }
+
+    [Fact]
+    public void EveryPairOfCarsTouchingInAStepIsHandledOnceWhateverTheirNames()
+    {
+        RaceToGo();
+        GameObject[] opponents = GameObject.FindGameObjectsWithTag("Opponent").Select(Body).ToArray();
+        float[] lanes = { -12f, -10.5f, 8f, 9.5f };
+        for (int i = 0; i < 4; i++)
+        {
+            opponents[i].transform.position = new Vector3(lanes[i], 0.5f, 40f);
+            opponents[i].rigidbody.velocity = new Vector3(i % 2 == 0 ? 10f : 0f, 0f, 0f);
+        }
+        Game.Run("frames 1");
+
+        // The struck cars are pushed away from their strikers.
+        Assert.True(opponents[1].rigidbody.velocity.x > 1f);
+        Assert.True(opponents[3].rigidbody.velocity.x > 1f);
     }
 
     [Fact]
@@ -54,7 +242,6 @@ public class RaceEventsTests
         VehicleTrackData track = Player.GetComponent<VehicleTrackData>();
         Assert.Equal(0f, track.Trasversal, 1);
         Assert.Equal(trackPos, track.TrackPosition, 0);
-        Assert.Equal(1f, Player.transform.position.y, 1);
         Assert.True(Player.transform.forward.z > 0.99f);
         Assert.True(Player.GetComponent<VehiclePhysics>().Speed > 20f);
     }

@@ -241,6 +241,7 @@ public class RaceTests
         Assert.DoesNotContain("btTryAgain", Game.Show());
 
         Game.Run("frames 62");
+        Assert.Contains(GameObject.FindGameObjectWithTag("GameManagers").GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "rewardPanel" && s.isPlaying);
         Assert.Contains("btTryAgain [up]", Game.Show());
         Assert.Contains("btMenu [up]", Game.Show());
         Game.Run("tap Space", "frames 1");

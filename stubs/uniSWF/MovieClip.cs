@@ -17,10 +17,13 @@ namespace pumpkin.display
     // once any label is used, the clip has "start" first, every other label used in the order
     // first used, and "end" last, each label LabelLength frames long. "end" comes after every
     // numbered frame asked for. A clip whose code uses no label has just its numbered frames.
+    // A clip the code never moves plays once on its own, as a Flash clip without a stop() does,
+    // over UnmovedLength frames (or its labels, if the code only hangs scripts on them).
     // Frames count from 1, as in Flash.
     public class MovieClip : Sprite
     {
         private const int LabelLength = 5;
+        private const int UnmovedLength = 60;
 
         private readonly string classPath = "";
         private readonly List<string> middleLabels = new List<string>();
@@ -29,7 +32,8 @@ namespace pumpkin.display
         private int highestNumberedFrame = 1;
         private int frame = 1;
         private int direction = 1;
-        private bool playing;
+        private bool playing = true;
+        private bool moved;
 
         public MovieClip()
         {
@@ -96,13 +100,13 @@ namespace pumpkin.display
         public void gotoAndStop(string label)
         {
             frame = FrameOf(label);
-            playing = false;
+            stop();
         }
 
         public void gotoAndStop(int frameNumber)
         {
             frame = NumberedFrame(frameNumber);
-            playing = false;
+            stop();
         }
 
         // A goto runs no frame script on the frame it lands on; playing on runs the scripts of
@@ -121,19 +125,20 @@ namespace pumpkin.display
 
         public void play()
         {
-            playing = true;
+            playing = moved = true;
             direction = 1;
         }
 
         public void playBackwards()
         {
-            playing = true;
+            playing = moved = true;
             direction = -1;
         }
 
         public void stop()
         {
             playing = false;
+            moved = true;
         }
 
         // One rendered frame: a playing clip moves one frame, stops when it reaches either end,
@@ -172,7 +177,7 @@ namespace pumpkin.display
 
         private int TotalFrames
         {
-            get { return hasLabels ? EndFrame + LabelLength - 1 : highestNumberedFrame; }
+            get { return hasLabels ? EndFrame + LabelLength - 1 : moved ? highestNumberedFrame : System.Math.Max(highestNumberedFrame, UnmovedLength); }
         }
 
         private int EndFrame
