@@ -47,8 +47,8 @@ public static partial class Scenes
 
     // A car's effects: wheels with their skid marks and dust, dampers, the shadow placed on the
     // ground, the player's mud trails, exhaust smoke and backfire, nitro flames, ground sparks,
-    // damage smoke, the body's reflection, and for the quad the rider's animations and its dampers. The particle prefabs
-    // are kept beside the vehicle prefabs.
+    // damage smoke, the body's reflection, and for the quad the rider's animations and its
+    // dampers. The particle prefabs are kept beside the vehicle prefabs.
     static void AddVehicleEffects(GameObject vehicle, string id)
     {
         GameObject holder = vehicle.transform.parent.gameObject;

@@ -76,7 +76,7 @@ public static class Program
 
     static void Find(string name)
     {
-        GameObject go = EngineHost.AllGameObjects().FirstOrDefault(o => o.name == name);
+        GameObject go = EngineHost.AllGameObjects().Where(o => o.name == name).OrderBy(o => !o.activeInHierarchy).FirstOrDefault();
         if (go == null)
         {
             Console.WriteLine("no object " + name);
