@@ -7,22 +7,26 @@ public static partial class Scenes
     // Track of every level: a 320 m straight along +z, then a bend of three 30 m tokens turning
     // 20 degrees each to the right, then 60 m more. The road is 50 m wide, so the grid of nine
     // fits on it. The race runs from _startTrack (10 m) to _endTrack (260 m); the road goes on past
-    // the end for the cars that slow down after the finish.
+    // the end for the cars that slow down after the finish. Level 2's straight and finish are
+    // LongStraightExtra further on, so its race lasts long enough for the opponents' balancer
+    // (no skill in the last 500 m) and turbo (first boost 11 s or more after GO).
     const float StraightLength = 320f;
     const float StartTrackPos = 10f;
     const float EndTrackPos = 260f;
+    const float LongStraightExtra = 1200f;
 
     // A race level: the level root and what the race's code looks up there.
     static void Level(int level)
     {
         GameObject root = Obj("LevelRoot", null, null, typeof(LevelRoot));
+        float extra = level == 2 ? LongStraightExtra : 0f;
 
         // The course: tokens in driving order under a stretch holding its obstacle bands.
         GameObject racing = Obj("RacingManager", root, null);
         GameObject stretch = Obj("Track", racing, null, typeof(ObstaclesHandler));
-        for (float z = 0; z < StraightLength; z += 40f)
+        for (float z = 0; z < StraightLength + extra; z += 40f)
             Token(stretch, new Vector3(0, 0, z), 0f);
-        Vector3 p = new Vector3(0, 0, StraightLength);
+        Vector3 p = new Vector3(0, 0, StraightLength + extra);
         for (int i = 1; i <= 3; i++)
         {
             Token(stretch, p, 20f * i);
@@ -33,14 +37,14 @@ public static partial class Scenes
 
         // Ground under the whole course.
         GameObject ground = Obj("ground", root, null, typeof(BoxCollider));
-        ground.transform.position = new Vector3(40, -0.5f, 200);
-        ground.GetComponent<BoxCollider>().size = new Vector3(500, 1, 600);
+        ground.transform.position = new Vector3(40, -0.5f, 200 + extra / 2);
+        ground.GetComponent<BoxCollider>().size = new Vector3(500, 1, 600 + extra);
 
         // Race markers: the grid, the start and the finish.
         GameObject grid = Obj("StartTrack", root, "StartTrack");
         grid.transform.position = new Vector3(0, 0.5f, StartTrackPos + 4f);
         Obj("_startTrack", root, null, typeof(VehicleTrackData)).transform.position = new Vector3(0, 0, StartTrackPos);
-        Obj("_endTrack", root, null, typeof(VehicleTrackData)).transform.position = new Vector3(0, 0, EndTrackPos);
+        Obj("_endTrack", root, null, typeof(VehicleTrackData)).transform.position = new Vector3(0, 0, EndTrackPos + extra);
 
         GameCameraObject(root);
         SoundManager(root);

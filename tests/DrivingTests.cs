@@ -6,25 +6,6 @@ using Xunit;
 
 public class DrivingTests
 {
-    static void RunUntil(Func<bool> condition, int maxFrames, string what)
-    {
-        for (int i = 0; i < maxFrames && !condition(); i++)
-            Game.Run("frames 1");
-        Assert.True(condition(), what + " did not happen in " + maxFrames + " frames");
-    }
-
-    // Level 1 from the start page's debug button, with the player in the given car (0 rally .. 3 quad),
-    // up to the countdown's end; the player holds the throttle from the countdown on unless told not to.
-    static void RaceToGo(int vehicle = 0, bool throttle = true)
-    {
-        Game.Start();
-        Game.Manager.persistentData.Vehicle = vehicle;
-        Game.Run("frames 40", "gui Level 1", "frames 380");
-        if (throttle)
-            Game.Run("press UpArrow");
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
-    }
-
     static GameObject PlayerBody
     {
         get { return GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis_rb").gameObject; }
@@ -41,7 +22,7 @@ public class DrivingTests
     [Fact]
     public void UpAcceleratesAndShiftsUpAfterGoDownBrakesThenReversesLeftTurnsLeft()
     {
-        RaceToGo();
+        Game.RaceToGo();
         VehiclePhysics car = Physics(PlayerBody);
         Assert.Equal(0, car.GearBox.CurrentGear);
         float start = Track(PlayerBody).TrackPosition;
@@ -82,7 +63,7 @@ public class DrivingTests
     [Fact]
     public void HoldingXSpendsTheNitroSpeedsTheCarUpAndShowsTheSpeedLinesThenTheBarRefills()
     {
-        RaceToGo();
+        Game.RaceToGo();
         VehiclePhysics car = Physics(PlayerBody);
         TurboBoost turbo = PlayerBody.GetComponent<TurboBoost>();
         ParticleSystem speedLines = GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis").Find("FxSpeed").GetComponent<ParticleSystem>();
@@ -111,7 +92,7 @@ public class DrivingTests
     }
 
     [Fact]
-    public void OpponentsRevOnTheGridThenDriveTheCourseRoundTheRocksFinishInTurnAndBoost()
+    public void OpponentsRevOnTheGridThenDriveTheCourseRoundTheRocksAndFinishInTurn()
     {
         Game.Start();
         Game.Run("frames 40", "gui Level 1", "frames 380");
@@ -120,13 +101,12 @@ public class DrivingTests
         Assert.All(opponents, o => Assert.Equal(0, Physics(o).GearBox.CurrentGear));
         Assert.All(opponents, o => Assert.False(o.GetComponent<VehicleAIBase>().enabled));
         Assert.True(opponents.Max(o => Physics(o).Engine.RPM) > 6000f);
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
 
         // The player stays on the grid; the level's rocks cover the left half of the road from 70 m to 110 m.
         float widest = 0f;
         float nearestRock = 1f;
-        GameObject boosting = null;
-        for (int frame = 0; frame < 1200 && boosting == null; frame++)
+        for (int frame = 0; frame < 600 && !opponents.All(o => o.GetComponent<VehicleRaceData>().RaceEnded); frame++)
         {
             Game.Run("frames 1");
             foreach (GameObject o in opponents)
@@ -135,26 +115,51 @@ public class DrivingTests
                 widest = Mathf.Max(widest, Mathf.Abs(track.Trasversal));
                 if (track.TrackPosition > 70f && track.TrackPosition < 110f)
                     nearestRock = Mathf.Min(nearestRock, track.Trasversal + 0.1f);
-                if (Physics(o).EngineNitroPower > 0f)
-                    boosting = o;
             }
         }
         Assert.True(widest < 1f, "off the road at " + widest);
         Assert.True(nearestRock > 0f, "into the rocks by " + nearestRock);
         Assert.All(opponents, o => Assert.True(o.GetComponent<VehicleRaceData>().RaceEnded));
         Assert.Equal(Enumerable.Range(1, 8), opponents.Select(o => o.GetComponent<VehicleRaceData>().Position).OrderBy(p => p));
+    }
 
-        // AiTurbo: after its cooldown a boost with 0.45 nitro, and the driven axle's final drive down to 0.7.
-        Assert.NotNull(boosting);
+    [Fact]
+    public void OnLevel2sLongCourseTheBalancerSlowsTheOpponentsAheadSpeedsUpThoseBehindAndOneBoostsBeforeTheFinish()
+    {
+        Game.RaceToGo("Level 2");
+        List<GameObject> opponents = OpponentBodies;
+        Game.Run("frames 300");
+
+        // 10 s in, far from the finish: the balancer's limit (185 km/h times the car's skill, plus the
+        // skill it adds) is lower for the leading opponent and higher for the last, who follow the player.
+        float player = Track(PlayerBody).TrackPosition;
+        List<GameObject> byPosition = opponents.OrderBy(o => Track(o).TrackPosition).ToList();
+        GameObject last = byPosition.First(), leader = byPosition.Last();
+        Assert.True(Track(last).TrackPosition < player && Track(leader).TrackPosition > player + 20f);
+        Assert.True(Track(leader).TrackPosition < Game.Manager.EndTrackPos - 500f);
+        foreach (GameObject o in new[] { leader, last })
+        {
+            AIBalancer balancer = o.GetComponent<AIBalancer>();
+            float unbalanced = 185f * VehicleUtils.ToMetersPerSecs * balancer.levelSkillCoeff * balancer.vehicleSkill;
+            float limit = o.GetComponent<RR_VehicleAi>().limitSpeed;
+            Assert.True(o == leader ? limit < unbalanced - 1f : limit > unbalanced + 1f, o.transform.parent.name + " limit " + limit + " against " + unbalanced);
+        }
+
+        // AiTurbo: an opponent the player leads boosts after its cooldown, before the finish, with 0.45
+        // nitro and the driven axle's final drive down to 0.7.
+        Game.RunUntil(() => opponents.Any(o => Physics(o).EngineNitroPower > 0f), 300, "a boost");
+        GameObject boosting = opponents.First(o => Physics(o).EngineNitroPower > 0f);
+        Assert.Equal(RR_GameManager.GameStates.Race, Game.Manager.GameState);
+        Assert.False(boosting.GetComponent<VehicleRaceData>().RaceEnded);
+        Assert.True(Track(PlayerBody).TrackPosition > Track(boosting).TrackPosition + 5f);
         Assert.Equal(0.45f, Physics(boosting).EngineNitroPower);
-        VehicleController controller = boosting.GetComponent<VehicleController>();
-        Assert.Equal(Physics(boosting).finalDrive * 0.7f, controller.GetFinalDrive(), 3);
+        Assert.Equal(Physics(boosting).finalDrive * 0.7f, boosting.GetComponent<VehicleController>().GetFinalDrive(), 3);
     }
 
     [Fact]
     public void TheQuadGetsItsTorqueBoostsThroughItsRearDifferentialAndCarriesItsRider()
     {
-        RaceToGo(3);
+        Game.RaceToGo(vehicle: 3);
         GameObject body = PlayerBody;
         VehiclePhysics quad = Physics(body);
         Assert.Equal("player_quad_8", body.transform.parent.name);
@@ -179,7 +184,7 @@ public class DrivingTests
     [Fact]
     public void ACrashLowersTheGripForItsTimeAHitKeepsItLowAndARestoreGivesItBack()
     {
-        RaceToGo();
+        Game.RaceToGo();
         Game.Run("frames 90");
         // A quad stands across the road ahead of the player, who drives into its side and sends it flying.
         GameObject quad = GameObject.Find("player_quad_7").transform.Find("veh_chassis_rb").gameObject;
@@ -187,12 +192,12 @@ public class DrivingTests
         quad.transform.rotation = Quaternion.AngleAxis(-90f, Vector3.up);
         quad.rigidbody.velocity = Vector3.zero;
         Assert.Equal(1f, Physics(quad).Grip);
-        RunUntil(() => Physics(quad).Grip < 1f, 30, "the crash");
+        Game.RunUntil(() => Physics(quad).Grip < 1f, 30, "the crash");
         Assert.Equal(0.15f, Physics(quad).Grip);
         // 1.5 s on the game's clock, which the crash's slow motion holds back.
         TimeSource clock = TimeManager.Instance.MasterSource;
         float crash = clock.TotalTime;
-        RunUntil(() => Physics(quad).Grip == 1f, 120, "the grip back");
+        Game.RunUntil(() => Physics(quad).Grip == 1f, 120, "the grip back");
         Assert.Equal(1.5f, clock.TotalTime - crash, 1);
 
         // The player's car sent flying (what the collision handler sends it), hit again, then restored with R.
@@ -217,7 +222,7 @@ public class DrivingTests
         bands.obstacles.Add(new ObstaclesHandler.ObstacleInfo { trackPosMin = 0f, trackPosMax = 200f, trasvMin = -0.2f, trasvMax = 0.2f });
         bands.ramps.Clear();
         bands.ramps.Add(new ObstaclesHandler.ObstacleInfo { trackPosMin = 0f, trackPosMax = 200f, trasvMin = 0.4f, trasvMax = 1f });
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
         Game.Run("frames 20");
 
         Dictionary<string, float> aim = new Dictionary<string, float>();
@@ -240,7 +245,7 @@ public class DrivingTests
     [Fact]
     public void AnOpponentHeldInPlaceBacksOutWithTheSteeringTurnedThenDrivesOn()
     {
-        RaceToGo(0, false);
+        Game.RaceToGo(throttle: false);
         GameObject held = GameObject.Find("player_rally_4").transform.Find("veh_chassis_rb").gameObject;
         VehicleAIBase ai = held.GetComponent<VehicleAIBase>();
         held.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ;

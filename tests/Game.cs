@@ -26,6 +26,26 @@ static class Game
             Program.Run(line);
     }
 
+    // Runs one frame at a time until the condition holds; fails after maxFrames.
+    public static void RunUntil(Func<bool> condition, int maxFrames, string what)
+    {
+        for (int i = 0; i < maxFrames && !condition(); i++)
+            Run("frames 1");
+        Xunit.Assert.True(condition(), what + " did not happen in " + maxFrames + " frames");
+    }
+
+    // A level from the start page's debug button, with the player in the given car (0 rally .. 3 quad), up to
+    // the countdown's end; the player holds the throttle from the countdown on unless told not to.
+    public static void RaceToGo(string level = "Level 1", bool throttle = true, int vehicle = 0)
+    {
+        Start();
+        Manager.persistentData.Vehicle = vehicle;
+        Run("frames 40", "gui " + level, "frames 380");
+        if (throttle)
+            Run("press UpArrow");
+        RunUntil(() => Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+    }
+
     public static string Show()
     {
         return pumpkin.display.MovieClipOverlayCameraBehaviour.instance.stage.Print();

@@ -5,26 +5,6 @@ using Xunit;
 
 public class RaceEventsTests
 {
-    // Runs one frame at a time until the condition holds; fails after maxFrames.
-    static void RunUntil(Func<bool> condition, int maxFrames, string what)
-    {
-        for (int i = 0; i < maxFrames; i++)
-        {
-            if (condition())
-                return;
-            Game.Run("frames 1");
-        }
-        Assert.True(condition(), what + " did not happen in " + maxFrames + " frames");
-    }
-
-    // From the start page's debug button to GO.
-    static void RaceToGo(string level = "Level 1")
-    {
-        Game.Start();
-        Game.Run("frames 40", "gui " + level, "frames 380");
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
-    }
-
     static GameObject Body(GameObject vehicle)
     {
         return vehicle.transform.Find("veh_chassis_rb").gameObject;
@@ -73,7 +53,7 @@ public class RaceEventsTests
     [Fact]
     public void BonusesScoreFillTheNitroLightTheSpecialSlotAndDisappear()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         Game.Run("press X");
         DriveInLane(25f, () => Game.Manager.Score > 0, "the score bonus");
         Game.Run("release X");
@@ -98,7 +78,7 @@ public class RaceEventsTests
     [Fact]
     public void EnduranceBonusesScoreDouble()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         Game.Manager.persistentData.SpecialChampionshipMode = true;
         DriveInLane(25f, 76f);
         Assert.Equal(300 + 600, Game.Manager.Score);
@@ -107,7 +87,7 @@ public class RaceEventsTests
     [Fact]
     public void ARampGivesItsBoostAndSoundAndTheLandingPlaysItsSound()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         VehiclePhysics physics = Player.GetComponent<VehiclePhysics>();
         DriveInLane(25f, () => Playing("ramp"), "the ramp");
         Assert.Equal(0.45f, physics.EngineNitroPower);
@@ -124,7 +104,7 @@ public class RaceEventsTests
     [Fact]
     public void ExplosiveScenerySitsInItsPlaceholdersAndExplodesUnderACarPushingItBack()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         GameObject bush = GameObject.Find("bush_placeholder").transform.parent.gameObject;
         Assert.Equal(ExplosiveObject.ExplosiveObjectType.BUSH, bush.GetComponent<ExplosiveObject>().explosiveObjectType);
         Assert.Equal(GameObject.Find("bush_placeholder").transform.position, bush.transform.position);
@@ -134,7 +114,7 @@ public class RaceEventsTests
 
         DriveInLane(25f, 140f);
         Game.Run("release UpArrow");
-        RunUntil(() => Playing("explosive_bush_explosion"), 60, "the explosion");
+        Game.RunUntil(() => Playing("explosive_bush_explosion"), 60, "the explosion");
         float speed = Player.GetComponent<VehiclePhysics>().Speed;
         Game.Run("frames 2");
         Assert.True(Player.GetComponent<VehiclePhysics>().Speed < speed - 1.5f);
@@ -146,13 +126,13 @@ public class RaceEventsTests
     [Fact]
     public void AFallAtThePrecipicePlaysItsCameraThenPutsTheCarBackAtTheRestorePoint()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         DriveInLane(30f, 185f);
         DriveInLane(38f, () => GameCamera.Instance.State == (int)GameCamera.States.PrecipiceCam, "the precipice");
         Game.Run("release UpArrow", "frames 5");
         Assert.True(TimeManager.Instance.MasterSource.TimeMultiplier < 1f);
 
-        RunUntil(() => GameCamera.Instance.State == (int)GameCamera.States.FollowVehicle, 400, "the follow camera");
+        Game.RunUntil(() => GameCamera.Instance.State == (int)GameCamera.States.FollowVehicle, 400, "the follow camera");
         Game.Run("frames 2");
         Vector3 restore = GameObject.Find("precipice_restore").transform.position;
         Assert.Equal(restore.x, Player.transform.position.x, 0);
@@ -163,11 +143,11 @@ public class RaceEventsTests
     [Fact]
     public void ACarOffTheRoadForThreeSecondsIsPutBackOnItsTrackPositionAfterTheFade()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         DriveInLane(45f, 60f);
         Game.Run("release UpArrow");
         Assert.Null(Player.GetComponent<VehicleTrackData>().Token);
-        RunUntil(() => Player.GetComponent<VehicleTrackData>().Token != null, 200, "the restore");
+        Game.RunUntil(() => Player.GetComponent<VehicleTrackData>().Token != null, 200, "the restore");
         VehicleTrackData track = Player.GetComponent<VehicleTrackData>();
         Assert.Equal(0f, track.Trasversal, 1);
         Assert.True(Player.transform.forward.z > 0.99f);
@@ -176,7 +156,7 @@ public class RaceEventsTests
     [Fact]
     public void MudTurnsOnTheWheelsMudAndSplashesThePlayersScreenUntilTheCarLeavesIt()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         Transform chassis = GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis");
         Func<bool> mudPlaying = () => chassis.GetComponentsInChildren<ParticleSystem>().Any(p => p.name.StartsWith("FxMudPlayer") && p.isPlaying);
         Transform trail = chassis.Find("SideTrails").Find("FxSideTrail_L");
@@ -195,26 +175,26 @@ public class RaceEventsTests
     [Fact]
     public void RammingARivalPushesItSendsItFlyingInSlowMotionAndScores()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         DriveInLane(20f, 60f);
         // The quad stands across the road ahead of the player, who drives into its side.
         GameObject quad = Body(GameObject.Find("player_quad_7"));
         quad.transform.position = Player.transform.position + new Vector3(0f, 0f, 12f);
         quad.transform.rotation = Quaternion.AngleAxis(-90f, Vector3.up);
         quad.rigidbody.velocity = Vector3.zero;
-        RunUntil(() => Game.Manager.Score >= 1000, 30, "the wreck");
+        Game.RunUntil(() => Game.Manager.Score >= 1000, 30, "the wreck");
         Assert.True(quad.rigidbody.velocity.y > 5f);
         Assert.Contains("tfLabel \"+1000\"", Game.Show());
         Assert.Contains("tfLabel \"Crash!\"", Game.Show());
         Assert.Contains("*** StartSpectacularCrash player_", Game.Log.ToString());
-        RunUntil(() => TimeManager.Instance.MasterSource.TimeMultiplier < 1f, 10, "the slow motion");
-        RunUntil(() => TimeManager.Instance.MasterSource.TimeMultiplier == 1f, 60, "the end of the slow motion");
+        Game.RunUntil(() => TimeManager.Instance.MasterSource.TimeMultiplier < 1f, 10, "the slow motion");
+        Game.RunUntil(() => TimeManager.Instance.MasterSource.TimeMultiplier == 1f, 60, "the end of the slow motion");
     }
 
     [Fact]
     public void EveryPairOfCarsTouchingInAStepIsHandledOnceWhateverTheirNames()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         GameObject[] opponents = GameObject.FindGameObjectsWithTag("Opponent").Select(Body).ToArray();
         float[] lanes = { -12f, -10.5f, 8f, 9.5f };
         for (int i = 0; i < 4; i++)
@@ -232,7 +212,7 @@ public class RaceEventsTests
     [Fact]
     public void RRestoresThePlayersCarOnTheRoadAtItsTrackPosition()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         Game.Run("frames 10");
         float trackPos = Player.GetComponent<VehicleTrackData>().TrackPosition;
         Assert.True(Player.GetComponent<VehicleTrackData>().Trasversal > 0.7f);
@@ -249,7 +229,7 @@ public class RaceEventsTests
     [Fact]
     public void DamageLowersTheEnergyKillsPastTheThresholdAndResurrectAndTheEnergyBonusBringItBack()
     {
-        RaceToGo("Level 4");
+        Game.RaceToGo("Level 4", false);
         Health health = Player.GetComponent<Health>();
 
         health.ApplyDamage(80f);
@@ -274,7 +254,7 @@ public class RaceEventsTests
     [Fact]
     public void ADamageUnderTheDeathThresholdLeavesOneEnergyAndAnOpponentsEnergyIsNotThePlayers()
     {
-        RaceToGo("Level 4");
+        Game.RaceToGo("Level 4", false);
         Health health = Player.GetComponent<Health>();
         health.ApplyDamage(99f);
         health.ApplyDamage(1.5f);
@@ -292,7 +272,7 @@ public class RaceEventsTests
     [Fact]
     public void Cheat1SlowsTheMasterClockAndThePhysicsAndCheat2BringsThemBack()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         Game.Run("tap Alpha1");
         float before = TimeManager.Instance.MasterSource.TotalTime;
         Game.Run("frames 30");
@@ -311,7 +291,7 @@ public class RaceEventsTests
     [Fact]
     public void Cheat3HandsThePlayersCarToTheAiAndCheat4GivesItBack()
     {
-        RaceToGo();
+        Game.RaceToGo(throttle: false);
         Game.Run("tap Alpha3", "frames 60");
         Assert.True(Player.GetComponent<RR_VehicleAi>().enabled);
         Assert.False(Player.GetComponent<PlayerKeyboardInputs>().enabled);
@@ -329,11 +309,11 @@ public class RaceEventsTests
     [Fact]
     public void TheEighthLevelHasItsChallengeAndAFinishWithEnoughEnergyCompletesIt()
     {
-        RaceToGo("Level 8");
+        Game.RaceToGo("Level 8", false);
         Assert.Equal(50f, Game.Manager.GetComponent<RR_Achievements>().GetAchievementTargetValue(7, RR_Achievements.AchievementType.ENERGY_MIN));
         Player.GetComponent<Health>().ApplyDamage(40f);
         Game.Run("tap Alpha3");
-        RunUntil(() => Game.Log.ToString().Contains("ENERGY_MIN Achievement"), 900, "the challenge's verdict");
+        Game.RunUntil(() => Game.Log.ToString().Contains("ENERGY_MIN Achievement"), 900, "the challenge's verdict");
         Assert.Contains("ENERGY_MIN Achievement COMPLETED!", Game.Log.ToString());
         Assert.True(Game.Manager.GetComponent<RR_Achievements>().IsAchievementDone(7, RR_Achievements.AchievementType.ENERGY_MIN));
     }

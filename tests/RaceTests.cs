@@ -5,18 +5,6 @@ using Xunit;
 
 public class RaceTests
 {
-    // Runs one frame at a time until the condition holds; fails after maxFrames.
-    static void RunUntil(Func<bool> condition, int maxFrames, string what)
-    {
-        for (int i = 0; i < maxFrames; i++)
-        {
-            if (condition())
-                return;
-            Game.Run("frames 1");
-        }
-        Assert.True(condition(), what + " did not happen in " + maxFrames + " frames");
-    }
-
     static bool Playing(string clip)
     {
         return EngineHost.AllGameObjects().SelectMany(o => o.GetComponents<AudioSource>())
@@ -28,20 +16,10 @@ public class RaceTests
         get { return GameObject.FindGameObjectWithTag("Player").GetComponentInChildren<VehicleRaceData>(); }
     }
 
-    // From the start page's debug button to GO; the player holds the throttle from the countdown on unless told not to.
-    static void RaceToGo(string level = "Level 1", bool throttle = true)
-    {
-        Game.Start();
-        Game.Run("frames 40", "gui " + level, "frames 380");
-        if (throttle)
-            Game.Run("press UpArrow");
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
-    }
-
     static void RaceToReward()
     {
-        RaceToGo();
-        RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
+        Game.RaceToGo();
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
         Game.Run("release UpArrow", "frames 30");
     }
 
@@ -53,7 +31,7 @@ public class RaceTests
         Assert.Equal(RR_Interface.ChooseRace, Game.Interface.State);
         Assert.Contains("tfModeTrackLoading \"Championship | Track 1/8 | Loading ", Game.Show());
 
-        RunUntil(() => Game.Interface.State == RR_Interface.IngamePage, 200, "the HUD");
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.IngamePage, 200, "the HUD");
         Assert.Equal("level_1", Application.loadedLevelName);
         Assert.Equal(9, RacingManager.Instance.vehicles.Count);
         Assert.Equal("Player", RacingManager.Instance.vehicles[8].transform.parent.tag);
@@ -64,11 +42,11 @@ public class RaceTests
         Assert.DoesNotContain("mcPopupTutorialIngame", Game.Show());
         foreach (string count in new[] { "3", "2", "1" })
         {
-            RunUntil(() => Game.Show().Contains("tfText \"" + count + "\""), 60, "the flyer " + count);
+            Game.RunUntil(() => Game.Show().Contains("tfText \"" + count + "\""), 60, "the flyer " + count);
             Assert.True(Playing("ready"));
             Assert.Equal(RR_GameManager.GameStates.Show, Game.Manager.GameState);
         }
-        RunUntil(() => Game.Show().Contains("tfText \"Go!\""), 60, "the flyer Go!");
+        Game.RunUntil(() => Game.Show().Contains("tfText \"Go!\""), 60, "the flyer Go!");
         Assert.True(Playing("go"));
         Assert.Equal(RR_GameManager.GameStates.Race, Game.Manager.GameState);
     }
@@ -76,7 +54,7 @@ public class RaceTests
     [Fact]
     public void HudShowsTimeScoreRaceNitroAndThePlayersPlaceWhileRacing()
     {
-        RaceToGo("Level 3");
+        Game.RaceToGo("Level 3");
         Game.Run("press X", "frames 45");
         Game.Manager.AddScore(150);
         Game.Run("frames 1");
@@ -88,14 +66,14 @@ public class RaceTests
         Assert.Contains("tfScore \"150\"", hud);
         Assert.Contains("tfLabel \"+150\"", hud);
         Assert.DoesNotContain("mcNitroAnim [frame 100]", hud);
-        RunUntil(() => Game.Show().Contains("tfPlacement \"" + Player.Position + "\""), 20, "the player's place in the HUD");
+        Game.RunUntil(() => Game.Show().Contains("tfPlacement \"" + Player.Position + "\""), 20, "the player's place in the HUD");
         Assert.Equal(9, hud.Split('\n').Count(l => l.Contains("mcProgressCheckClass")));
     }
 
     [Fact]
     public void PositionsFollowTheProgressAlongTheTrackThenTheRaceTimes()
     {
-        RaceToGo();
+        Game.RaceToGo();
         Game.Run("frames 60");
 
         var byPosition = RacingManager.Instance.vehicles.OrderBy(v => v.Position).ToList();
@@ -103,7 +81,7 @@ public class RaceTests
         var progress = byPosition.Select(v => v.GetComponent<VehicleTrackData>().TrackPosition).ToList();
         Assert.Equal(progress.OrderByDescending(p => p), progress);
 
-        RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
         byPosition = RacingManager.Instance.vehicles.OrderBy(v => v.Position).ToList();
         Assert.All(byPosition, v => Assert.True(v.RaceEnded));
         var times = byPosition.Select(v => v.RaceTime).ToList();
@@ -113,8 +91,8 @@ public class RaceTests
     [Fact]
     public void FinishEndsEveryRaceNamesTheResultPlaysTheJingleAndOpensTheRewardPage()
     {
-        RaceToGo();
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.EndGood, 600, "the finish");
+        Game.RaceToGo();
+        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.EndGood, 600, "the finish");
         Assert.True(Game.Manager.GetPlayerTrackPerc() >= 1f);
 
         Game.Run("frames 2");
@@ -132,9 +110,9 @@ public class RaceTests
     [Fact]
     public void APlayerWhoFinishesLastIsToldNiceTry()
     {
-        RaceToGo("Level 1", false);
+        Game.RaceToGo("Level 1", false);
         Game.Run("frames 400", "press UpArrow");
-        RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.EndGood, 900, "the finish");
+        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.EndGood, 900, "the finish");
         Game.Run("frames 2");
         Assert.Equal(9, Player.Position);
         Assert.Contains("tfText \"Nice try!\"", Game.Show());
@@ -162,7 +140,7 @@ public class RaceTests
         Game.Run("click btRewardContinue", "frames 5");
         Assert.Equal(RR_Interface.ChooseRace, Game.Interface.State);
         Assert.Contains("Track 2/8", Game.Show());
-        RunUntil(() => Application.loadedLevelName == "level_2", 300, "level_2");
+        Game.RunUntil(() => Application.loadedLevelName == "level_2", 300, "level_2");
     }
 
     [Theory]
@@ -175,15 +153,15 @@ public class RaceTests
         if (button == "btMenu")
             Game.Run("click btRewardContinue", "frames 30");
         Game.Run("click " + button);
-        RunUntil(() => Game.Interface.State == state, 300, "the page");
+        Game.RunUntil(() => Game.Interface.State == state, 300, "the page");
         Assert.Equal(scene, Application.loadedLevelName);
     }
 
     [Fact]
     public void AfterTheEighthRaceTheFinalPageScoresTheChampionshipAndPlayAgainReturnsToTheStart()
     {
-        RaceToGo("Level 8");
-        RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
+        Game.RaceToGo("Level 8");
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
         Game.Run("release UpArrow", "frames 30", "click btRewardContinue", "frames 30", "click btRewardContinue", "frames 5");
 
         Assert.Equal(RR_Interface.FinalRewardPage, Game.Interface.State);
@@ -201,13 +179,13 @@ public class RaceTests
 
         Game.Run("frames 62");
         Game.Run("click btPlayAgain");
-        RunUntil(() => Game.Interface.State == RR_Interface.StartPage, 300, "the start page");
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.StartPage, 300, "the start page");
     }
 
     [Fact]
     public void PauseStopsTheClockUntilPlayAndQuitThenYesReturnsToTheStart()
     {
-        RaceToGo();
+        Game.RaceToGo();
         Game.Run("tap P", "frames 5");
         Assert.Contains("mcPopupIngame [paused]", Game.Show());
         float clock = TimeManager.Instance.MasterSource.TotalTime;
@@ -227,13 +205,13 @@ public class RaceTests
         Game.Run("click btPause", "frames 5", "click btNo", "frames 5");
         Assert.Contains("mcPopupIngame [quit]", Game.Show());
         Game.Run("click btYes");
-        RunUntil(() => Game.Interface.State == RR_Interface.StartPage, 300, "the start page");
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.StartPage, 300, "the start page");
     }
 
     [Fact]
     public void LostRacePageOffersTryAgainAndMenuAfterTwoSecondsAndSpaceLoadsTheRaceAgain()
     {
-        RaceToGo();
+        Game.RaceToGo();
         Game.Interface.GoToNegRewardCheat();
         Game.Run("frames 1");
         Assert.Equal(RR_Interface.NegRewardPage, Game.Interface.State);
@@ -254,7 +232,7 @@ public class RaceTests
     {
         Game.Start();
         Game.Run("frames 40", "gui Level 1");
-        RunUntil(() => Game.Interface.State == RR_Interface.IngamePage, 200, "the HUD");
+        Game.RunUntil(() => Game.Interface.State == RR_Interface.IngamePage, 200, "the HUD");
         GameObject probe = new GameObject("probe");
         VehicleTrackData data = probe.AddComponent<VehicleTrackData>();
 
