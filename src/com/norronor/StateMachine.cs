@@ -1,37 +1,10 @@
 namespace com.norronor
 {
 	/// <summary>
-	/// Holds the current IState of an IStateable: changing state exits the old one and enters the
-	/// new one, and Update updates the current one.
+	/// The state machine of an IStateable. Nothing in the game is an IStateable: the type is only
+	/// named by IStateable.StateMachine.
 	/// </summary>
 	public class StateMachine
 	{
-		private IState currentState;
-
-		public IState CurrentState
-		{
-			get { return currentState; }
-		}
-
-		public void ChangeState(IState newState)
-		{
-			if (currentState != null)
-			{
-				currentState.Exit();
-			}
-			currentState = newState;
-			if (currentState != null)
-			{
-				currentState.Enter();
-			}
-		}
-
-		public void Update()
-		{
-			if (currentState != null)
-			{
-				currentState.Update();
-			}
-		}
 	}
 }
