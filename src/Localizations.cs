@@ -10,8 +10,7 @@ using UnityEngine;
 /// tabs; blank lines and lines starting with '#' are skipped, and "\n" in a text is a line break.
 /// A text missing in a language falls back to English. Texts shown on screen hold keys in braces,
 /// "{play_championship}", which replaceText swaps for the translation.
-/// There is always one: the first use creates it (kept across scene loads) when no scene has
-/// brought one.
+/// It stands on the managers' object, kept through the scene loads.
 /// </summary>
 public class Localizations : MonoBehaviour
 {
@@ -43,16 +42,7 @@ public class Localizations : MonoBehaviour
 
     public static Localizations Instance
     {
-        get
-        {
-            if (instance == null)
-            {
-                GameObject go = new GameObject("Localizations");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<Localizations>();
-            }
-            return instance;
-        }
+        get { return instance; }
     }
 
     /// <summary>
@@ -241,11 +231,6 @@ public class Localizations : MonoBehaviour
     private void Awake()
     {
         instance = this;
-        // A scene's own instance keeps the chosen language through the loads that follow.
-        if (transform.parent == null)
-        {
-            DontDestroyOnLoad(gameObject);
-        }
     }
 
     private void OnDestroy()

@@ -4,8 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The game's sound switch. Every sound is played through PlaySource and the music through
 /// PlayMusicSource, so turning sounds or music off stops what is playing and keeps new sounds
-/// silent. There is always one: the first use creates it (kept across scene loads) when no scene
-/// has brought one.
+/// silent. It stands on the managers' object, kept through the scene loads.
 /// </summary>
 public class SoundsManager : MonoBehaviour
 {
@@ -32,16 +31,7 @@ public class SoundsManager : MonoBehaviour
 
     public static SoundsManager Instance
     {
-        get
-        {
-            if (instance == null)
-            {
-                GameObject go = new GameObject("SoundsManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<SoundsManager>();
-            }
-            return instance;
-        }
+        get { return instance; }
     }
 
     public bool SoundsActive
@@ -152,10 +142,6 @@ public class SoundsManager : MonoBehaviour
     private void Awake()
     {
         instance = this;
-        if (transform.parent == null)
-        {
-            DontDestroyOnLoad(gameObject);
-        }
     }
 
     private void OnDestroy()

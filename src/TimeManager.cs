@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Owner of the game's master clock. There is always one: the first use creates it (on its own
-/// object, kept across scene loads) when no scene has brought one.
+/// Owner of the game's master clock; it stands on the managers' object, kept through the scene
+/// loads.
 /// </summary>
 public class TimeManager : MonoBehaviour
 {
@@ -12,16 +12,7 @@ public class TimeManager : MonoBehaviour
 
     public static TimeManager Instance
     {
-        get
-        {
-            if (instance == null)
-            {
-                GameObject go = new GameObject("TimeManager");
-                DontDestroyOnLoad(go);
-                instance = go.AddComponent<TimeManager>();
-            }
-            return instance;
-        }
+        get { return instance; }
     }
 
     public TimeSource MasterSource
@@ -32,12 +23,6 @@ public class TimeManager : MonoBehaviour
     private void Awake()
     {
         instance = this;
-        // A scene's own time manager keeps running through the loads that follow, so the clock
-        // never starts again from zero.
-        if (transform.parent == null)
-        {
-            DontDestroyOnLoad(gameObject);
-        }
     }
 
     private void Update()
