@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -11,75 +10,14 @@ using UnityEngine;
 public class FiniteStateMachine : MonoBehaviour
 {
     /// <summary>
-    /// Holds the registered states and the current one.
+    /// Holds the registered states and the current one. Before the first switch State is
+    /// int.MinValue, a state no callbacks belong to.
     /// </summary>
-    public class FSMObject
+    public class FSMObject : DALTETEC.Core.FSM.Object<FSMObject, int>
     {
-        public delegate void Function(FSMObject self, float time);
-
-        private class StateFunctions
+        public FSMObject()
         {
-            public Function enter;
-            public Function exec;
-            public Function exit;
-        }
-
-        /// <summary>
-        /// The state before the first switch: no callbacks belong to it.
-        /// </summary>
-        private const int NoState = int.MinValue;
-
-        private Dictionary<int, StateFunctions> states = new Dictionary<int, StateFunctions>();
-        private int state = NoState;
-
-        public int State
-        {
-            get { return state; }
-        }
-
-        /// <summary>
-        /// Registers the callbacks of a state. Adding a state again replaces its callbacks (the
-        /// game camera registers its states on every level start).
-        /// </summary>
-        public void AddState(int id, Function enter, Function exec, Function exit)
-        {
-            StateFunctions functions = new StateFunctions();
-            functions.enter = enter;
-            functions.exec = exec;
-            functions.exit = exit;
-            states[id] = functions;
-        }
-
-        /// <summary>
-        /// The switch, then exit of the old state, then enter of the new one: both callbacks
-        /// see the new state in State (an exit can tell where the machine is going). A state with
-        /// no callbacks registered is switched to silently.
-        /// </summary>
-        public void ChangeState(int newState, float time)
-        {
-            StateFunctions old;
-            states.TryGetValue(state, out old);
-            state = newState;
-
-            if (old != null && old.exit != null)
-            {
-                old.exit(this, time);
-            }
-
-            StateFunctions next;
-            if (states.TryGetValue(newState, out next) && next.enter != null)
-            {
-                next.enter(this, time);
-            }
-        }
-
-        public void Exec(float time)
-        {
-            StateFunctions current;
-            if (states.TryGetValue(state, out current) && current.exec != null)
-            {
-                current.exec(this, time);
-            }
+            state = int.MinValue;
         }
     }
 

@@ -6,8 +6,8 @@ namespace DALTETEC.Core.FSM
 	/// <summary>
 	/// A finite state machine kept in a plain object. T is the derived machine class (handed to
 	/// the handlers as self) and S the state type, usually an enum. Each state has an enter, an
-	/// exec and an exit handler, each called with the machine and the current time (UnityEngine
-	/// Time.time).
+	/// exec and an exit handler, each called with the machine and a time (UnityEngine Time.time
+	/// through State and Update; the caller's own clock through ChangeState and Exec).
 	/// </summary>
 	public class Object<T, S> where T : Object<T, S>
 	{
@@ -37,40 +37,54 @@ namespace DALTETEC.Core.FSM
 		}
 
 		/// <summary>
-		/// The current state. Setting another state runs the old state's exit handler, then the
-		/// new state's enter handler; setting the current state again leaves and enters it again
-		/// (as FiniteStateMachine does). A state without handlers can be set; it simply does
-		/// nothing while current.
+		/// The current state. Setting it runs ChangeState at Time.time.
 		/// </summary>
 		public S State
 		{
 			get { return state; }
-			set
+			set { ChangeState(value, Time.time); }
+		}
+
+		/// <summary>
+		/// The switch, then the old state's exit handler, then the new state's enter handler: both
+		/// see the new state in State (an exit can tell where the machine is going). Setting the
+		/// current state again leaves and enters it again. A state without handlers can be set; it
+		/// simply does nothing while current.
+		/// </summary>
+		public void ChangeState(S newState, float time)
+		{
+			StateHandlers old = null;
+			if (hasState)
 			{
-				float time = Time.time;
-				StateHandlers handlers;
-				if (hasState && states.TryGetValue(state, out handlers) && handlers.onExit != null)
-				{
-					handlers.onExit((T)this, time);
-				}
-				state = value;
-				hasState = true;
-				if (states.TryGetValue(state, out handlers) && handlers.onEnter != null)
-				{
-					handlers.onEnter((T)this, time);
-				}
+				states.TryGetValue(state, out old);
+			}
+			state = newState;
+			hasState = true;
+			if (old != null && old.onExit != null)
+			{
+				old.onExit((T)this, time);
+			}
+			StateHandlers handlers;
+			if (states.TryGetValue(newState, out handlers) && handlers.onEnter != null)
+			{
+				handlers.onEnter((T)this, time);
 			}
 		}
 
 		/// <summary>
-		/// Runs the current state's exec handler; the owner calls it once a frame.
+		/// Runs the current state's exec handler at Time.time; the owner calls it once a frame.
 		/// </summary>
 		public void Update()
+		{
+			Exec(Time.time);
+		}
+
+		public void Exec(float time)
 		{
 			StateHandlers handlers;
 			if (hasState && states.TryGetValue(state, out handlers) && handlers.onExec != null)
 			{
-				handlers.onExec((T)this, Time.time);
+				handlers.onExec((T)this, time);
 			}
 		}
 	}
