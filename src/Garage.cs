@@ -122,14 +122,7 @@ public class Garage : MonoBehaviour
     public bool UnlockedCarUnshowed()
     {
         Refresh();
-        foreach (VehicleConfiguration vehicle in vehicles)
-        {
-            if (vehicle.unlocked && !vehicle.unlockedShowed)
-            {
-                return true;
-            }
-        }
-        return false;
+        return FirstUnshowedVehicle() != null;
     }
 
     private RR_GameManager GameManager
@@ -175,15 +168,18 @@ public class Garage : MonoBehaviour
     /// </summary>
     private int FirstShownVehicle()
     {
-        foreach (VehicleConfiguration vehicle in vehicles)
+        VehicleConfiguration unshowed = FirstUnshowedVehicle();
+        if (unshowed != null)
         {
-            if (vehicle.unlocked && !vehicle.unlockedShowed)
-            {
-                return vehicle.id;
-            }
+            return unshowed.id;
         }
         int current = CurrentVehicleId;
         return current >= 0 && current < vehicles.Count ? current : 0;
+    }
+
+    private VehicleConfiguration FirstUnshowedVehicle()
+    {
+        return vehicles.Find(vehicle => vehicle.unlocked && !vehicle.unlockedShowed);
     }
 
     private GarageCam FindGarageCam()

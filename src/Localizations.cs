@@ -65,10 +65,7 @@ public class Localizations : MonoBehaviour
     /// </summary>
     public string CheckValidLanguage(string lang)
     {
-        if (table == null)
-        {
-            initialize();
-        }
+        initialize();
         if (lang == null)
         {
             return DefaultLanguage;
@@ -82,10 +79,7 @@ public class Localizations : MonoBehaviour
     /// </summary>
     public string getString(string key)
     {
-        if (table == null)
-        {
-            initialize();
-        }
+        initialize();
         string text;
         Dictionary<string, string> texts;
         if (table.TryGetValue(currentLanguage, out texts) && texts.TryGetValue(key, out text))
@@ -109,10 +103,7 @@ public class Localizations : MonoBehaviour
         {
             return string.Empty;
         }
-        if (table == null)
-        {
-            initialize();
-        }
+        initialize();
         StringBuilder result = new StringBuilder();
         int pos = 0;
         while (pos < text.Length)

@@ -29,10 +29,6 @@ public class VehicleAIBase : VehicleInputs
 		vehiclePhysics = GetComponent<VehiclePhysics>();
 		if (sensor == null)
 		{
-			sensor = GetComponentInChildren<VehicleAISensor>();
-		}
-		if (sensor == null)
-		{
 			sensor = gameObject.AddComponent<VehicleAISensor>();
 		}
 	}

@@ -80,8 +80,7 @@ public class VehicleRaceData : MonoBehaviour
 	/// <summary>
 	/// Ends a race still running: the time so far scaled by the course length over the distance
 	/// covered (so the ranking by time keeps the order by progress), never under the finisher's
-	/// time. The course runs between the game manager's start and end positions, or, without a
-	/// game manager, from the track start to where the finisher stands.
+	/// time. The course runs between the game manager's start and end positions.
 	/// </summary>
 	void ForceRaceEnd(VehicleRaceData finisher)
 	{
@@ -90,19 +89,9 @@ public class VehicleRaceData : MonoBehaviour
 			return;
 		}
 		float elapsed = TimeManager.Instance.MasterSource.TotalTime - raceStartTime;
-		float startPos = 0.0f;
-		float endPos = 0.0f;
-		GameObject managers = GameObject.FindGameObjectWithTag("GameManagers");
-		RR_GameManager gameManager = managers != null ? managers.GetComponent<RR_GameManager>() : null;
-		if (gameManager != null)
-		{
-			startPos = gameManager.StartTrackPos;
-			endPos = gameManager.EndTrackPos;
-		}
-		else if (finisher != null && finisher.GetComponent<VehicleTrackData>() != null)
-		{
-			endPos = finisher.GetComponent<VehicleTrackData>().TrackPosition;
-		}
+		RR_GameManager gameManager = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<RR_GameManager>();
+		float startPos = gameManager.StartTrackPos;
+		float endPos = gameManager.EndTrackPos;
 		VehicleTrackData trackData = GetComponent<VehicleTrackData>();
 		float covered = trackData != null ? trackData.TrackPosition - startPos : 0.0f;
 		float estimate = elapsed * 2.0f;
