@@ -8,7 +8,6 @@ namespace UnityEngine
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 
         public static void Log(object message) { Console.WriteLine(Text(message)); }
-        public static void LogWarning(object message) { Console.WriteLine(Text(message)); }
         public static void LogError(object message) { Console.WriteLine(Text(message)); }
 
         // An exception thrown by a script callback: the engine logs it and goes on.

@@ -45,8 +45,6 @@ namespace UnityEngine
 
         // ---- activation ----
 
-        public bool activeSelf { get { return m_activeSelf; } }
-
         public bool activeInHierarchy
         {
             get

@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public static void SetMousePosition(Vector3 position) { s_mousePosition = position; }
 
-        public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
-
         // The changes since the last frame become this frame's Down/Up edges.
         internal static void BeginFrame()
         {
@@ -88,7 +86,6 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
         public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
 
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 

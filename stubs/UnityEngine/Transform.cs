@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Transform (hierarchy, local and world pose, point/direction transforms). Not the real engine.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,7 +10,7 @@ namespace UnityEngine
         Self = 1
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 m_localPosition = Vector3.zero;
         internal Quaternion m_localRotation = Quaternion.identity;
@@ -84,8 +83,6 @@ namespace UnityEngine
         public int childCount { get { return m_children.Count; } }
 
         public Transform GetChild(int index) { return m_children[index]; }
-
-        public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
         // A name or a path "a/b/c" of child names (inactive children included).
         public Transform Find(string name)

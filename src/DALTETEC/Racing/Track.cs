@@ -47,16 +47,6 @@ namespace DALTETEC.Racing
 			}
 		}
 
-		public TrackBranch MainBranch
-		{
-			get { return mainBranch; }
-		}
-
-		public float Length
-		{
-			get { return mainBranch.EndPosition; }
-		}
-
 		/// <summary>
 		/// World point and road tangent at `trackPosition` metres along the branch (the main one when
 		/// null) and `trasversal` across the road. Positions beyond the ends continue along the

@@ -16,24 +16,6 @@ namespace DALTETEC.Racing
 			this.mask = mask;
 		}
 
-		public float StartPosition
-		{
-			get { return tokens.Count > 0 ? tokens[0].StartPosition : 0.0f; }
-		}
-
-		public float EndPosition
-		{
-			get
-			{
-				if (tokens.Count == 0)
-				{
-					return 0.0f;
-				}
-				Token last = tokens[tokens.Count - 1];
-				return last.StartPosition + last.Length;
-			}
-		}
-
 		/// <summary>The token covering `trackPosition`, the first or last one beyond the ends.</summary>
 		public Token TokenAt(float trackPosition)
 		{
