@@ -11,15 +11,9 @@ public static partial class Scenes
     const int EventsLayer = 2;
 
     // The race events of a level: a bonus of each kind, a patch of mud, a ramp, the explosive bush
-    // and tree placeholders (with the explosive prefabs the game manager puts in their place), a
-    // precipice with its restore point, and the cars' parts that answer them.
-    static void AddRaceEvents(GameObject root, int level)
+    // and tree placeholders, a precipice with its restore point.
+    static void AddRaceEvents(GameObject root)
     {
-        RR_GameManager gm = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<RR_GameManager>();
-        SetExplosivePrefabs(gm);
-        foreach (GameObject prefab in new[] { gm.RallyPrefab, gm.TruckPrefab, gm.BuggyPrefab, gm.QuadPrefab })
-            AddVehicleEventParts(prefab.transform.Find("veh_chassis_rb").gameObject);
-
         GameObject events = Obj("RaceEvents", root);
         EventBonus(events, "bonus_score", Bonus.BonusType.MONEY, 40f, null);
         EventBonus(events, "bonus_turbo", Bonus.BonusType.TURBO, 55f, null);
@@ -76,11 +70,12 @@ public static partial class Scenes
         go.transform.position = new Vector3(EventsLaneX, 0f, z);
     }
 
-    // The explosive objects, under an inactive holder kept across the loads (made once).
-    static void SetExplosivePrefabs(RR_GameManager gm)
+    // The explosive objects the game manager puts in the placeholders' place, under an inactive
+    // holder kept across the loads, and the cars' parts that answer the race events.
+    static void AddRaceEventParts(RR_GameManager gm)
     {
-        if (gm.explosiveBushPrefab != null)
-            return;
+        foreach (GameObject prefab in new[] { gm.RallyPrefab, gm.TruckPrefab, gm.BuggyPrefab, gm.QuadPrefab })
+            AddVehicleEventParts(prefab.transform.Find("veh_chassis_rb").gameObject);
         GameObject holder = Obj("ExplosivePrefabs", null);
         holder.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(holder);
@@ -106,16 +101,12 @@ public static partial class Scenes
         return go;
     }
 
-    // The parts of a car's body that answer the race events (added once to each car prefab).
+    // The parts of a car's body that answer the race events.
     static void AddVehicleEventParts(GameObject body)
     {
-        if (body.GetComponent<RestorerOnTrackController>() == null)
-            body.AddComponent<RestorerOnTrackController>();
-        if (body.GetComponent<PrecipiceEvents>() == null)
-            body.AddComponent<PrecipiceEvents>();
-        if (body.GetComponent<RampEvents>() == null)
-            body.AddComponent<RampEvents>().rampClip = new AudioClip("ramp", 1f);
-        if (body.GetComponent<LandController>() == null)
-            body.AddComponent<LandController>().landClip = new AudioClip("land", 0.5f);
+        body.AddComponent<RestorerOnTrackController>();
+        body.AddComponent<PrecipiceEvents>();
+        body.AddComponent<RampEvents>().rampClip = new AudioClip("ramp", 1f);
+        body.AddComponent<LandController>().landClip = new AudioClip("land", 0.5f);
     }
 }

@@ -2,17 +2,19 @@ using UnityEngine;
 
 public static partial class Scenes
 {
-    // Driving: the bands of the course the opponents steer round and aim at, and the driving parts
-    // and per-type tuning of the car prefabs.
-    static void AddDrivingExtras(GameObject root, int level)
+    // Driving: the bands of the course the opponents steer round and aim at.
+    static void AddDrivingExtras(GameObject root)
     {
         ObstaclesHandler handler = root.GetComponentInChildren<ObstaclesHandler>();
         // Rocks over the left half of the road.
         handler.obstacles.Add(Band(70f, 110f, -1f, -0.1f));
         // The ramp of the race events, on the right edge of the road.
         handler.ramps.Add(Band(113f, 127f, 0.88f, 1f));
+    }
 
-        RR_GameManager gm = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<RR_GameManager>();
+    // The driving parts and per-type tuning of the car prefabs.
+    static void AddDrivingParts(RR_GameManager gm)
+    {
         AddDrivingParts(gm.RallyPrefab, VehicleUtils.Traction.AllWheelDrive, 400f, 3.9f);
         AddDrivingParts(gm.TruckPrefab, VehicleUtils.Traction.RearWheelDrive, 480f, 4.3f);
         AddDrivingParts(gm.BuggyPrefab, VehicleUtils.Traction.RearWheelDrive, 360f, 3.7f);
@@ -29,15 +31,12 @@ public static partial class Scenes
         return band;
     }
 
-    // The grid revs and the grip loss of a car, and its drive layout, engine torque and final drive
-    // (added once to each car prefab).
+    // The grid revs and the grip loss of a car, and its drive layout, engine torque and final drive.
     static void AddDrivingParts(GameObject prefab, VehicleUtils.Traction traction, float maxTorque, float finalDrive)
     {
         GameObject body = prefab.transform.Find("veh_chassis_rb").gameObject;
-        if (body.GetComponent<AiGasWaitForStart>() == null)
-            body.AddComponent<AiGasWaitForStart>();
-        if (body.GetComponent<LessGrip>() == null)
-            body.AddComponent<LessGrip>();
+        body.AddComponent<AiGasWaitForStart>();
+        body.AddComponent<LessGrip>();
         VehiclePhysics physics = body.GetComponent<VehiclePhysics>();
         physics.traction = traction;
         physics.maxTorque = maxTorque;

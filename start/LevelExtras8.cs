@@ -3,7 +3,7 @@ using UnityEngine;
 public static partial class Scenes
 {
     // The level's scene effects: the sky that follows the camera and a floating sign facing it.
-    static void AddEffectsExtras(GameObject root, int level)
+    static void AddEffectsExtras(GameObject root)
     {
         GameObject sky = Obj("Sky", root, null);
         sky.transform.position = new Vector3(0, 60, 0);

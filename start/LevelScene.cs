@@ -55,9 +55,9 @@ public static partial class Scenes
 
         // Rain: the rain controller turns it on for levels 4, 5 and 8 and off on the others.
         Obj("Rain", root, "Rain", typeof(ParticleSystem));
-        AddDrivingExtras(root, level);
-        AddRaceEvents(root, level);
-        AddEffectsExtras(root, level);
+        AddDrivingExtras(root);
+        AddRaceEvents(root);
+        AddEffectsExtras(root);
     }
 
     static GameObject Token(GameObject stretch, Vector3 position, float heading)
@@ -118,6 +118,8 @@ public static partial class Scenes
         foreach (GameObject textures in new[] { gm.OpponentTexturesRallyPrefab, gm.OpponentTexturesTruckPrefab, gm.OpponentTexturesBuggyPrefab, gm.OpponentTexturesQuadPrefab })
             textures.GetComponent<OpponentTexturesList>().texturesList = new List<OpponentTexturesList.TextureDescr>();
         AddVehicleEffects(gm);
+        AddDrivingParts(gm);
+        AddRaceEventParts(gm);
     }
 
     // A car: the body graphics (veh_chassis) and the simulated body (veh_chassis_rb) with the race scripts.
