@@ -5,10 +5,8 @@ namespace UnityEngine
 {
     public sealed class AnimationState
     {
-        public string name;
         public float speed = 1f;
         public int layer;
-        public float weight;
         public bool enabled;
 
         // The clip is missing: a placeholder of one second.
@@ -47,19 +45,10 @@ namespace UnityEngine
                 if (!m_states.TryGetValue(name, out s))
                 {
                     s = new AnimationState();
-                    s.name = name;
                     m_states[name] = s;
                 }
                 return s;
             }
-        }
-
-        public bool isPlaying { get { return m_current != null; } }
-
-        public bool Play(string animation)
-        {
-            Start(animation);
-            return true;
         }
 
         public void CrossFade(string animation) { Start(animation); }
@@ -71,7 +60,6 @@ namespace UnityEngine
             AnimationState s = this[animation];
             if (m_current != animation) s.normalizedTime = 0f;
             s.enabled = true;
-            s.weight = 1f;
             m_current = animation;
         }
 
@@ -80,14 +68,6 @@ namespace UnityEngine
             foreach (AnimationState s in m_states.Values) s.enabled = false;
             m_current = null;
         }
-
-        public void Stop(string name)
-        {
-            this[name].enabled = false;
-            if (m_current == name) m_current = null;
-        }
-
-        public bool IsPlaying(string name) { return m_current == name; }
     }
 
     // The engine gives every particle system its renderer.

@@ -63,9 +63,9 @@ namespace UnityEngine
             if (c is Rigidbody) s_bodies.Add((Rigidbody)c);
         }
 
-        internal static Collider[] Colliders() { return s_colliders.ToArray(); }
+        internal static List<Collider> Colliders() { return s_colliders; }
 
-        internal static Rigidbody[] Bodies() { return s_bodies.ToArray(); }
+        internal static List<Rigidbody> Bodies() { return s_bodies; }
 
         static void Unregister(Predicate<Component> gone)
         {
@@ -99,11 +99,7 @@ namespace UnityEngine
             GameObject go = c.m_gameObject;
             if (!go.activeInHierarchy)
             {
-                if (c.m_enableSent)
-                {
-                    c.m_enableSent = false;
-                    c.EngineOnDisable();
-                }
+                SendDisable(c);
                 if (c is MonoBehaviour) StopCoroutines((MonoBehaviour)c);
                 return;
             }
@@ -124,11 +120,14 @@ namespace UnityEngine
                 c.m_enableSent = true;
                 c.EngineOnEnable();
             }
-            else if (!want && c.m_enableSent)
-            {
-                c.m_enableSent = false;
-                c.EngineOnDisable();
-            }
+            else if (!want) SendDisable(c);
+        }
+
+        static void SendDisable(Component c)
+        {
+            if (!c.m_enableSent) return;
+            c.m_enableSent = false;
+            c.EngineOnDisable();
         }
 
         internal static void RefreshTree(GameObject go)
@@ -156,11 +155,7 @@ namespace UnityEngine
         static void DestroyComponent(Component c)
         {
             if (c.m_gameObject.m_dying) return;
-            if (c.m_enableSent)
-            {
-                c.m_enableSent = false;
-                c.EngineOnDisable();
-            }
+            SendDisable(c);
             if (c.m_destroyed) return;
             if (c.m_awoken) c.EngineOnDestroy();
             c.m_destroyed = true;
@@ -180,11 +175,7 @@ namespace UnityEngine
             {
                 foreach (Component c in go.m_components.ToArray())
                 {
-                    if (c.m_enableSent && !c.m_destroyed)
-                    {
-                        c.m_enableSent = false;
-                        c.EngineOnDisable();
-                    }
+                    if (!c.m_destroyed) SendDisable(c);
                 }
             }
             foreach (GameObject go in tree)
@@ -208,12 +199,11 @@ namespace UnityEngine
                 }
                 go.m_destroyed = true;
             }
-            HashSet<GameObject> dead = new HashSet<GameObject>(tree);
-            s_objects.RemoveAll(g => dead.Contains(g));
+            s_objects.RemoveAll(g => g.m_destroyed);
             Unregister(c => c.m_destroyed);
         }
 
-        static void CollectTree(GameObject go, List<GameObject> list)
+        internal static void CollectTree(GameObject go, List<GameObject> list)
         {
             list.Add(go);
             foreach (Transform child in go.transform.m_children) CollectTree(child.gameObject, list);
@@ -352,12 +342,12 @@ namespace UnityEngine
 
         static bool Runs(Component c) { return !c.m_destroyed && c.m_enableSent; }
 
-        static void CallAll(string method, bool startedOnly)
+        static void CallAll(string method)
         {
             foreach (Component c in Components())
             {
                 MonoBehaviour mb = c as MonoBehaviour;
-                if (mb == null || !Runs(mb) || (startedOnly && !mb.m_started)) continue;
+                if (mb == null || !Runs(mb) || !mb.m_started) continue;
                 Messages.CallLifecycle(mb, method);
             }
         }
@@ -391,7 +381,7 @@ namespace UnityEngine
                 Time.s_inFixedStep = true;
                 try
                 {
-                    CallAll("FixedUpdate", true);
+                    CallAll("FixedUpdate");
                     Physics.Step(Time.fixedDeltaTime);
                 }
                 finally
@@ -402,11 +392,11 @@ namespace UnityEngine
 
             Input.BeginFrame();
             RunStarts();
-            CallAll("Update", true);
+            CallAll("Update");
             ResumeCoroutines(false);
             CompleteLoads();
-            CallAll("LateUpdate", true);
-            CallAll("OnGUI", true);
+            CallAll("LateUpdate");
+            CallAll("OnGUI");
             EngineHost.PressedGuiButton = null;
             ResumeCoroutines(true);
             Input.EndFrame();
@@ -433,7 +423,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Physics.Reset();
-            Random.seed = 0;
+            Random.Reseed(0);
             Application.s_loadedLevelName = "";
             EngineHost.PressedGuiButton = null;
         }

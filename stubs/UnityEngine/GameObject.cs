@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, null) { }
 
         public GameObject(string name, params Type[] components)
@@ -91,11 +89,8 @@ namespace UnityEngine
             if (componentType == typeof(Transform)) return m_transform;
             if (addRequired) foreach (object a in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                RequireComponent r = (RequireComponent)a;
-                foreach (Type req in new Type[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                {
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
-                }
+                Type req = ((RequireComponent)a).m_Type0;
+                if (GetComponent(req) == null) AddComponent(req);
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.m_gameObject = this;
@@ -169,13 +164,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> list = new List<Component>();
-            CollectInChildren(list, includeInactive);
-            return list.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-        }
-
         void CollectInChildren<T>(List<T> list, bool includeInactive) where T : Component
         {
             if (!includeInactive && !activeInHierarchy) return;
@@ -196,8 +184,6 @@ namespace UnityEngine
         public Camera camera { get { return GetComponent<Camera>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
 
         // ---- messages ----
 
@@ -213,24 +199,10 @@ namespace UnityEngine
 
         // ---- finding ----
 
-        // First active object with that name; a path "a/b" names a root and its descendants.
+        // First active object with that name.
         public static GameObject Find(string name)
         {
             if (name == null) return null;
-            if (name.Contains("/"))
-            {
-                string path = name.TrimStart('/');
-                int slash = path.IndexOf('/');
-                string rootName = slash < 0 ? path : path.Substring(0, slash);
-                foreach (GameObject go in Runtime.Snapshot())
-                {
-                    if (go.m_transform.m_parent != null || go.name != rootName || !go.activeInHierarchy) continue;
-                    if (slash < 0) return go;
-                    Transform t = go.m_transform.Find(path.Substring(slash + 1));
-                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                }
-                return null;
-            }
             foreach (GameObject go in Runtime.Snapshot())
             {
                 if (go.name == name && go.activeInHierarchy) return go;

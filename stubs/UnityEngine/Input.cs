@@ -33,8 +33,6 @@ namespace UnityEngine
         // The changes since the last frame become this frame's Down/Up edges.
         internal static void BeginFrame()
         {
-            s_pressed.Clear();
-            s_released.Clear();
             s_pressed.UnionWith(s_pressedPending);
             s_released.UnionWith(s_releasedPending);
             s_pressedPending.Clear();
@@ -48,14 +46,7 @@ namespace UnityEngine
         // first when it reverses), back to 0 at 3 a second when released.
         static float Smooth(float value, float target, float dt)
         {
-            if (target == 0f)
-            {
-                return Mathf.MoveTowards(value, 0f, 3f * dt);
-            }
-            if (value * target < 0f)
-            {
-                value = 0f;
-            }
+            if (value * target < 0f) value = 0f;
             return Mathf.MoveTowards(value, target, 3f * dt);
         }
 
@@ -82,9 +73,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_pressed.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return s_released.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
         public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
 
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
@@ -124,33 +113,7 @@ namespace UnityEngine
                 if (ch >= 'a' && ch <= 'z') return (KeyCode)((int)KeyCode.A + (ch - 'a'));
                 if (ch >= '0' && ch <= '9') return (KeyCode)((int)KeyCode.Alpha0 + (ch - '0'));
             }
-            if (n.Length >= 2 && n.Length <= 3 && n[0] == 'f' && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15)
-            {
-                return (KeyCode)((int)KeyCode.F1 + f - 1);
-            }
-            switch (n)
-            {
-                case "space": return KeyCode.Space;
-                case "return": case "enter": return KeyCode.Return;
-                case "escape": return KeyCode.Escape;
-                case "tab": return KeyCode.Tab;
-                case "backspace": return KeyCode.Backspace;
-                case "delete": return KeyCode.Delete;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left shift": return KeyCode.LeftShift;
-                case "right shift": return KeyCode.RightShift;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "right ctrl": return KeyCode.RightControl;
-                case "left alt": return KeyCode.LeftAlt;
-                case "right alt": return KeyCode.RightAlt;
-                case "mouse 0": return KeyCode.Mouse0;
-                case "mouse 1": return KeyCode.Mouse1;
-                case "mouse 2": return KeyCode.Mouse2;
-                default: return KeyCode.None;
-            }
+            return KeyCode.None;
         }
     }
 

@@ -99,18 +99,7 @@ namespace UnityEngine
                     }
                 }
             }
-            if (chosen == null)
-            {
-                foreach (MethodInfo m in candidates)
-                {
-                    if (m.GetParameters().Length == 0)
-                    {
-                        chosen = m;
-                        break;
-                    }
-                }
-            }
-            if (chosen == null) chosen = candidates[0];
+            if (chosen == null) chosen = FindLifecycle(mb.GetType(), name) ?? candidates[0];
             ParameterInfo[] parameters = chosen.GetParameters();
             if (parameters.Length == 0)
             {
@@ -118,8 +107,7 @@ namespace UnityEngine
                 return true;
             }
             Type pt = parameters[0].ParameterType;
-            object arg = hasValue && Accepts(pt, value) ? value : (pt.IsValueType ? Activator.CreateInstance(pt) : null);
-            if (hasValue && !Accepts(pt, value)) arg = Convert(value, pt);
+            object arg = !hasValue ? (pt.IsValueType ? Activator.CreateInstance(pt) : null) : Accepts(pt, value) ? value : Convert(value, pt);
             Invoke(mb, chosen, new object[] { arg });
             return true;
         }
@@ -164,19 +152,13 @@ namespace UnityEngine
         internal static void Broadcast(GameObject go, string name, object value, bool hasValue, SendMessageOptions options)
         {
             List<GameObject> all = new List<GameObject>();
-            Collect(go, all);
+            Runtime.CollectTree(go, all);
             bool received = false;
             foreach (GameObject g in all)
             {
                 if (!g.m_destroyed && DeliverToObject(g, name, value, hasValue)) received = true;
             }
             if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + name + " has no receiver!");
-        }
-
-        static void Collect(GameObject go, List<GameObject> list)
-        {
-            list.Add(go);
-            foreach (Transform child in go.transform.m_children) Collect(child.gameObject, list);
         }
 
         // Physics callbacks: a message with one argument, no receiver required.

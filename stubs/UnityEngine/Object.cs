@@ -104,17 +104,12 @@ namespace UnityEngine
             foreach (GameObject go in Runtime.Snapshot())
             {
                 if (!go.activeInHierarchy) continue;
-                if (type.IsAssignableFrom(typeof(GameObject)))
-                {
-                    found.Add(go);
-                    continue;
-                }
                 foreach (Component c in go.m_components)
                 {
                     if (!c.m_destroyed && type.IsInstanceOfType(c)) found.Add(c);
                 }
             }
-            Array arr = Array.CreateInstance(type.IsSubclassOf(typeof(Object)) || type == typeof(Object) ? type : typeof(Object), found.Count);
+            Array arr = Array.CreateInstance(type, found.Count);
             for (int i = 0; i < found.Count; i++) arr.SetValue(found[i], i);
             return (Object[])arr;
         }

@@ -30,15 +30,11 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass = 1f;
-        public float drag;
-        public float angularDrag = 0.05f;
-        public bool useGravity = true;
-        public bool isKinematic;
-        public float maxAngularVelocity = 7f;
+        const float AngularDrag = 0.05f;
+        const float MaxAngularVelocity = 7f;
         public RigidbodyConstraints constraints;
         public Vector3 velocity;
         public Vector3 angularVelocity;
-        public Vector3 centerOfMass;
 
         // Changes gathered between fixed steps (velocity and angular velocity deltas).
         Vector3 m_dv;
@@ -60,12 +56,10 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
+        Vector3 worldCenterOfMass { get { return transform.position; } }
 
-        // A plain inertia: the mass (as a unit body).
-        float Inertia { get { return mass > 0f ? mass : 1f; } }
-
-        Vector3 LinearDelta(Vector3 f, ForceMode mode)
+        // Velocity change from a force or torque (a plain inertia: the mass, as a unit body).
+        Vector3 Delta(Vector3 f, ForceMode mode)
         {
             float m = mass > 0f ? mass : 1f;
             switch (mode)
@@ -77,23 +71,10 @@ namespace UnityEngine
             }
         }
 
-        Vector3 AngularDelta(Vector3 t, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: return t * (Time.fixedDeltaTime / Inertia);
-                case ForceMode.Acceleration: return t * Time.fixedDeltaTime;
-                case ForceMode.Impulse: return t / Inertia;
-                default: return t;
-            }
-        }
-
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z), ForceMode.Force); }
-        public void AddForce(Vector3 force, ForceMode mode) { m_dv += LinearDelta(force, mode); }
+        public void AddForce(Vector3 force, ForceMode mode) { m_dv += Delta(force, mode); }
         public void AddTorque(Vector3 torque) { AddTorque(torque, ForceMode.Force); }
-        public void AddTorque(Vector3 torque, ForceMode mode) { m_dw += AngularDelta(torque, mode); }
-        public void AddForceAtPosition(Vector3 force, Vector3 position) { AddForceAtPosition(force, position, ForceMode.Force); }
+        public void AddTorque(Vector3 torque, ForceMode mode) { m_dw += Delta(torque, mode); }
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {
@@ -124,18 +105,12 @@ namespace UnityEngine
             if (m_hasMovePosition) transform.position = m_movePosition;
             if (m_hasMoveRotation) transform.rotation = m_moveRotation;
             m_hasMovePosition = m_hasMoveRotation = false;
-            if (isKinematic)
-            {
-                m_dv = m_dw = Vector3.zero;
-                return;
-            }
             velocity += m_dv;
             angularVelocity += m_dw;
             m_dv = m_dw = Vector3.zero;
-            if (useGravity) velocity += Physics.gravity * dt;
-            velocity *= Mathf.Clamp01(1f - drag * dt);
-            angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
-            if (angularVelocity.magnitude > maxAngularVelocity) angularVelocity = angularVelocity.normalized * maxAngularVelocity;
+            velocity += Physics.gravity * dt;
+            angularVelocity *= Mathf.Clamp01(1f - AngularDrag * dt);
+            if (angularVelocity.magnitude > MaxAngularVelocity) angularVelocity = angularVelocity.normalized * MaxAngularVelocity;
 
             if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) velocity.x = 0f;
             if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) velocity.y = 0f;
@@ -163,17 +138,16 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public bool isTrigger;
-        public PhysicMaterial sharedMaterial;
         PhysicMaterial m_material;
 
-        // The engine clones the shared material on first access.
+        // The engine makes the collider its own material on first access.
         public PhysicMaterial material
         {
             get
             {
                 if (m_material == null)
                 {
-                    m_material = sharedMaterial != null ? (PhysicMaterial)sharedMaterial.CloneAsset() : new PhysicMaterial("Default (Instance)");
+                    m_material = new PhysicMaterial("Default (Instance)");
                 }
                 return m_material;
             }
@@ -223,14 +197,6 @@ namespace UnityEngine
         public Vector3 size = Vector3.one;
         internal override Vector3 LocalCenter { get { return center; } }
         internal override Vector3 LocalSize { get { return size; } }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override Vector3 LocalCenter { get { return center; } }
-        internal override Vector3 LocalSize { get { return Vector3.one * (radius * 2f); } }
     }
 
     public struct ContactPoint
@@ -301,7 +267,7 @@ namespace UnityEngine
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
 
-        public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+        public static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         // Pairs in contact after the last step (trigger or collision).
         static readonly Dictionary<(Collider, Collider), bool> s_contacts = new Dictionary<(Collider, Collider), bool>();
@@ -309,7 +275,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_contacts.Clear();
-            gravity = new Vector3(0f, -9.81f, 0f);
         }
 
         static List<Collider> LiveColliders()
@@ -458,12 +423,6 @@ namespace UnityEngine
             RaycastHit[] hits = RaycastAll(origin, direction, distance, layerMask);
             hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
             return hits.Length > 0;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        {
-            RaycastHit hit;
-            return Raycast(origin, direction, out hit, distance, layerMask);
         }
     }
 }

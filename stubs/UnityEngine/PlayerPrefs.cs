@@ -100,8 +100,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
 
-        public static int GetInt(string key) { return GetInt(key, 0); }
-
         public static int GetInt(string key, int defaultValue)
         {
             KeyValuePair<char, string> v;
@@ -109,15 +107,11 @@ namespace UnityEngine
             return defaultValue;
         }
 
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
         public static float GetFloat(string key, float defaultValue)
         {
             KeyValuePair<char, string> v;
             if (Values.TryGetValue(key, out v) && v.Key == 'f' && float.TryParse(v.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)) return f;
             return defaultValue;
         }
-
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
     }
 }

@@ -10,21 +10,6 @@ namespace UnityEngine
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
-
-        // The first enabled camera tagged MainCamera on an active object.
-        public static Camera main
-        {
-            get
-            {
-                foreach (GameObject go in Runtime.Snapshot())
-                {
-                    if (go.tag != "MainCamera" || !go.activeInHierarchy) continue;
-                    Camera c = go.GetComponent<Camera>();
-                    if (c != null && c.enabled) return c;
-                }
-                return null;
-            }
-        }
     }
 
     public class Shader : Object
@@ -48,7 +33,6 @@ namespace UnityEngine
     public class Material : Object
     {
         public Shader shader;
-        public Color color = Color.white;
         public Texture mainTexture;
         public Vector2 mainTextureOffset;
 
@@ -63,7 +47,6 @@ namespace UnityEngine
         public Material(Material source)
         {
             shader = source.shader;
-            color = source.color;
             mainTexture = source.mainTexture;
             mainTextureOffset = source.mainTextureOffset;
             m_properties = new Dictionary<string, object>(source.m_properties);
@@ -91,8 +74,6 @@ namespace UnityEngine
         internal int m_width = 1;
         internal int m_height = 1;
 
-        public int width { get { return m_width; } }
-        public int height { get { return m_height; } }
         public Vector2 texelSize { get { return new Vector2(1f / m_width, 1f / m_height); } }
     }
 
@@ -111,15 +92,6 @@ namespace UnityEngine
         public Vector3[] normals = new Vector3[0];
         public Vector2[] uv = new Vector2[0];
         public int[] triangles = new int[0];
-        Bounds m_bounds;
-
-        public Mesh() { }
-
-        public Bounds bounds
-        {
-            get { return m_bounds; }
-            set { m_bounds = value; }
-        }
 
         public void Clear()
         {
@@ -127,45 +99,14 @@ namespace UnityEngine
             normals = new Vector3[0];
             uv = new Vector2[0];
             triangles = new int[0];
-            m_bounds = new Bounds();
         }
 
-        public void RecalculateBounds()
-        {
-            if (vertices == null || vertices.Length == 0)
-            {
-                m_bounds = new Bounds();
-                return;
-            }
-            Bounds b = new Bounds(vertices[0], Vector3.zero);
-            foreach (Vector3 v in vertices) b.Encapsulate(v);
-            m_bounds = b;
-        }
+        public void RecalculateBounds() { }
     }
 
     public sealed class MeshFilter : Component
     {
-        Mesh m_mesh;
         public Mesh sharedMesh;
-
-        // The engine gives the filter its own copy on first access.
-        public Mesh mesh
-        {
-            get
-            {
-                if (m_mesh == null)
-                {
-                    m_mesh = sharedMesh != null ? (Mesh)sharedMesh.CloneAsset() : new Mesh();
-                    sharedMesh = m_mesh;
-                }
-                return m_mesh;
-            }
-            set
-            {
-                m_mesh = value;
-                sharedMesh = value;
-            }
-        }
     }
 
     public class Renderer : Component
@@ -205,16 +146,6 @@ namespace UnityEngine
                 return m_sharedMaterials[0];
             }
             set { sharedMaterial = value; }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                Instance();
-                return (Material[])m_sharedMaterials.Clone();
-            }
-            set { sharedMaterials = value; }
         }
 
         void Instance()

@@ -9,7 +9,6 @@ namespace UnityEngine
         internal static double s_time;
         internal static double s_fixedTime;
         internal static double s_realtime;
-        internal static float s_deltaTime;
         internal static int s_frameCount;
         internal static bool s_inFixedStep;
         static float s_timeScale = 1f;
@@ -19,8 +18,7 @@ namespace UnityEngine
         {
             s_frameCount++;
             s_realtime += FrameSeconds;
-            s_deltaTime = (float)(FrameSeconds * s_timeScale);
-            s_time += s_deltaTime;
+            s_time += (float)(FrameSeconds * s_timeScale);
         }
 
         internal static void Reset()
@@ -28,7 +26,6 @@ namespace UnityEngine
             s_time = 0;
             s_fixedTime = 0;
             s_realtime = 0;
-            s_deltaTime = 0f;
             s_frameCount = 0;
             s_inFixedStep = false;
             s_timeScale = 1f;
@@ -37,7 +34,6 @@ namespace UnityEngine
 
         // Game time; inside FixedUpdate the time of the fixed step, as the engine does.
         public static float time { get { return (float)(s_inFixedStep ? s_fixedTime : s_time); } }
-        public static float deltaTime { get { return s_inFixedStep ? s_fixedDeltaTime : s_deltaTime; } }
         public static float realtimeSinceStartup { get { return (float)s_realtime; } }
         public static int frameCount { get { return s_frameCount; } }
 
