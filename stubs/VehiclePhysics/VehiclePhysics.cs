@@ -1,4 +1,4 @@
-// Stand-in for the studio's car physics simulation (VehiclePhysics): a plain car model, not the real simulation. Engine torque from throttle and gear, automatic gears, brakes, steering that turns the body, speed along the heading with grip killing the sideways slide, per-wheel ground contact from a ray down, nitro power, DynamicStart. It moves the car through its Rigidbody (or the transform if none) in FixedUpdate.
+// Stand-in for the studio's car physics simulation (VehiclePhysics): a plain car model, not the real simulation. Engine torque from throttle and gear, automatic gears, brakes, steering that turns the body, speed along the heading with grip killing the sideways slide, per-wheel ground contact from a ray down, nitro power, DynamicStart. It moves the car through its Rigidbody in FixedUpdate.
 using UnityEngine;
 using DALTETEC.Math;
 using DALTETEC.Racing;
@@ -7,7 +7,6 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 {
 	// Tuning (a vehicle prefab may change these).
 	public VehicleUtils.Traction traction = VehicleUtils.Traction.RearWheelDrive;
-	public float mass = 1200.0f;            // used when there is no Rigidbody or its mass is left at 1
 	public float maxTorque = 400.0f;        // N·m at the torque peak
 	public float idleRPM = 1000.0f;
 	public float rpmLimit = 8500.0f;
@@ -37,7 +36,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 	protected Gearbox gearBox;
 	protected Differential[] differentials;
 	protected Suspension[] suspensions;
-	protected Transform[] wheelGraphics;
+	protected Transform[] wheelGraphics = new Transform[4];
 	protected Vector3[] wheelLocal;
 	protected Vector3[] wheelCentres;
 	protected ContactData[] contacts;
@@ -97,10 +96,6 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		{
 			suspensions[i] = new Suspension(springCoeff);
 		}
-		if (wheelGraphics == null || wheelGraphics.Length != 4)
-		{
-			wheelGraphics = new Transform[4];
-		}
 		body = GetComponent<Rigidbody>();
 		RefreshEngineTorqueCurve();
 	}
@@ -130,10 +125,6 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 
 	public void SetWheelGraphics(int index, Transform graphics)
 	{
-		if (wheelGraphics == null || wheelGraphics.Length != 4)
-		{
-			wheelGraphics = new Transform[4];
-		}
 		wheelGraphics[index] = graphics;
 	}
 
@@ -161,7 +152,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 
 	public Vector3 GetWheelVelocity(int index)
 	{
-		return body != null ? body.GetPointVelocity(wheelCentres[index]) : velocity;
+		return body.GetPointVelocity(wheelCentres[index]);
 	}
 
 	/// <summary>How much the tyre slides, 0 (gripping) to 1.</summary>
@@ -193,10 +184,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 
 	public void StopRearing()
 	{
-		if (body != null)
-		{
-			body.angularVelocity = Vector3.zero;
-		}
+		body.angularVelocity = Vector3.zero;
 	}
 
 	/// <summary>Puts the body graphics on the simulated body and the wheel graphics on their wheels.</summary>
@@ -234,13 +222,13 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		ReadInputs(out throttle, out steering);
 		engine.SetThrottle(throttle);
 
-		RigidbodyConstraints constraints = body != null ? body.constraints : RigidbodyConstraints.None;
+		RigidbodyConstraints constraints = body.constraints;
 		bool frozen = constraints == RigidbodyConstraints.FreezeAll;
 		bool yawFrozen = frozen || (constraints & RigidbodyConstraints.FreezeRotationY) == RigidbodyConstraints.FreezeRotationY;
 
 		UpdateContacts();
 
-		Vector3 current = body != null ? body.velocity : velocity;
+		Vector3 current = body.velocity;
 		Vector3 forward = transform.forward;
 		Vector3 right = transform.right;
 		Vector3 up = transform.up;
@@ -277,10 +265,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 			{
 				slides[i] = 0.0f;
 			}
-			if (body != null)
-			{
-				body.angularVelocity = body.angularVelocity * Mathf.Max(0.0f, 1.0f - onAirAngularDrag * dt);
-			}
+			body.angularVelocity = body.angularVelocity * Mathf.Max(0.0f, 1.0f - onAirAngularDrag * dt);
 		}
 
 		velocity = forward * vF + right * vR + up * vU;
@@ -298,15 +283,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 			{
 				transform.rotation = Quaternion.AngleAxis(yawRate * dt / Mathf.Deg2Rad, transform.up) * transform.rotation;
 			}
-			if (body != null)
-			{
-				body.velocity = velocity;
-			}
-			else
-			{
-				velocity = velocity - Vector3.up * (9.81f * dt);
-				transform.position = transform.position + velocity * dt;
-			}
+			body.velocity = velocity;
 		}
 		else
 		{
@@ -356,7 +333,9 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 	protected void UpdateContacts()
 	{
 		wheelsOnGround = 0;
-		bool upright = transform.up.y > 0.3f;
+		Vector3 up = transform.up;
+		bool upright = up.y > 0.3f;
+		float reach = 0.5f + wheelRadius + suspensionTravel;
 		for (int i = 0; i < 4; i++)
 		{
 			wheelCentres[i] = transform.TransformPoint(wheelLocal[i]);
@@ -366,9 +345,8 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 				continue;
 			}
 			RaycastHit hit;
-			Vector3 origin = wheelCentres[i] + transform.up * 0.5f;
-			float reach = 0.5f + wheelRadius + suspensionTravel;
-			if (CastDown(origin, -transform.up, reach, out hit))
+			Vector3 origin = wheelCentres[i] + up * 0.5f;
+			if (CastDown(origin, -up, reach, out hit))
 			{
 				Collider ground = hit.collider;
 				ContactData.SurfaceType surface = ground.gameObject.name.ToLower().Contains("grass") ? ContactData.SurfaceType.Grass : ContactData.SurfaceType.Dynamic;
@@ -385,23 +363,16 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 	protected bool CastDown(Vector3 origin, Vector3 direction, float reach, out RaycastHit hit)
 	{
 		Transform root = transform.parent != null ? transform.parent : transform;
-		int layers = ~(1 << LayerMask.NameToLayer("Ignore Raycast"));
-		RaycastHit[] hits = Physics.RaycastAll(origin, direction, reach, layers);
-		bool found = false;
-		hit = new RaycastHit();
-		for (int i = 0; i < hits.Length; i++)
+		foreach (RaycastHit h in Physics.RaycastAll(origin, direction, reach))
 		{
-			if (hits[i].collider.isTrigger || hits[i].distance <= 0.0f || IsUnder(hits[i].collider.transform, root))
+			if (!h.collider.isTrigger && h.distance > 0.0f && !IsUnder(h.collider.transform, root))
 			{
-				continue;
-			}
-			if (!found || hits[i].distance < hit.distance)
-			{
-				hit = hits[i];
-				found = true;
+				hit = h;
+				return true;
 			}
 		}
-		return found;
+		hit = new RaycastHit();
+		return false;
 	}
 
 	protected static bool IsUnder(Transform t, Transform root)
@@ -446,10 +417,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		{
 			Quaternion target = Quaternion.FromToRotation(transform.up, normal / normal.magnitude) * transform.rotation;
 			transform.rotation = Quaternion.Slerp(transform.rotation, target, Mathf.Min(1.0f, dt * 8.0f));
-			if (body != null)
-			{
-				body.angularVelocity = Vector3.zero;
-			}
+			body.angularVelocity = Vector3.zero;
 		}
 	}
 
@@ -478,10 +446,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 			flat = flat * (Mathf.MoveTowards(flatSpeed, 0.0f, 6.0f * dt) / flatSpeed);
 		}
 		velocity = flat + Vector3.up * Mathf.Max(vU, 0.0f);
-		if (body != null)
-		{
-			body.angularVelocity = body.angularVelocity * Mathf.Max(0.0f, 1.0f - 3.0f * dt);
-		}
+		body.angularVelocity = body.angularVelocity * Mathf.Max(0.0f, 1.0f - 3.0f * dt);
 	}
 
 	protected float FinalDriveRatio()
@@ -590,7 +555,7 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 	/// <summary>New speed along the heading: engine push, brakes, rolling resistance and air drag.</summary>
 	protected float Drive(float throttle, float vF, float dt)
 	{
-		float carMass = body != null && body.mass > 10.0f ? body.mass : mass;
+		float carMass = body.mass;
 		int gear = gearBox.CurrentGear;
 		int driven = 0;
 		int drivenOnGround = 0;

@@ -33,11 +33,6 @@ namespace pumpkin.display
             get { return 0; }
         }
 
-        protected override EventDispatcher BubbleParent
-        {
-            get { return parent; }
-        }
-
         // Adds this object's and its parents' positions; scale and rotation are ignored.
         public Vector2 localToGlobal(Vector2 point)
         {

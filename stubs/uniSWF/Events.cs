@@ -6,10 +6,7 @@ namespace pumpkin.events
     public class CEvent
     {
         public string type;
-        public object target;
         public object currentTarget;
-        // Mouse events travel from the target up through its parents.
-        public bool bubbles;
 
         public CEvent(string type)
         {
@@ -17,18 +14,13 @@ namespace pumpkin.events
         }
     }
 
-    public class MouseEvent : CEvent
+    public static class MouseEvent
     {
         public const string CLICK = "click";
         public const string MOUSE_DOWN = "mouseDown";
         public const string MOUSE_UP = "mouseUp";
         public const string MOUSE_ENTER = "mouseEnter";
         public const string MOUSE_LEAVE = "mouseLeave";
-
-        public MouseEvent(string type) : base(type)
-        {
-            bubbles = true;
-        }
     }
 
     public class EventDispatcher
@@ -36,12 +28,6 @@ namespace pumpkin.events
         public delegate void EventCallback(CEvent e);
 
         private readonly Dictionary<string, List<EventCallback>> listeners = new Dictionary<string, List<EventCallback>>();
-
-        // The dispatcher a bubbling event goes to next; display objects answer their parent.
-        protected virtual EventDispatcher BubbleParent
-        {
-            get { return null; }
-        }
 
         public void addEventListener(string type, EventCallback callback)
         {
@@ -69,27 +55,13 @@ namespace pumpkin.events
             listeners.Remove(type);
         }
 
-        // Calls the listeners of this dispatcher and, for a bubbling event, of each parent in turn.
-        // The path is fixed before the first call, so a listener that moves the object changes nothing.
-        public void dispatchEvent(CEvent e)
+        // Calls the listeners of this dispatcher.
+        internal void Notify(CEvent e)
         {
-            if (e.target == null)
+            List<EventCallback> list;
+            if (listeners.TryGetValue(e.type, out list))
             {
-                e.target = this;
-            }
-            List<EventDispatcher> path = new List<EventDispatcher>();
-            for (EventDispatcher d = this; d != null; d = e.bubbles ? d.BubbleParent : null)
-            {
-                path.Add(d);
-            }
-            foreach (EventDispatcher d in path)
-            {
-                List<EventCallback> list;
-                if (!d.listeners.TryGetValue(e.type, out list))
-                {
-                    continue;
-                }
-                e.currentTarget = d;
+                e.currentTarget = this;
                 foreach (EventCallback callback in list.ToArray())
                 {
                     callback(e);

@@ -161,17 +161,13 @@ namespace pumpkin.display
             {
                 playing = false;
             }
-            foreach (string label in AllLabels())
+            string label = currentLabel;
+            MovieClipPlayer.FrameCallback callback;
+            if (LabelFrame(label) == frame && frameScripts.TryGetValue(label, out callback) && callback != null)
             {
-                MovieClipPlayer.FrameCallback callback;
-                if (LabelFrame(label) == frame && frameScripts.TryGetValue(label, out callback) && callback != null)
-                {
-                    CEvent e = new CEvent("enterFrame");
-                    e.target = this;
-                    e.currentTarget = this;
-                    callback(e);
-                    break;
-                }
+                CEvent e = new CEvent("enterFrame");
+                e.currentTarget = this;
+                callback(e);
             }
         }
 

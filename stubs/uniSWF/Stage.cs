@@ -86,11 +86,20 @@ namespace pumpkin.display
             return text.ToString();
         }
 
+        // A mouse event travels from the target up through its parents; the path is fixed before the
+        // first listener runs, so a listener that moves the object changes nothing.
         private static void Send(DisplayObject target, string type)
         {
-            MouseEvent e = new MouseEvent(type);
-            e.target = target;
-            target.dispatchEvent(e);
+            CEvent e = new CEvent(type);
+            List<DisplayObject> path = new List<DisplayObject>();
+            for (DisplayObject d = target; d != null; d = d.parent)
+            {
+                path.Add(d);
+            }
+            foreach (DisplayObject d in path)
+            {
+                d.Notify(e);
+            }
         }
 
         private bool IsOnStage(DisplayObject d)
