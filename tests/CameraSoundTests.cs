@@ -64,18 +64,6 @@ public class CameraSoundTests
         return yaw > 180f ? 360f - yaw : yaw;
     }
 
-    // Starts the game with the quad as the player's saved vehicle.
-    static void StartWithQuad()
-    {
-        Game.Start();
-        PlayerPrefs.SetInt("cv", 3);
-        PlayerPrefs.Save();
-        EngineHost.Reset();
-        Scenes.Register();
-        EngineHost.LoadLevel("startup");
-        EngineHost.Frame();
-    }
-
     [Fact]
     public void FollowCameraSweepsInFromTheSideFollowsBehindTheCarAndShakesOnNitro()
     {
@@ -84,7 +72,7 @@ public class CameraSoundTests
         // Before the race the camera stands far to the left of the car and sweeps in behind it.
         Assert.True(Body.position.x - Cam.position.x > 20f);
 
-        RunToGo(1);
+        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 400, "GO");
         Game.Run("press UpArrow", "frames 45");
         Vector3 behind = Body.position - Cam.position;
         Assert.InRange(behind.x, -0.5f, 0.5f);
@@ -108,11 +96,8 @@ public class CameraSoundTests
     [Fact]
     public void FinishCameraOrbitsThePlayersCarAtTheLevelEnd()
     {
-        Game.Start();
-        RunToGo(1);
-        Game.Run("press UpArrow");
-        for (int i = 0; i < 100 && Game.Manager.GameState == RR_GameManager.GameStates.Race; i++)
-            Game.Run("frames 10");
+        Game.RaceToGo();
+        Game.RunUntil(() => Game.Manager.GameState != RR_GameManager.GameStates.Race, 1000, "the finish");
         Game.Run("release UpArrow", "frames 20");
         Assert.Equal(RR_GameManager.GameStates.EndGood, Game.Manager.GameState);
         Assert.Equal((int)GameCamera.States.FinishCam, GameCamera.Instance.State);
@@ -178,8 +163,7 @@ public class CameraSoundTests
         Assert.Contains("explosive_bush_explosion", carSounds);
 
         // Past the finish the race sounds stop and the jingle plays.
-        for (int i = 0; i < 100 && Game.Manager.GameState == RR_GameManager.GameStates.Race; i++)
-            Game.Run("frames 5");
+        Game.RunUntil(() => Game.Manager.GameState != RR_GameManager.GameStates.Race, 500, "the finish");
         Game.Run("frames 2");
         Assert.True(Playing("GameSoundManager", "posJingle"));
         Assert.False(Playing("GameSoundManager", "rainSnd"));
@@ -197,7 +181,7 @@ public class CameraSoundTests
         Assert.True((Player.Find("veh_chassis/wheel_FL").position - (Vector3)Physics.GetWheelPositionPrecomputed(0)).magnitude < 0.01f);
         Assert.True(Player.Find("veh_chassis/dumper_FL").forward.y < -0.9f);
 
-        RunToGo(1);
+        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 400, "GO");
         Vector3 grid = Body.position;
         Assert.False(Particles(chassis, "FxGasSmoke").Single().isPlaying);
         Game.Run(ToTheShoulder.Take(2).ToArray());
@@ -215,9 +199,7 @@ public class CameraSoundTests
             trails |= chassis.Find("SideTrails/FxSideTrail_L").localScale.y > 0.5f;
         }
         Assert.True(mud && trails);
-        for (int i = 0; i < 40 && !Particles(Body, "FxSparkles").Any(); i++)
-            Game.Run("frames 3");
-        Assert.NotEmpty(Particles(Body, "FxSparkles"));
+        Game.RunUntil(() => Particles(Body, "FxSparkles").Any(), 120, "the sparks");
 
         Game.Run("press X", "frames 3");
         Assert.True(Particles(chassis, "FxNitro").Single().isPlaying);
@@ -232,8 +214,7 @@ public class CameraSoundTests
     [Fact]
     public void QuadRiderLandsAfterTheRampAndTheCameraFollowsTheQuad()
     {
-        StartWithQuad();
-        RunToGo(1);
+        Game.RaceToGo(throttle: false, vehicle: 3);
         Game.Run(ToTheShoulder);
         QuadPlayerAnimations rider = Player.GetComponentInChildren<QuadPlayerAnimations>();
         List<QuadPlayerAnimations.State> states = new List<QuadPlayerAnimations.State>();
@@ -251,8 +232,7 @@ public class CameraSoundTests
     [Fact]
     public void SceneEffectsRainSkyBillboardReflectionShadowOverlaysAndOpponentTextures()
     {
-        Game.Start();
-        RunToGo(4);
+        Game.RaceToGo("Level 4", false);
         GameObject rain = GameObject.FindGameObjectWithTag("Rain");
         Assert.True(rain.GetComponent<ParticleSystem>().isPlaying);
 
@@ -305,8 +285,7 @@ public class CameraSoundTests
     [Fact]
     public void FollowCameraPullsBackAndWidensAsTheCarGainsSpeed()
     {
-        Game.Start();
-        RunToGo(1);
+        Game.RaceToGo(throttle: false);
         float lastSpeed = 0f, lastDistance = 0f, lastFov = 0f;
         Game.Run("press UpArrow");
         for (int i = 0; i < 6; i++)
@@ -326,8 +305,7 @@ public class CameraSoundTests
     [Fact]
     public void EnginePitchFollowsTheRevsAndDropsAtAnUpshift()
     {
-        Game.Start();
-        RunToGo(1);
+        Game.RaceToGo(throttle: false);
         Game.Run("press UpArrow");
         AudioSource engine = Body.GetComponents<AudioSource>().Single(s => s.clip != null && s.clip.name == "engine");
         int gear = Physics.GearBox.CurrentGear;
@@ -348,8 +326,7 @@ public class CameraSoundTests
     [Fact]
     public void SkidMarksAreLaidOnlyWhileTheWheelsSlide()
     {
-        Game.Start();
-        RunToGo(1);
+        Game.RaceToGo(throttle: false);
         Game.Run("press UpArrow", "frames 75");
         // Running straight at speed no wheel slides, so no mark is laid.
         Vector3 cruising = Body.position;

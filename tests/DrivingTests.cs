@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -6,16 +5,6 @@ using Xunit;
 
 public class DrivingTests
 {
-    static GameObject PlayerBody
-    {
-        get { return GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis_rb").gameObject; }
-    }
-
-    static List<GameObject> OpponentBodies
-    {
-        get { return GameObject.FindGameObjectsWithTag("Opponent").Select(o => o.transform.Find("veh_chassis_rb").gameObject).ToList(); }
-    }
-
     static VehiclePhysics Physics(GameObject body) { return body.GetComponent<VehiclePhysics>(); }
     static VehicleTrackData Track(GameObject body) { return body.GetComponent<VehicleTrackData>(); }
 
@@ -23,14 +12,14 @@ public class DrivingTests
     public void UpAcceleratesAndShiftsUpAfterGoDownBrakesThenReversesLeftTurnsLeft()
     {
         Game.RaceToGo();
-        VehiclePhysics car = Physics(PlayerBody);
+        VehiclePhysics car = Physics(Game.PlayerBody);
         Assert.Equal(0, car.GearBox.CurrentGear);
-        float start = Track(PlayerBody).TrackPosition;
+        float start = Track(Game.PlayerBody).TrackPosition;
 
         Game.Run("frames 90");
         Assert.True(car.GearBox.CurrentGear >= 2, "gear " + car.GearBox.CurrentGear);
         Assert.True(car.Speed > 20f, "speed " + car.Speed);
-        Assert.True(Track(PlayerBody).TrackPosition > start + 40f);
+        Assert.True(Track(Game.PlayerBody).TrackPosition > start + 40f);
 
         float speed = car.Speed;
         Game.Run("release UpArrow", "press DownArrow", "frames 20");
@@ -40,7 +29,7 @@ public class DrivingTests
         Assert.Equal(-1, car.GearBox.CurrentGear);
 
         Game.Run("release DownArrow", "press UpArrow", "frames 60", "press LeftArrow", "frames 20");
-        Assert.True(PlayerBody.transform.forward.x < -0.3f, "heading " + PlayerBody.transform.forward);
+        Assert.True(Game.PlayerBody.transform.forward.x < -0.3f, "heading " + Game.PlayerBody.transform.forward);
         Assert.True(car.GearBox.CurrentGear > 0);
     }
 
@@ -48,7 +37,7 @@ public class DrivingTests
     public void SteeringFollowsTheAxisThroughThe055PowerCurve()
     {
         Game.Start();
-        PlayerKeyboardInputs keyboard = Game.Manager.RallyPrefab.transform.Find("veh_chassis_rb").GetComponent<PlayerKeyboardInputs>();
+        PlayerKeyboardInputs keyboard = Game.Body(Game.Manager.RallyPrefab).GetComponent<PlayerKeyboardInputs>();
         // The key axis moves 0.1 a frame toward the pressed side.
         Game.Run("press RightArrow");
         Assert.Equal(0.2818f, keyboard.Steering, 3);
@@ -64,8 +53,8 @@ public class DrivingTests
     public void HoldingXSpendsTheNitroSpeedsTheCarUpAndShowsTheSpeedLinesThenTheBarRefills()
     {
         Game.RaceToGo();
-        VehiclePhysics car = Physics(PlayerBody);
-        TurboBoost turbo = PlayerBody.GetComponent<TurboBoost>();
+        VehiclePhysics car = Physics(Game.PlayerBody);
+        TurboBoost turbo = Game.PlayerBody.GetComponent<TurboBoost>();
         ParticleSystem speedLines = GameObject.FindGameObjectWithTag("Player").transform.Find("veh_chassis").Find("FxSpeed").GetComponent<ParticleSystem>();
         Game.Run("frames 60");
         float before = car.Speed;
@@ -94,14 +83,13 @@ public class DrivingTests
     [Fact]
     public void OpponentsRevOnTheGridThenDriveTheCourseRoundTheRocksAndFinishInTurn()
     {
-        Game.Start();
-        Game.Run("frames 40", "gui Level 1", "frames 380");
-        List<GameObject> opponents = OpponentBodies;
+        Game.ToGrid();
+        List<GameObject> opponents = Game.OpponentBodies;
         Assert.Equal(8, opponents.Count);
         Assert.All(opponents, o => Assert.Equal(0, Physics(o).GearBox.CurrentGear));
         Assert.All(opponents, o => Assert.False(o.GetComponent<VehicleAIBase>().enabled));
         Assert.True(opponents.Max(o => Physics(o).Engine.RPM) > 6000f);
-        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+        Game.Go();
 
         // The player stays on the grid; the level's rocks cover the left half of the road from 70 m to 110 m.
         float widest = 0f;
@@ -127,12 +115,12 @@ public class DrivingTests
     public void OnLevel2sLongCourseTheBalancerSlowsTheOpponentsAheadSpeedsUpThoseBehindAndOneBoostsBeforeTheFinish()
     {
         Game.RaceToGo("Level 2");
-        List<GameObject> opponents = OpponentBodies;
+        List<GameObject> opponents = Game.OpponentBodies;
         Game.Run("frames 300");
 
         // 10 s in, far from the finish: the balancer's limit (185 km/h times the car's skill, plus the
         // skill it adds) is lower for the leading opponent and higher for the last, who follow the player.
-        float player = Track(PlayerBody).TrackPosition;
+        float player = Track(Game.PlayerBody).TrackPosition;
         List<GameObject> byPosition = opponents.OrderBy(o => Track(o).TrackPosition).ToList();
         GameObject last = byPosition.First(), leader = byPosition.Last();
         Assert.True(Track(last).TrackPosition < player && Track(leader).TrackPosition > player + 20f);
@@ -151,7 +139,7 @@ public class DrivingTests
         GameObject boosting = opponents.First(o => Physics(o).EngineNitroPower > 0f);
         Assert.Equal(RR_GameManager.GameStates.Race, Game.Manager.GameState);
         Assert.False(boosting.GetComponent<VehicleRaceData>().RaceEnded);
-        Assert.True(Track(PlayerBody).TrackPosition > Track(boosting).TrackPosition + 5f);
+        Assert.True(Track(Game.PlayerBody).TrackPosition > Track(boosting).TrackPosition + 5f);
         Assert.Equal(0.45f, Physics(boosting).EngineNitroPower);
         Assert.Equal(Physics(boosting).finalDrive * 0.7f, boosting.GetComponent<VehicleController>().GetFinalDrive(), 3);
     }
@@ -160,12 +148,12 @@ public class DrivingTests
     public void TheQuadGetsItsTorqueBoostsThroughItsRearDifferentialAndCarriesItsRider()
     {
         Game.RaceToGo(vehicle: 3);
-        GameObject body = PlayerBody;
+        GameObject body = Game.PlayerBody;
         VehiclePhysics quad = Physics(body);
         Assert.Equal("player_quad_8", body.transform.parent.name);
         // The player's quad keeps its engine coefficient and scales the XML one by 1.1; opponents keep theirs.
         Assert.Equal(quad.maxTorque * 1.1f, quad.Engine.MaxTorque, 2);
-        VehiclePhysics opponentQuad = Physics(GameObject.Find("player_quad_3").transform.Find("veh_chassis_rb").gameObject);
+        VehiclePhysics opponentQuad = Physics(Game.Body(GameObject.Find("player_quad_3")));
         Assert.Equal(opponentQuad.maxTorque, opponentQuad.Engine.MaxTorque, 2);
 
         Transform rider = GameObject.FindGameObjectWithTag("Player").transform.Find("quad_playerRoot");
@@ -187,10 +175,7 @@ public class DrivingTests
         Game.RaceToGo();
         Game.Run("frames 90");
         // A quad stands across the road ahead of the player, who drives into its side and sends it flying.
-        GameObject quad = GameObject.Find("player_quad_7").transform.Find("veh_chassis_rb").gameObject;
-        quad.transform.position = PlayerBody.transform.position + new Vector3(0f, 0f, 12f);
-        quad.transform.rotation = Quaternion.AngleAxis(-90f, Vector3.up);
-        quad.rigidbody.velocity = Vector3.zero;
+        GameObject quad = Game.QuadAcrossTheRoadAhead();
         Assert.Equal(1f, Physics(quad).Grip);
         Game.RunUntil(() => Physics(quad).Grip < 1f, 30, "the crash");
         Assert.Equal(0.15f, Physics(quad).Grip);
@@ -201,7 +186,7 @@ public class DrivingTests
         Assert.Equal(1.5f, clock.TotalTime - crash, 1);
 
         // The player's car sent flying (what the collision handler sends it), hit again, then restored with R.
-        GameObject body = PlayerBody;
+        GameObject body = Game.PlayerBody;
         body.SendMessage("StartSpectacularCrash", body.transform.position + body.transform.right);
         Game.Run("frames 30");
         body.SendMessage("OnCollisionWithStrength", 1f);
@@ -215,18 +200,17 @@ public class DrivingTests
     [Fact]
     public void AiAimsOutOfAnObstacleBandToTheMiddleOfTheFreeSideOrOfTheRampThere()
     {
-        Game.Start();
-        Game.Run("frames 40", "gui Level 1", "frames 380");
+        Game.ToGrid();
         ObstaclesHandler bands = RacingManager.Instance.GetComponentInChildren<ObstaclesHandler>();
         bands.obstacles.Clear();
         bands.obstacles.Add(new ObstaclesHandler.ObstacleInfo { trackPosMin = 0f, trackPosMax = 200f, trasvMin = -0.2f, trasvMax = 0.2f });
         bands.ramps.Clear();
         bands.ramps.Add(new ObstaclesHandler.ObstacleInfo { trackPosMin = 0f, trackPosMax = 200f, trasvMin = 0.4f, trasvMax = 1f });
-        Game.RunUntil(() => Game.Manager.GameState == RR_GameManager.GameStates.Race, 100, "GO");
+        Game.Go();
         Game.Run("frames 20");
 
         Dictionary<string, float> aim = new Dictionary<string, float>();
-        foreach (GameObject o in OpponentBodies)
+        foreach (GameObject o in Game.OpponentBodies)
         {
             DALTETEC.Racing.Token on, nearest;
             float along, across;
@@ -246,7 +230,7 @@ public class DrivingTests
     public void AnOpponentHeldInPlaceBacksOutWithTheSteeringTurnedThenDrivesOn()
     {
         Game.RaceToGo(throttle: false);
-        GameObject held = GameObject.Find("player_rally_4").transform.Find("veh_chassis_rb").gameObject;
+        GameObject held = Game.Body(GameObject.Find("player_rally_4"));
         VehicleAIBase ai = held.GetComponent<VehicleAIBase>();
         held.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionZ;
         Game.Run("frames 55");

@@ -4,11 +4,15 @@ using Xunit;
 public class GarageTests
 {
     // New championship from the start page, then the garage loads.
-    static readonly string[] ToGarage = { "frames 40", "click btChampionship", "frames 60" };
+    static void StartInGarage()
+    {
+        Game.Start();
+        Game.Run("frames 40", "click btChampionship", "frames 60");
+    }
 
     static Garage Garage
     {
-        get { return GameObject.FindGameObjectWithTag("GameManagers").GetComponent<Garage>(); }
+        get { return Game.Manager.GetComponent<Garage>(); }
     }
 
     static CameraOrbit Orbit
@@ -27,8 +31,7 @@ public class GarageTests
     [Fact]
     public void OpeningTheGarageShowsTheChosenVehicleWithItsStatsAndAimsTheCameraAtIt()
     {
-        Game.Start();
-        Game.Run(ToGarage);
+        StartInGarage();
 
         string page = Game.Show();
         Assert.Equal(RR_Interface.Garage, Game.Interface.State);
@@ -46,8 +49,7 @@ public class GarageTests
     [Fact]
     public void DraggingInTheDragAreaTurnsTheCameraWithinItsLimitsAndItEasesToAStop()
     {
-        Game.Start();
-        Game.Run(ToGarage);
+        StartInGarage();
         float before = Orbit.Beta;
 
         Game.Run("mouse 400 300", "press Mouse0", "mouse 450 300", "mouse 500 300", "release Mouse0");
@@ -68,8 +70,7 @@ public class GarageTests
     [Fact]
     public void TheArrowsStepThroughTheVehiclesSwingTheCameraAndLockDuringTheChange()
     {
-        Game.Start();
-        Game.Run(ToGarage);
+        StartInGarage();
 
         Game.Run("click btChooseRight");
         var stage = pumpkin.display.MovieClipOverlayCameraBehaviour.instance.stage;
@@ -89,8 +90,7 @@ public class GarageTests
     [Fact]
     public void AVehicleUnlockedAtTheLevelReachedPlaysItsUnlockOnceAndBecomesThePlayersVehicle()
     {
-        Game.Start();
-        Game.Run(ToGarage);
+        StartInGarage();
         // Track 4 reached, as the reward page saves it; back on the start page the run continues.
         Game.Manager.persistentData.Level = 3;
         Game.Manager.persistentData.Save();
@@ -116,8 +116,7 @@ public class GarageTests
     [Fact]
     public void ContinueGoesToTheRaceLoadingPageAndMenuBackToTheStartPage()
     {
-        Game.Start();
-        Game.Run(ToGarage);
+        StartInGarage();
         Game.Run("click btMenu", "frames 60");
         Assert.Equal(RR_Interface.StartPage, Game.Interface.State);
 
@@ -129,8 +128,7 @@ public class GarageTests
     [Fact]
     public void ALockedVehicleGhostsContinueAndItsClickDoesNothing()
     {
-        Game.Start();
-        Game.Run(ToGarage);
+        StartInGarage();
         Game.Run("tap RightArrow", "frames 15");
 
         Assert.Contains("tfCarLocked \"Reach track 4 to unlock the truck\"", Game.Show());

@@ -1,25 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class RaceEventsTests
 {
-    static GameObject Body(GameObject vehicle)
-    {
-        return vehicle.transform.Find("veh_chassis_rb").gameObject;
-    }
-
-    static GameObject Player
-    {
-        get { return Body(GameObject.FindGameObjectWithTag("Player")); }
-    }
-
     // Drives the player's car at full throttle along the straight, steering with the arrow keys
     // toward the line x until the car is past z.
     static void DriveInLane(float x, float z)
     {
-        DriveInLane(x, () => Player.transform.position.z >= z, "z " + z);
+        DriveInLane(x, () => Game.PlayerBody.transform.position.z >= z, "z " + z);
     }
 
     // The same until the condition holds; fails if it does not within maxFrames.
@@ -28,7 +19,7 @@ public class RaceEventsTests
         Game.Run("press UpArrow");
         for (int i = 0; i < maxFrames && !condition(); i++)
         {
-            Transform car = Player.transform;
+            Transform car = Game.PlayerBody.transform;
             float heading = Mathf.Atan2(car.forward.x, car.forward.z) * Mathf.Rad2Deg;
             float wanted = Mathf.Clamp((x - car.position.x) * 3f, -25f, 25f);
             bool right = heading < wanted - 1f;
@@ -44,12 +35,6 @@ public class RaceEventsTests
         Assert.True(condition(), what + " was not reached in " + maxFrames + " frames");
     }
 
-    static bool Playing(string clip)
-    {
-        return EngineHost.AllGameObjects().SelectMany(o => o.GetComponents<AudioSource>())
-            .Any(s => s.clip != null && s.clip.name == clip && s.isPlaying);
-    }
-
     [Fact]
     public void BonusesScoreFillTheNitroLightTheSpecialSlotAndDisappear()
     {
@@ -60,7 +45,7 @@ public class RaceEventsTests
         Assert.Equal(150, Game.Manager.Score);
         Assert.Contains("tfLabel \"+150\"", Game.Show());
         Assert.Null(GameObject.Find("bonus_score"));
-        TurboBoost turbo = Player.GetComponent<TurboBoost>();
+        TurboBoost turbo = Game.PlayerBody.GetComponent<TurboBoost>();
         Assert.True(turbo.TurboValue < 99f);
 
         DriveInLane(25f, () => turbo.TurboValue > 99f, "the turbo bonus");
@@ -88,17 +73,17 @@ public class RaceEventsTests
     public void ARampGivesItsBoostAndSoundAndTheLandingPlaysItsSound()
     {
         Game.RaceToGo(throttle: false);
-        VehiclePhysics physics = Player.GetComponent<VehiclePhysics>();
-        DriveInLane(25f, () => Playing("ramp"), "the ramp");
+        VehiclePhysics physics = Game.PlayerBody.GetComponent<VehiclePhysics>();
+        DriveInLane(25f, () => Game.Playing("ramp"), "the ramp");
         Assert.Equal(0.45f, physics.EngineNitroPower);
 
         DriveInLane(25f, () => !physics.IsOnGround, "the jump");
-        Assert.True(Player.transform.position.y > 2f);
+        Assert.True(Game.PlayerBody.transform.position.y > 2f);
         Assert.Equal(0f, physics.EngineNitroPower);
 
         DriveInLane(25f, () => physics.IsOnGround, "the landing");
         Game.Run("frames 1");
-        Assert.True(Playing("land"));
+        Assert.True(Game.Playing("land"));
     }
 
     [Fact]
@@ -114,10 +99,10 @@ public class RaceEventsTests
 
         DriveInLane(25f, 140f);
         Game.Run("release UpArrow");
-        Game.RunUntil(() => Playing("explosive_bush_explosion"), 60, "the explosion");
-        float speed = Player.GetComponent<VehiclePhysics>().Speed;
+        Game.RunUntil(() => Game.Playing("explosive_bush_explosion"), 60, "the explosion");
+        float speed = Game.PlayerBody.GetComponent<VehiclePhysics>().Speed;
         Game.Run("frames 2");
-        Assert.True(Player.GetComponent<VehiclePhysics>().Speed < speed - 1.5f);
+        Assert.True(Game.PlayerBody.GetComponent<VehiclePhysics>().Speed < speed - 1.5f);
         Assert.False(bush.GetComponent<BoxCollider>().enabled);
         Assert.False(GameObject.Find("bush_placeholder").GetComponent<MeshRenderer>().enabled);
         Assert.Contains(EngineHost.AllGameObjects(), o => o.name.StartsWith("explosive_bush_fx") && o.activeInHierarchy && o.GetComponent<ParticleSystem>().isPlaying);
@@ -135,8 +120,8 @@ public class RaceEventsTests
         Game.RunUntil(() => GameCamera.Instance.State == (int)GameCamera.States.FollowVehicle, 400, "the follow camera");
         Game.Run("frames 2");
         Vector3 restore = GameObject.Find("precipice_restore").transform.position;
-        Assert.Equal(restore.x, Player.transform.position.x, 0);
-        Assert.Equal(restore.z, Player.transform.position.z, 0);
+        Assert.Equal(restore.x, Game.PlayerBody.transform.position.x, 0);
+        Assert.Equal(restore.z, Game.PlayerBody.transform.position.z, 0);
         Assert.Equal(1f, TimeManager.Instance.MasterSource.TimeMultiplier);
     }
 
@@ -146,11 +131,11 @@ public class RaceEventsTests
         Game.RaceToGo(throttle: false);
         DriveInLane(45f, 60f);
         Game.Run("release UpArrow");
-        Assert.Null(Player.GetComponent<VehicleTrackData>().Token);
-        Game.RunUntil(() => Player.GetComponent<VehicleTrackData>().Token != null, 200, "the restore");
-        VehicleTrackData track = Player.GetComponent<VehicleTrackData>();
+        Assert.Null(Game.PlayerBody.GetComponent<VehicleTrackData>().Token);
+        Game.RunUntil(() => Game.PlayerBody.GetComponent<VehicleTrackData>().Token != null, 200, "the restore");
+        VehicleTrackData track = Game.PlayerBody.GetComponent<VehicleTrackData>();
         Assert.Equal(0f, track.Trasversal, 1);
-        Assert.True(Player.transform.forward.z > 0.99f);
+        Assert.True(Game.PlayerBody.transform.forward.z > 0.99f);
     }
 
     [Fact]
@@ -178,10 +163,7 @@ public class RaceEventsTests
         Game.RaceToGo(throttle: false);
         DriveInLane(20f, 60f);
         // The quad stands across the road ahead of the player, who drives into its side.
-        GameObject quad = Body(GameObject.Find("player_quad_7"));
-        quad.transform.position = Player.transform.position + new Vector3(0f, 0f, 12f);
-        quad.transform.rotation = Quaternion.AngleAxis(-90f, Vector3.up);
-        quad.rigidbody.velocity = Vector3.zero;
+        GameObject quad = Game.QuadAcrossTheRoadAhead();
         Game.RunUntil(() => Game.Manager.Score >= 1000, 30, "the wreck");
         Assert.True(quad.rigidbody.velocity.y > 5f);
         Assert.Contains("tfLabel \"+1000\"", Game.Show());
@@ -195,7 +177,7 @@ public class RaceEventsTests
     public void EveryPairOfCarsTouchingInAStepIsHandledOnceWhateverTheirNames()
     {
         Game.RaceToGo(throttle: false);
-        GameObject[] opponents = GameObject.FindGameObjectsWithTag("Opponent").Select(Body).ToArray();
+        List<GameObject> opponents = Game.OpponentBodies;
         float[] lanes = { -12f, -10.5f, 8f, 9.5f };
         for (int i = 0; i < 4; i++)
         {
@@ -214,23 +196,23 @@ public class RaceEventsTests
     {
         Game.RaceToGo(throttle: false);
         Game.Run("frames 10");
-        float trackPos = Player.GetComponent<VehicleTrackData>().TrackPosition;
-        Assert.True(Player.GetComponent<VehicleTrackData>().Trasversal > 0.7f);
+        float trackPos = Game.PlayerBody.GetComponent<VehicleTrackData>().TrackPosition;
+        Assert.True(Game.PlayerBody.GetComponent<VehicleTrackData>().Trasversal > 0.7f);
 
         Game.Run("tap R");
 
-        VehicleTrackData track = Player.GetComponent<VehicleTrackData>();
+        VehicleTrackData track = Game.PlayerBody.GetComponent<VehicleTrackData>();
         Assert.Equal(0f, track.Trasversal, 1);
         Assert.Equal(trackPos, track.TrackPosition, 0);
-        Assert.True(Player.transform.forward.z > 0.99f);
-        Assert.True(Player.GetComponent<VehiclePhysics>().Speed > 20f);
+        Assert.True(Game.PlayerBody.transform.forward.z > 0.99f);
+        Assert.True(Game.PlayerBody.GetComponent<VehiclePhysics>().Speed > 20f);
     }
 
     [Fact]
     public void DamageLowersTheEnergyKillsPastTheThresholdAndResurrectAndTheEnergyBonusBringItBack()
     {
         Game.RaceToGo("Level 4", false);
-        Health health = Player.GetComponent<Health>();
+        Health health = Game.PlayerBody.GetComponent<Health>();
 
         health.ApplyDamage(80f);
         Assert.Equal(20f, health.Energy);
@@ -239,15 +221,15 @@ public class RaceEventsTests
         health.ApplyDamage(50f);
         Assert.True(health.Dead);
         Assert.Equal(0f, health.Energy);
-        Assert.Equal(-Vector3.up, Player.GetComponent<RR_VehicleRestore>().up);
+        Assert.Equal(-Vector3.up, Game.PlayerBody.GetComponent<RR_VehicleRestore>().up);
 
-        Player.SendMessage("Resurrect");
+        Game.PlayerBody.SendMessage("Resurrect");
         Assert.False(health.Dead);
         Assert.Equal(100f, health.Energy);
-        Assert.Equal(Vector3.up, Player.GetComponent<RR_VehicleRestore>().up);
+        Assert.Equal(Vector3.up, Game.PlayerBody.GetComponent<RR_VehicleRestore>().up);
 
         health.ApplyDamage(50f);
-        Player.SendMessage("OnBonusEnergy");
+        Game.PlayerBody.SendMessage("OnBonusEnergy");
         Assert.Equal(75f, health.Energy);
     }
 
@@ -255,13 +237,13 @@ public class RaceEventsTests
     public void ADamageUnderTheDeathThresholdLeavesOneEnergyAndAnOpponentsEnergyIsNotThePlayers()
     {
         Game.RaceToGo("Level 4", false);
-        Health health = Player.GetComponent<Health>();
+        Health health = Game.PlayerBody.GetComponent<Health>();
         health.ApplyDamage(99f);
         health.ApplyDamage(1.5f);
         Assert.Equal(1f, health.Energy);
         Assert.False(health.Dead);
 
-        Health opponent = Body(GameObject.FindGameObjectsWithTag("Opponent")[0]).GetComponent<Health>();
+        Health opponent = Game.OpponentBodies[0].GetComponent<Health>();
         Game.Log.GetStringBuilder().Clear();
         opponent.ApplyDamage(90f);
         opponent.SendMessage("OnBonusEnergy");
@@ -293,13 +275,13 @@ public class RaceEventsTests
     {
         Game.RaceToGo(throttle: false);
         Game.Run("tap Alpha3", "frames 60");
-        Assert.True(Player.GetComponent<RR_VehicleAi>().enabled);
-        Assert.False(Player.GetComponent<PlayerKeyboardInputs>().enabled);
-        Assert.True(Player.GetComponent<VehiclePhysics>().Speed > 10f);
+        Assert.True(Game.PlayerBody.GetComponent<RR_VehicleAi>().enabled);
+        Assert.False(Game.PlayerBody.GetComponent<PlayerKeyboardInputs>().enabled);
+        Assert.True(Game.PlayerBody.GetComponent<VehiclePhysics>().Speed > 10f);
 
         Game.Run("tap Alpha4");
-        Assert.False(Player.GetComponent<RR_VehicleAi>().enabled);
-        Assert.True(Player.GetComponent<PlayerKeyboardInputs>().enabled);
+        Assert.False(Game.PlayerBody.GetComponent<RR_VehicleAi>().enabled);
+        Assert.True(Game.PlayerBody.GetComponent<PlayerKeyboardInputs>().enabled);
 
         Game.Run("tap M", "frames 1");
         Assert.Contains("mcScreenDirt", Game.Show());
@@ -311,7 +293,7 @@ public class RaceEventsTests
     {
         Game.RaceToGo("Level 8", false);
         Assert.Equal(50f, Game.Manager.GetComponent<RR_Achievements>().GetAchievementTargetValue(7, RR_Achievements.AchievementType.ENERGY_MIN));
-        Player.GetComponent<Health>().ApplyDamage(40f);
+        Game.PlayerBody.GetComponent<Health>().ApplyDamage(40f);
         Game.Run("tap Alpha3");
         Game.RunUntil(() => Game.Log.ToString().Contains("ENERGY_MIN Achievement"), 900, "the challenge's verdict");
         Assert.Contains("ENERGY_MIN Achievement COMPLETED!", Game.Log.ToString());

@@ -1,24 +1,17 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class RaceTests
 {
-    static bool Playing(string clip)
-    {
-        return EngineHost.AllGameObjects().SelectMany(o => o.GetComponents<AudioSource>())
-            .Any(s => s.clip != null && s.clip.name == clip && s.isPlaying);
-    }
-
     static VehicleRaceData Player
     {
         get { return GameObject.FindGameObjectWithTag("Player").GetComponentInChildren<VehicleRaceData>(); }
     }
 
-    static void RaceToReward()
+    static void RaceToReward(string level = "Level 1")
     {
-        Game.RaceToGo();
+        Game.RaceToGo(level);
         Game.RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
         Game.Run("release UpArrow", "frames 30");
     }
@@ -43,11 +36,11 @@ public class RaceTests
         foreach (string count in new[] { "3", "2", "1" })
         {
             Game.RunUntil(() => Game.Show().Contains("tfText \"" + count + "\""), 60, "the flyer " + count);
-            Assert.True(Playing("ready"));
+            Assert.True(Game.Playing("ready"));
             Assert.Equal(RR_GameManager.GameStates.Show, Game.Manager.GameState);
         }
         Game.RunUntil(() => Game.Show().Contains("tfText \"Go!\""), 60, "the flyer Go!");
-        Assert.True(Playing("go"));
+        Assert.True(Game.Playing("go"));
         Assert.Equal(RR_GameManager.GameStates.Race, Game.Manager.GameState);
     }
 
@@ -99,7 +92,7 @@ public class RaceTests
         Assert.All(RacingManager.Instance.vehicles, v => Assert.True(v.RaceEnded));
         int place = Player.Position;
         Assert.Contains(place == 1 ? "tfText \"Fantastic!\"" : place < 6 ? "tfText \"Great job!\"" : "tfText \"Nice try!\"", Game.Show());
-        Assert.True(Playing("posJingle"));
+        Assert.True(Game.Playing("posJingle"));
 
         Game.Run("frames 80");
         Assert.Equal(RR_Interface.IngamePage, Game.Interface.State);
@@ -160,9 +153,8 @@ public class RaceTests
     [Fact]
     public void AfterTheEighthRaceTheFinalPageScoresTheChampionshipAndPlayAgainReturnsToTheStart()
     {
-        Game.RaceToGo("Level 8");
-        Game.RunUntil(() => Game.Interface.State == RR_Interface.RewardPage, 600, "the reward page");
-        Game.Run("release UpArrow", "frames 30", "click btRewardContinue", "frames 30", "click btRewardContinue", "frames 5");
+        RaceToReward("Level 8");
+        Game.Run("click btRewardContinue", "frames 30", "click btRewardContinue", "frames 5");
 
         Assert.Equal(RR_Interface.FinalRewardPage, Game.Interface.State);
         string page = Game.Show();

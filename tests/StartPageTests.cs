@@ -6,20 +6,6 @@ using Xunit;
 
 public class StartPageTests
 {
-    // Starts the game with progress an earlier session saved: the saved ints are written, then the
-    // game starts again on the same saved progress.
-    static void StartWithSave(string language, params (string key, int value)[] saved)
-    {
-        Game.Start(language);
-        foreach ((string key, int value) in saved)
-            PlayerPrefs.SetInt(key, value);
-        PlayerPrefs.Save();
-        EngineHost.Reset();
-        Scenes.Register();
-        EngineHost.LoadLevel("startup");
-        EngineHost.Frame();
-    }
-
     // The display trees of the next frames, one after the other.
     static string ShowFrames(int frames)
     {
@@ -52,7 +38,7 @@ public class StartPageTests
     [Fact]
     public void NewChampionshipAsksOverASavedRunThenResetsAndOpensTheGarage()
     {
-        StartWithSave("en", ("cl", 3), ("ts", 500));
+        Game.Start("en", ("cl", 3), ("ts", 500));
         Game.Run("frames 40", "click btChampionship");
         Assert.Contains("tfPopup \"Are you sure? Your saved progress will be lost.\"", Game.Show());
 
@@ -73,7 +59,7 @@ public class StartPageTests
     [Fact]
     public void ContinueChampionshipKeepsTheSavedLevelAndScore()
     {
-        StartWithSave("en", ("cl", 3), ("ts", 500));
+        Game.Start("en", ("cl", 3), ("ts", 500));
         Game.Run("frames 40", "click btContinueChampionship", "frames 12");
 
         Assert.Equal(RR_Interface.Garage, Game.Interface.State);
@@ -84,7 +70,7 @@ public class StartPageTests
     [Fact]
     public void EnduranceUnlocksOnceThenContinuesStraightToTheRace()
     {
-        StartWithSave("en", ("specialChampionshipModeEnabled", 1), ("cl_spec", 2), ("ts_spec", 300));
+        Game.Start("en", ("specialChampionshipModeEnabled", 1), ("cl_spec", 2), ("ts_spec", 300));
         Game.Run("frames 8");
         Assert.Contains("btEndurance [gh]", Game.Show());
         Assert.Contains("mcLock [start]", Game.Show());
@@ -167,7 +153,7 @@ public class StartPageTests
     [Fact]
     public void TheLevelButtonsLoadThatLevelThroughItsLoadingPage()
     {
-        StartWithSave("en", ("specialChampionshipModeEnabled", 1), ("enduranceLockAnimationPlayed", 1));
+        Game.Start("en", ("specialChampionshipModeEnabled", 1), ("enduranceLockAnimationPlayed", 1));
         Game.Run("frames 40", "gui Level 5", "frames 3");
 
         Assert.Equal(RR_Interface.ChooseRace, Game.Interface.State);
