@@ -13,8 +13,7 @@ static class Game
     public static void Start(string language = "en", params (string key, int value)[] saved)
     {
         Environment.SetEnvironmentVariable("LANGUAGE", language);
-        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt"));
-        PlayerPrefs.Reload();
+        FreshSave();
         foreach ((string key, int value) in saved)
             PlayerPrefs.SetInt(key, value);
         EngineHost.Reset();
@@ -23,6 +22,13 @@ static class Game
         Scenes.Register();
         EngineHost.LoadLevel("startup");
         EngineHost.Frame();
+    }
+
+    // A new, empty save file.
+    public static void FreshSave()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt"));
+        PlayerPrefs.Reload();
     }
 
     public static void Run(params string[] lines)

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -9,8 +7,7 @@ public class PersistentDataTests
 {
     public PersistentDataTests()
     {
-        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "prefs-" + Guid.NewGuid() + ".txt"));
-        PlayerPrefs.Reload();
+        Game.FreshSave();
     }
 
     [Fact]
