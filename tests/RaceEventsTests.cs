@@ -109,10 +109,12 @@ public class RaceEventsTests
     }
 
     [Fact]
-    public void AFallAtThePrecipicePlaysItsCameraThenPutsTheCarBackAtTheRestorePoint()
+    public void AFallAtThePrecipicePlaysItsCameraThenPutsTheCarBackAtTheRestorePointWithTheCameraBehindIt()
     {
         Game.RaceToGo(throttle: false);
         DriveInLane(30f, 185f);
+        FollowVehicle follow = GameCamera.Instance.GetComponent<FollowVehicle>();
+        Vector3 source = follow.sourceOffset, target = follow.targetOffset;
         DriveInLane(38f, () => GameCamera.Instance.State == (int)GameCamera.States.PrecipiceCam, "the precipice");
         Game.Run("release UpArrow", "frames 5");
         Assert.True(TimeManager.Instance.MasterSource.TimeMultiplier < 1f);
@@ -123,6 +125,9 @@ public class RaceEventsTests
         Assert.Equal(restore.x, Game.PlayerBody.transform.position.x, 0);
         Assert.Equal(restore.z, Game.PlayerBody.transform.position.z, 0);
         Assert.Equal(1f, TimeManager.Instance.MasterSource.TimeMultiplier);
+        Game.Run("frames 60");
+        Assert.Equal(source, follow.sourceOffset);
+        Assert.Equal(target, follow.targetOffset);
     }
 
     [Fact]

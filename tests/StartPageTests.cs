@@ -187,7 +187,7 @@ public class StartPageTests
         machine.State = 2;
         Game.Run("frames 2");
 
-        Assert.Equal(new[] { "enter1 in 1", "exit1 in 2", "enter2 in 2", "exec2", "exec2" }, machine.calls);
+        Assert.Equal(new[] { "enter1 in 1", "exit1 in 1", "enter2 in 2", "exec2", "exec2" }, machine.calls);
     }
 
     [Fact]

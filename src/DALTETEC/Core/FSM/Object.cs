@@ -46,25 +46,19 @@ namespace DALTETEC.Core.FSM
 		}
 
 		/// <summary>
-		/// The switch, then the old state's exit handler, then the new state's enter handler: both
-		/// see the new state in State (an exit can tell where the machine is going). Setting the
-		/// current state again leaves and enters it again. A state without handlers can be set; it
-		/// simply does nothing while current.
+		/// The old state's exit handler, run while it is still the current state, then the switch,
+		/// then the new state's enter handler. Setting the current state again leaves and enters it
+		/// again. A state without handlers can be set; it simply does nothing while current.
 		/// </summary>
 		public void ChangeState(S newState, float time)
 		{
-			StateHandlers old = null;
-			if (hasState)
+			StateHandlers handlers;
+			if (hasState && states.TryGetValue(state, out handlers) && handlers.onExit != null)
 			{
-				states.TryGetValue(state, out old);
+				handlers.onExit((T)this, time);
 			}
 			state = newState;
 			hasState = true;
-			if (old != null && old.onExit != null)
-			{
-				old.onExit((T)this, time);
-			}
-			StateHandlers handlers;
 			if (states.TryGetValue(newState, out handlers) && handlers.onEnter != null)
 			{
 				handlers.onEnter((T)this, time);
