@@ -53,11 +53,16 @@ public class TimeSource
 
     /// <summary>
     /// Pauses nest: every Pause needs its own Resume (each open in-race popup holds one).
+    /// "OnPause" is sent to the scene when the clock stops, "OnResume" when it runs again.
     /// </summary>
     public void Pause()
     {
         pauseCount++;
         ApplyTimeScale();
+        if (pauseCount == 1)
+        {
+            SendToScene("OnPause");
+        }
     }
 
     public void Resume()
@@ -65,8 +70,20 @@ public class TimeSource
         if (pauseCount > 0)
         {
             pauseCount--;
+            if (pauseCount == 0)
+            {
+                SendToScene("OnResume");
+            }
         }
         ApplyTimeScale();
+    }
+
+    private static void SendToScene(string message)
+    {
+        foreach (Transform t in Object.FindObjectsOfType(typeof(Transform)))
+        {
+            t.gameObject.SendMessage(message, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     /// <summary>

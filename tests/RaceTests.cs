@@ -175,11 +175,12 @@ public class RaceTests
     }
 
     [Fact]
-    public void PauseStopsTheClockUntilPlayAndQuitThenYesReturnsToTheStart()
+    public void PauseStopsTheClockAndHidesThePauseButtonUntilPlayAndQuitThenYesReturnsToTheStart()
     {
         Game.RaceToGo();
         Game.Run("tap P", "frames 5");
         Assert.Contains("mcPopupIngame [paused]", Game.Show());
+        Assert.DoesNotContain("btPause", Game.Show());
         float clock = TimeManager.Instance.MasterSource.TotalTime;
         float raceTime = Game.Manager.GameplayTime;
         Game.Run("frames 60");
@@ -192,6 +193,7 @@ public class RaceTests
         Assert.Contains("mcPopupIngame [paused]", Game.Show());
         Game.Run("click btPlayPopup", "frames 30");
         Assert.DoesNotContain("mcPopupIngame", Game.Show());
+        Assert.Contains("btPause [up]", Game.Show());
         Assert.True(Game.Manager.GameplayTime > raceTime);
 
         Game.Run("click btPause", "frames 5", "click btNo", "frames 5");
