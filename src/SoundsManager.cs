@@ -25,7 +25,8 @@ public class SoundsManager : MonoBehaviour
     /// </summary>
     private List<AudioSource> playedSources = new List<AudioSource>();
     /// <summary>
-    /// Looping sources stopped by turning sounds off; they start again when sounds come back.
+    /// Looping sources stopped by turning sounds off, or asked to play while sounds were off; they
+    /// start again when sounds come back.
     /// </summary>
     private List<AudioSource> mutedLoops = new List<AudioSource>();
 
@@ -48,10 +49,7 @@ public class SoundsManager : MonoBehaviour
             {
                 foreach (AudioSource source in mutedLoops)
                 {
-                    if (source != null)
-                    {
-                        source.Play();
-                    }
+                    PlaySource(source);
                 }
                 mutedLoops.Clear();
             }
@@ -103,12 +101,21 @@ public class SoundsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Plays a sound, only while sounds are on.
+    /// Plays a sound, only while sounds are on; a loop asked for while they are off plays when
+    /// they come back on.
     /// </summary>
     public void PlaySource(AudioSource source)
     {
-        if (source == null || !soundsActive)
+        if (source == null)
         {
+            return;
+        }
+        if (!soundsActive)
+        {
+            if (source.loop && !mutedLoops.Contains(source))
+            {
+                mutedLoops.Add(source);
+            }
             return;
         }
         source.Play();

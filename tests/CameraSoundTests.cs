@@ -112,7 +112,7 @@ public class CameraSoundTests
     }
 
     [Fact]
-    public void MenuMusicAndClicksPlayAndNothingPlaysOnceSoundIsOff()
+    public void MenuMusicAndClicksPlayNothingPlaysOnceSoundIsOffAndTheRaceLoopsPlayOnceItIsOnAgain()
     {
         Game.Start();
         Game.Run("frames 40");
@@ -129,6 +129,14 @@ public class CameraSoundTests
         Assert.Empty(heard);
         Game.Run("press UpArrow", "frames 30");
         Assert.DoesNotContain(Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>(), s => s.isPlaying);
+
+        // Sound on from the pause popup: the rain, the engines and the wheels play again.
+        Game.Run("tap P", "frames 5", "click btSounOffPopup", "click btPlayPopup", "frames 10");
+        Assert.True(Playing("GameSoundManager", "rainSnd"));
+        foreach (RR_VehicleSounds car in Object.FindObjectsOfType(typeof(RR_VehicleSounds)).Cast<RR_VehicleSounds>())
+            Assert.Contains(car.GetComponents<AudioSource>(), s => s.isPlaying && s.clip != null && s.clip.name == "engine");
+        Assert.All(Player.Find("veh_chassis").GetComponentsInChildren<RR_WheelGraphics>(),
+            wheel => Assert.True(wheel.GetComponent<AudioSource>().isPlaying));
     }
 
     [Fact]
