@@ -269,9 +269,7 @@ public partial class RR_Interface : FiniteStateMachine
         mcCarStatsAnim = mcPopupOffgame.getChildByName<MovieClip>("mcCarStatsAnim");
         mcCarStats = mcCarStatsAnim.getChildByName<MovieClip>("mcCarStats");
 
-        // The stats use persistentData.Vehicle even in special championship mode, where the car
-        // frame above comes from the per-level table instead.
-        SetupCarStats(gameManager.persistentData.Vehicle, true);
+        SetupCarStats(vehicle, true);
         if (!jumpAnimation)
         {
             mcCarStatsAnim.gotoAndPlay("start");

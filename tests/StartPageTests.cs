@@ -68,7 +68,7 @@ public class StartPageTests
     }
 
     [Fact]
-    public void EnduranceUnlocksOnceThenContinuesStraightToTheRace()
+    public void EnduranceUnlocksOnceThenContinuesStraightToTheRaceLoadingWithTheTracksVehicle()
     {
         Game.Start("en", ("specialChampionshipModeEnabled", 1), ("cl_spec", 2), ("ts_spec", 300));
         Game.Run("frames 8");
@@ -81,6 +81,8 @@ public class StartPageTests
 
         Game.Run("click btContinueEndurance", "frames 8");
         Assert.Contains("tfModeTrackLoading \"Endurance | Track 3/8 | Loading", Game.Show());
+        Assert.Contains("mcCar [frame 4]", Game.Show());
+        Assert.Contains("tfCar \"Truck\"", Game.Show());
         Assert.Equal("level_3", Application.loadedLevelName);
         Assert.True(Game.Manager.persistentData.SpecialChampionshipMode);
         Assert.Equal(300, Game.Manager.Score);
