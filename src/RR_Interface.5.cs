@@ -370,7 +370,8 @@ public partial class RR_Interface : FiniteStateMachine {
             gameManager.persistentData.TotalScore = totalScore;
         }
         // The save comes after the level advance and the total score write, so that both persist
-        // together.
+        // together, with the race's challenges.
+        gameManager.GetComponent<RR_Achievements>().SaveAchievements();
         gameManager.persistentData.Save();
         // The score is reloaded from persistent data, so the next race starts from the saved
         // total.

@@ -112,7 +112,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void RewardPageScoresTheRaceRanksTheFieldAdvancesTheLevelAndSavesIt()
+    public void RewardPageScoresTheRaceRanksTheFieldAdvancesTheLevelAndSavesItWithTheChallenge()
     {
         RaceToReward();
         string page = Game.Show();
@@ -127,6 +127,9 @@ public class RaceTests
         Assert.Equal(1, Game.Manager.persistentData.Level);
         Assert.Equal(1, PlayerPrefs.GetInt("cl", 0));
         Assert.Equal(Game.Manager.Score, PlayerPrefs.GetInt("ts", 0));
+        Assert.Contains("NEVER_COME_UNDER_TRAP Achievement COMPLETED!", Game.Log.ToString());
+        PlayerPrefs.Reload();
+        Assert.Equal(1, PlayerPrefs.GetInt("lev1_NEVER_COME_UNDER_TRAP", 0));
 
         Game.Run("click btRewardContinue", "frames 30");
         Assert.Contains("btMenu [up]", Game.Show());
