@@ -769,6 +769,7 @@ public partial class RR_Interface : FiniteStateMachine
 			// texture.
 			material.mainTexture = opponentTexturesList.GetTextureByName(opponentType + opponentIdx);
 		}
+		opponent.SendMessage("OnCarMaterialChanged", SendMessageOptions.DontRequireReceiver);
 	}
 
 	public List<RR_GameManager.VehicleSetupInfo> CreateVehicleSetupInfo()

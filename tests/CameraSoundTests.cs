@@ -238,7 +238,7 @@ public class CameraSoundTests
     }
 
     [Fact]
-    public void SceneEffectsRainSkyBillboardReflectionShadowOverlaysAndOpponentTextures()
+    public void SceneEffectsRainSkyBillboardReflectionShadowOverlaysAndOpponentTexturesWithTheirReflections()
     {
         Game.RaceToGo("Level 4", false);
         GameObject rain = GameObject.FindGameObjectWithTag("Rain");
@@ -275,6 +275,7 @@ public class CameraSoundTests
 
         Assert.Equal("rally0", GameObject.Find("player_rally_0").transform.Find("veh_chassis").GetComponent<Renderer>().material.mainTexture.name);
         Assert.Equal("quad1", GameObject.Find("player_quad_7").transform.Find("veh_chassis").GetComponent<Renderer>().material.mainTexture.name);
+        Assert.NotEqual(Matrix4x4.identity, GameObject.Find("player_quad_7").transform.Find("veh_chassis").GetComponent<Renderer>().sharedMaterial.GetMatrix("_CubeMatrix"));
     }
 
     [Theory]
