@@ -192,6 +192,7 @@ public class RaceTests
 
         Game.Run("click btHelpPopup", "frames 5");
         Assert.Contains("mcPopupIngame [help]", Game.Show());
+        Assert.Contains("tfHelp2 \"Press X or J for nitro\"", Game.Show());
         Game.Run("click btPlayHelpIngamePopup", "frames 5");
         Assert.Contains("mcPopupIngame [paused]", Game.Show());
         Game.Run("click btPlayPopup", "frames 30");
