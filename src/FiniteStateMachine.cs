@@ -3,9 +3,9 @@ using UnityEngine;
 /// <summary>
 /// Base of the state-driven behaviours (the interface pages, the game camera). A state is an int
 /// with three callbacks registered on fsmObject: enter, exec and exit. Setting State runs the old
-/// state's exit while it is current, switches, then runs the new state's enter; setting the state it is already in
-/// leaves and enters it again. Exec runs once a frame from Update, or only on ForceUpdate() when
-/// manualUpdate is set. Every callback gets the master clock's total time.
+/// state's exit while it is current, switches, then runs the new state's enter; setting the state
+/// it is already in leaves and enters it again. Exec runs once a frame from Update, or only on
+/// ForceUpdate() when manualUpdate is set. Every callback gets the master clock's total time.
 /// </summary>
 public class FiniteStateMachine : MonoBehaviour
 {
