@@ -19,8 +19,8 @@ public class AnimEvents : MonoBehaviour
 	public void EnableCollider(string name)
 	{
 		Debug.Log("enable"+ name);
-		// Unlike DisableCollider, a match activates the collider's whole GameObject rather than
-		// the component.
+		// A match activates the collider's GameObject and turns back on the collider that
+		// DisableCollider turned off.
 		foreach (Collider col in colliders)
 		{
 			Debug.Log("name to check"+ col.name);
@@ -28,6 +28,7 @@ public class AnimEvents : MonoBehaviour
 			{
 				Debug.Log("found");
 				col.gameObject.active = true;
+				col.enabled = true;
 			}
 		}
 	}

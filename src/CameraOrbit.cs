@@ -126,6 +126,7 @@ public class CameraOrbit : MonoBehaviour {
 		alpha = ClampAngle( angles.x, minAngle.y, maxAngle.y );
 		beta = ClampAngle( angles.y, minAngle.x, maxAngle.x );
 		r = Quaternion.Euler( alpha, beta, 0.0f );
+		offset = r * Vector3.forward;
 		sourceOffset = offset * distance;
 	}
 
@@ -192,8 +193,8 @@ public class CameraOrbit : MonoBehaviour {
 		float halfWidthAtDefaultDistance = camera.aspect * halfHeightAtDefaultDistance;
 		// Scales the visible half-size by full screen over screenArea so the target fits the
 		// sub-rectangle; a screenArea with zero width or height divides by zero.
-		float desiredHalfHeightAtDefaultDistance = halfHeightAtDefaultDistance * camera.pixelWidth/screenArea.width;
-		float desiredHalfWidthAtDefaultDistance = halfWidthAtDefaultDistance * camera.pixelHeight/screenArea.height;
+		float desiredHalfHeightAtDefaultDistance = halfHeightAtDefaultDistance * camera.pixelHeight/screenArea.height;
+		float desiredHalfWidthAtDefaultDistance = halfWidthAtDefaultDistance * camera.pixelWidth/screenArea.width;
 		float heightDiffOverTanHalfFovX = ( desiredHalfWidthAtDefaultDistance - halfWidthAtDefaultDistance  ) / tanHalfFovX;
 		float widthDiffOverTanHalfFovY = ( desiredHalfHeightAtDefaultDistance - halfHeightAtDefaultDistance ) / tanHalfFovY;
 		// Backs off by whichever axis needs more distance, then derives the other half-size from

@@ -172,7 +172,7 @@ public class FollowVehicle : MonoBehaviour
 
 		pitchValueTo = pitchValue;
 
-		rollValueTo = rollAngle;
+		rollValueTo = rollValue;
 
 		maxAngle = MaxAngle;
 		maxAngleTo = maxAngle;

@@ -91,6 +91,14 @@ public class CameraSoundTests
         }
         Assert.InRange(shake, 0.02f, 5f);
         Assert.Equal((int)GameCamera.States.FollowVehicle, GameCamera.Instance.State);
+
+        // A car leaning to the side carries the camera round with its roll.
+        for (int i = 0; i < 10; i++)
+        {
+            Body.rotation = Quaternion.AngleAxis(20f, Vector3.forward);
+            Game.Run("frames 1");
+        }
+        Assert.True((Cam.position - Body.position).x < -0.3f);
     }
 
     [Fact]
@@ -235,6 +243,14 @@ public class CameraSoundTests
         Assert.Equal(new[] { QuadPlayerAnimations.State.SxDx, QuadPlayerAnimations.State.Land, QuadPlayerAnimations.State.SxDx }, states);
         Assert.True((rider.transform.position - Body.position).magnitude < 1f);
         Assert.InRange((Body.position - Cam.position).z, 5f, 20f);
+
+        // The rider's animation events turn its colliders off and on again.
+        AnimEvents events = rider.GetComponentInChildren<AnimEvents>();
+        events.colliders = new Collider[] { events.gameObject.AddComponent<BoxCollider>() };
+        events.DisableCollider("quad_pilot");
+        Assert.False(events.colliders[0].enabled);
+        events.EnableCollider("quad_pilot");
+        Assert.True(events.colliders[0].enabled);
     }
 
     [Fact]

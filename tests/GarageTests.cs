@@ -62,7 +62,10 @@ public class GarageTests
         Assert.True(released > before);
         Assert.True(step1 > step2 && step2 > 0);
 
-        Game.Run("mouse 100 300", "press Mouse0", "mouse 790 300", "release Mouse0", "frames 60");
+        Game.Run("mouse 100 300", "press Mouse0", "mouse 790 300", "release Mouse0", "frames 10");
+        // The spin left after the drag pushes past the limit; the camera stands at the clamped angles.
+        Assert.True(Vector3.Angle(Orbit.sourceOffset, Quaternion.Euler(Orbit.Alpha, Orbit.Beta, 0f) * Vector3.forward) < 0.1f);
+        Game.Run("frames 50");
         Assert.Equal(30f, Orbit.Beta, 3);
         Assert.True(Aim(0) > 0.9f);
     }
