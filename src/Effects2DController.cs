@@ -47,11 +47,11 @@ public class Effects2DController : MonoBehaviour {
   public void ShowEffect(EffectType type, float alphaFactor = -1) {
     if(type == EffectType.MUD) {
       mcScreenDirt.visible = true;
-      // Values below 0.5 (including the default -1) add to the alpha and add one drop, capped at
-      // six.
+      // Values below 0.5 raise the alpha by their size (the default -1, no factor given, by a
+      // whole one) and add one drop, capped at six.
       if(alphaFactor < 0.5f) {
         if(mcScreenDirt.alpha < 1) {
-          mcScreenDirt.alpha += alphaFactor;
+          mcScreenDirt.alpha += Mathf.Abs(alphaFactor);
         }
         if(dropsCounter < 6) {
           CreateMudDrop((int)UnityEngine.Random.Range(0f, (float)Screen.width), (int)UnityEngine.Random.Range(0f, (float)Screen.height));
@@ -115,9 +115,9 @@ public class Effects2DController : MonoBehaviour {
     float dt = TimeManager.Instance.MasterSource.DeltaTime;
 
     if(mcScreenDirt != null && mcScreenDirt.visible) {
-      // Mud fades at 0.35 alpha per second of master time, so full mud clears in about 2.9
-      // seconds.
-      mcScreenDirt.alpha -= dt * hideMudFactor;
+      // Mud fades at 0.35 alpha per second of master time, down to none, so full mud clears in
+      // about 2.9 seconds.
+      mcScreenDirt.alpha = Mathf.Max(0f, mcScreenDirt.alpha - dt * hideMudFactor);
     }
   }
   private void Initialize() {

@@ -155,7 +155,7 @@ public class RR_VehicleRestore : MonoBehaviour {
 				// The spring torque grows with the tilt beyond the allowed angle. Example: 40°
 				// with maxAngle 30 and strength 800 gives 8000.
 				rb.AddTorque((angle - mx) * k * (Vector3)c, ForceMode.Force);
-				rb.AddTorque(-DALTETECVector3.Dot(rb.angularVelocity, c) * (float)DALTETECMath.Pow(1 - damping, Time.fixedDeltaTime) * (Vector3)c, ForceMode.VelocityChange);
+				rb.AddTorque(-DALTETECVector3.Dot(rb.angularVelocity, c) * (1 - (float)DALTETECMath.Pow(1 - damping, Time.fixedDeltaTime)) * (Vector3)c, ForceMode.VelocityChange);
 			}
 		}
 	}

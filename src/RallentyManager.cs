@@ -65,9 +65,11 @@ public class RallentyManager : MonoBehaviour
 
 	protected void StartRallenty(float _rallentyTo, float _rallentyIntT = 0)
 	{
-		// A duration at or near zero applies the target at once, with no easing.
+		// A duration at or near zero applies the target at once, with no easing, and ends a running
+		// one.
 		if(_rallentyIntT < DALTETEC.Math.DALTETECMath.Epsilon)
 		{
+			startRallentyTimer = -1;
 			TimeManager.Instance.MasterSource.TimeMultiplier = _rallentyTo;
 			Time.fixedDeltaTime = rallentyFixedDeltaTime * _rallentyTo;
 			return;

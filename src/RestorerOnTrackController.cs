@@ -47,7 +47,7 @@ public class RestorerOnTrackController : MonoBehaviour {
 
          restorePos = new Vector3();
          
-         if (hit.collider.gameObject.name.Contains("ground"))
+         if (hit.collider != null && hit.collider.gameObject.name.Contains("ground"))
          {
             restorePos = hit.point + Vector3.up * 1;
             return(true);

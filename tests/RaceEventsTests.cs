@@ -84,6 +84,13 @@ public class RaceEventsTests
         DriveInLane(25f, () => physics.IsOnGround, "the landing");
         Game.Run("frames 1");
         Assert.True(Game.Playing("land"));
+
+        // A car high in the air leaning 40 degrees is turned back within the 30 degrees allowed.
+        Transform body = Game.PlayerBody.transform;
+        body.position += Vector3.up * 30f;
+        body.rotation = Quaternion.AngleAxis(40f, Vector3.forward);
+        Game.Run("release UpArrow", "frames 10");
+        Assert.True(Vector3.Angle(body.up, Vector3.up) < 30f);
     }
 
     [Fact]
@@ -160,6 +167,13 @@ public class RaceEventsTests
         DriveInLane(25f, 106f);
         Assert.False(mudPlaying());
         Assert.Equal(0f, trail.localScale.y);
+
+        // The splash fades to nothing; mud shown without a factor shows in full.
+        Game.Run("release UpArrow", "frames 60");
+        pumpkin.display.DisplayObject dirt = pumpkin.display.MovieClipOverlayCameraBehaviour.instance.stage.FindVisible("mcScreenDirt");
+        Assert.Equal(0f, dirt.alpha);
+        GameCamera.Instance.GetComponent<Effects2DController>().ShowEffect(Effects2DController.EffectType.MUD);
+        Assert.Equal(1f, dirt.alpha);
     }
 
     [Fact]
@@ -211,6 +225,13 @@ public class RaceEventsTests
         Assert.Equal(trackPos, track.TrackPosition, 0);
         Assert.True(Game.PlayerBody.transform.forward.z > 0.99f);
         Assert.True(Game.PlayerBody.GetComponent<VehiclePhysics>().Speed > 20f);
+
+        // With no ground from 15 m ahead on, the car is put back 10 m (less the frame it drove on), where the
+        // ground reaches 20 m past it.
+        trackPos = track.TrackPosition;
+        GameObject.Find("ground").transform.position = new Vector3(40f, -0.5f, Game.PlayerBody.transform.position.z + 15f - 300f);
+        Game.Run("tap R");
+        Assert.InRange(track.TrackPosition, trackPos - 10f, trackPos - 8f);
     }
 
     [Fact]
@@ -260,7 +281,10 @@ public class RaceEventsTests
     public void Cheat1SlowsTheMasterClockAndThePhysicsAndCheat2BringsThemBack()
     {
         Game.RaceToGo(throttle: false);
-        Game.Run("tap Alpha1");
+        // The cheat's slow motion, asked for during an eased one, holds.
+        LevelRoot.Instance.BroadcastMessage("BeginRallenty", new RallentyManager.RallentyData(0.5f, 2f));
+        Game.Run("frames 5", "tap Alpha1", "frames 5");
+        Assert.Equal(0.25f, TimeManager.Instance.MasterSource.TimeMultiplier);
         float before = TimeManager.Instance.MasterSource.TotalTime;
         Game.Run("frames 30");
         Assert.Equal(0.25f, TimeManager.Instance.MasterSource.TotalTime - before, 2);
