@@ -1008,8 +1008,8 @@ public class RR_GameManager : MonoBehaviour
                 yield return new WaitForEndOfFrame();
             }
 
-            // A failed download is only logged. assetsLoaded is still set below, and later bundle
-            // loads will then fail.
+            // A failed download is only logged. assetsLoaded is still set below, and LoadAsset then
+            // takes the scene's prefabs.
             if (!string.IsNullOrEmpty(www.error))
             {
                 Debug.Log(www.error);
@@ -1028,7 +1028,7 @@ public class RR_GameManager : MonoBehaviour
     public GameObject LoadAsset(string assetId)
     {        
         GameObject GO = null;
-        if (useAssetBundle == false)
+        if (useAssetBundle == false || assetBundle == null)
         {
             switch (assetId)
             {
@@ -1094,6 +1094,19 @@ public class RR_GameManager : MonoBehaviour
                 garageWaitToStart = false;
                 LevelRoot.Instance.gameObject.BroadcastMessage("OnGarageStarted");
                 interfaces.ShowInterface();
+            }
+
+            return;
+        }
+
+        // A level that started while the bundle was loading starts once it is loaded.
+        if (levelWaitToStart == true)
+        {
+            if (assetsLoaded == true)
+            {
+                levelWaitToStart = false;
+                LevelRoot.Instance.gameObject.BroadcastMessage("OnLevelStarted");
+                firstFrame = true;
             }
 
             return;

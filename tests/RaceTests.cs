@@ -20,10 +20,17 @@ public class RaceTests
     public void LoadingPageLoadsTheLevelPutsNineCarsOnTheGridAndCountsDownToGo()
     {
         Game.Start();
+        // Asset bundles on, and their download not over: the level waits for it.
+        Game.Manager.useAssetBundle = true;
+        Game.Manager.assetsLoaded = false;
         Game.Run("frames 40", "gui Level 1", "frames 5");
         Assert.Equal(RR_Interface.ChooseRace, Game.Interface.State);
         Assert.Contains("tfModeTrackLoading \"Championship | Track 1/8 | Loading ", Game.Show());
+        Game.Run("frames 200");
+        Assert.NotEqual(RR_Interface.IngamePage, Game.Interface.State);
 
+        // The download ends, failed (offline): the level starts with the scene's own cars.
+        Game.Manager.assetsLoaded = true;
         Game.RunUntil(() => Game.Interface.State == RR_Interface.IngamePage, 200, "the HUD");
         Assert.Equal("level_1", Application.loadedLevelName);
         Assert.Equal(9, RacingManager.Instance.vehicles.Count);
