@@ -88,7 +88,10 @@ public class AiTurbo : MonoBehaviour {
 		// The cooldown counts from the end of a boost, not its start.
 		lastTurboUseTime = time;
 
-		vehiclePhysics.EngineNitroPower = 0.0f;
+		// A ramp under the car keeps its nitro power until the ramp ends.
+		if(!isOnRamp) {
+			vehiclePhysics.EngineNitroPower = 0.0f;
+		}
 		
 		Transform parent = gameObject.transform.parent;
 		parent.BroadcastMessage("IsConsumingBoost", false, SendMessageOptions.DontRequireReceiver);

@@ -33,8 +33,10 @@ public class DraftController : MonoBehaviour {
 	void Update () {
 		float speed = playerRB.velocity.magnitude;
 		if(speed > 10.0f && canBeActivated) {
-			// Emission is only raised here; only UpdateEffect sets it back to 0.
 			speedParticlesRef.GetComponent<ParticleSystem>().emissionRate = 100.0f;
+		}
+		else {
+			speedParticlesRef.GetComponent<ParticleSystem>().emissionRate = 0.0f;
 		}
 	}
 

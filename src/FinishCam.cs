@@ -54,15 +54,15 @@ public class FinishCam : MonoBehaviour {
         
         this.gameObject.transform.LookAt( vehiclePhysics.transform.position + targetOffset );
 
-        // Moves only dt * 0.5 of the way from the stored field of view, never compounding, so it
-        // stays near its start value.
-        this.gameObject.GetComponent<Camera>().fieldOfView = fieldOfView + (finalFieldOfView - fieldOfView) * dt * 0.5f;
+        // Moves dt * 0.5 of the way from the field of view of the call before toward 40.
+        fieldOfView += (finalFieldOfView - fieldOfView) * dt * 0.5f;
+        this.gameObject.GetComponent<Camera>().fieldOfView = fieldOfView;
 
         // Blends from follow to orbit pose over the first half second of the state.
         float amount = (time - stateEnterTime) * 2.0f;
         if (amount > 1.0f) amount = 1.0f;
         this.gameObject.transform.rotation = Quaternion.Slerp( initialQ, this.gameObject.transform.rotation, amount);
-        this.gameObject.transform.position = Vector3.Slerp( initialPos, this.gameObject.transform.position, amount);
+        this.gameObject.transform.position = Vector3.Lerp( initialPos, this.gameObject.transform.position, amount);
     }
 
     public void FinishCamExit(FiniteStateMachine.FSMObject self, float time)

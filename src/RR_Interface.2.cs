@@ -343,7 +343,7 @@ public partial class RR_Interface : FiniteStateMachine
         MovieClip movieClip = evt.currentTarget as MovieClip;
         // Entering with the button held keeps the current frame, so no hover look shows during a
         // drag.
-        if (!Input.GetMouseButtonDown(0))
+        if (!Input.GetMouseButton(0))
         {
             movieClip.gotoAndStop("ov");
         }

@@ -255,7 +255,7 @@ public partial class RR_Interface : FiniteStateMachine {
 
         mWrongWayFlier.name = "wrongWayFlyier";
         mWrongWayFlier.x = Screen.width * 0.5f;
-        mWrongWayFlier.y = Screen.width * 0.3f;
+        mWrongWayFlier.y = Screen.height * 0.3f;
 
         flyiersList.Add(mWrongWayFlier);
         stage.addChild(mWrongWayFlier);

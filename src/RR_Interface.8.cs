@@ -161,9 +161,9 @@ public partial class RR_Interface : FiniteStateMachine
     private void OnBtnsEnter(CEvent evt)
     {
         MovieClip target = evt.currentTarget as MovieClip;
-        // While the mouse button is held this frame, the clip is not switched to hover. This keeps
-        // a drag onto the button from looking like a fresh hover.
-        if (!Input.GetMouseButtonDown(0))
+        // While the mouse button is held, the clip is not switched to hover. This keeps a drag
+        // onto the button from looking like a fresh hover.
+        if (!Input.GetMouseButton(0))
         {
             target.gotoAndStop("ov");
         }

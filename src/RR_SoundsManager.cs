@@ -143,8 +143,8 @@ public class RR_SoundsManager : MonoBehaviour
 				case GeneralGameSounds.HurryUp:
 				if(gameManager.GameOverType != RR_GameManager.GameOverTypes.None)
 					source.clip = null;
-
-				source.clip = hurryUp;
+				else
+					source.clip = hurryUp;
 				break;
 			case GeneralGameSounds.BonusMoney:
 				source.clip = bonusMoney;

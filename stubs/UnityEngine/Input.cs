@@ -75,6 +75,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return s_released.Contains(key); }
         public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
 
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 

@@ -7,6 +7,6 @@ namespace com.norronor
 	{
 		void ShowAward (uint awardId);
 		void GiveAward (uint awardId);
-		void HasAward (uint awardId);
+		bool HasAward (uint awardId);
 	}
 }
