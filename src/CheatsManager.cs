@@ -22,19 +22,19 @@ public class CheatsManager: MonoBehaviour {
 		  LevelRoot.Instance.BroadcastMessage("StopRallenty", SendMessageOptions.DontRequireReceiver);
 		}
 		if(Input.GetKeyDown("3") ) {
-		  GameObject g = GameObject.FindGameObjectWithTag("Player");
-		  Debug.Log("GameObject.Find(player) " + g.name);
-		  g.BroadcastMessage("SetAIEnabled", true);  
+		  GameObject player = GameObject.FindGameObjectWithTag("Player");
+		  Debug.Log("GameObject.Find(player) " + player.name);
+		  player.BroadcastMessage("SetAIEnabled", true);  
 		}
 		if(Input.GetKeyDown("4") ) {
-      GameObject g = GameObject.FindGameObjectWithTag("Player");
-      Debug.Log("GameObject.Find(player) " + g.name);
-      g.BroadcastMessage("SetAIEnabled", false);  
+      GameObject player = GameObject.FindGameObjectWithTag("Player");
+      Debug.Log("GameObject.Find(player) " + player.name);
+      player.BroadcastMessage("SetAIEnabled", false);  
 		}
 		if(Input.GetKeyDown("5") ) {
-      GameObject g = GameObject.FindGameObjectWithTag("Player");
+      GameObject player = GameObject.FindGameObjectWithTag("Player");
 
-      Debug.Log("SPEED: " + DALTETECMath.Floor(g.GetComponentInChildren<VehiclePhysics>().Speed*VehicleUtils.ToKmh));
+      Debug.Log("SPEED: " + DALTETECMath.Floor(player.GetComponentInChildren<VehiclePhysics>().Speed*VehicleUtils.ToKmh));
 
       {
         // The depth-of-field effect runs 12 seconds at intensity 5.

@@ -687,9 +687,7 @@ public class RR_GameManager : MonoBehaviour
 
         // Ids wrap every 4, so 0, 4 and 8 all map to rally. Any id outside 0-3 still gives a valid
         // type.
-        int mod = id % 4;
-
-        switch (mod)
+        switch (id % 4)
         {
             case 0:
                 vehicleStr = "rally";
@@ -859,35 +857,35 @@ public class RR_GameManager : MonoBehaviour
 
     private void InstantiateExplosiveObject(GameObject explosivePrefab, GameObject explosiveSrc)
     {
-        GameObject explosiveBush = Instantiate(explosivePrefab, explosiveSrc.transform.position, explosiveSrc.transform.rotation) as GameObject;
-        explosiveBush.transform.localScale = explosiveSrc.transform.localScale;
-        DestroyImmediate(explosiveBush.GetComponent<MeshRenderer>());
+        GameObject explosiveObject = Instantiate(explosivePrefab, explosiveSrc.transform.position, explosiveSrc.transform.rotation) as GameObject;
+        explosiveObject.transform.localScale = explosiveSrc.transform.localScale;
+        DestroyImmediate(explosiveObject.GetComponent<MeshRenderer>());
 
-        explosiveBush.transform.parent = explosiveSrc.transform.parent;
+        explosiveObject.transform.parent = explosiveSrc.transform.parent;
         // The placeholder is reparented under the new instance, keeping its place in the
         // hierarchy. The instance's own MeshRenderer is removed above, so only the placeholder's
         // mesh is seen.
-        explosiveSrc.transform.parent = explosiveBush.transform;
+        explosiveSrc.transform.parent = explosiveObject.transform;
     }
 
     private void InstantiateExplosiveObjects()
     {
-        GameObject[] explosiveBushes = GameObject.FindGameObjectsWithTag("ExplosiveBushPlaceHolder");
-        for (int i = 0; i < explosiveBushes.Length; ++i)
+        GameObject[] placeHolders = GameObject.FindGameObjectsWithTag("ExplosiveBushPlaceHolder");
+        for (int i = 0; i < placeHolders.Length; ++i)
         {
-            InstantiateExplosiveObject(explosiveBushPrefab, explosiveBushes[i]);
+            InstantiateExplosiveObject(explosiveBushPrefab, placeHolders[i]);
         }
 
-        explosiveBushes = GameObject.FindGameObjectsWithTag("ExplosiveTree1PlaceHolder");
-        for (int i = 0; i < explosiveBushes.Length; ++i)
+        placeHolders = GameObject.FindGameObjectsWithTag("ExplosiveTree1PlaceHolder");
+        for (int i = 0; i < placeHolders.Length; ++i)
         {
-            InstantiateExplosiveObject(explosiveTree1Prefab, explosiveBushes[i]);
+            InstantiateExplosiveObject(explosiveTree1Prefab, placeHolders[i]);
         }
 
-        explosiveBushes = GameObject.FindGameObjectsWithTag("ExplosiveTree2PlaceHolder");
-        for (int i = 0; i < explosiveBushes.Length; ++i)
+        placeHolders = GameObject.FindGameObjectsWithTag("ExplosiveTree2PlaceHolder");
+        for (int i = 0; i < placeHolders.Length; ++i)
         {
-            InstantiateExplosiveObject(explosiveTree2Prefab, explosiveBushes[i]);
+            InstantiateExplosiveObject(explosiveTree2Prefab, placeHolders[i]);
         }
     }
 
@@ -1027,32 +1025,30 @@ public class RR_GameManager : MonoBehaviour
 
     public GameObject LoadAsset(string assetId)
     {        
-        GameObject GO = null;
+        GameObject prefab = null;
         if (useAssetBundle == false || assetBundle == null)
         {
             switch (assetId)
             {
-                case "OpponentTexturesRally": GO = OpponentTexturesRallyPrefab; break;
-                case "OpponentTexturesTruck": GO = OpponentTexturesTruckPrefab; break;
-                case "OpponentTexturesBuggy": GO = OpponentTexturesBuggyPrefab; break;
-                case "OpponentTexturesQuad": GO = OpponentTexturesQuadPrefab; break;
+                case "OpponentTexturesRally": prefab = OpponentTexturesRallyPrefab; break;
+                case "OpponentTexturesTruck": prefab = OpponentTexturesTruckPrefab; break;
+                case "OpponentTexturesBuggy": prefab = OpponentTexturesBuggyPrefab; break;
+                case "OpponentTexturesQuad": prefab = OpponentTexturesQuadPrefab; break;
 
-                case "player_rally": GO = RallyPrefab; break;
-                case "player_truck": GO = TruckPrefab; break;
-                case "player_buggy": GO = BuggyPrefab; break;
-                case "player_quad": GO = QuadPrefab; break;
+                case "player_rally": prefab = RallyPrefab; break;
+                case "player_truck": prefab = TruckPrefab; break;
+                case "player_buggy": prefab = BuggyPrefab; break;
+                case "player_quad": prefab = QuadPrefab; break;
             }
         }
         else
         {
-            GO = assetBundle.Load(assetId, typeof(GameObject)) as GameObject;            
+            prefab = assetBundle.Load(assetId, typeof(GameObject)) as GameObject;            
         }
 
         // New instances are placed far below the scene, presumably out of view, until the caller
         // positions them. A null prefab (an unknown id) makes Instantiate fail.
-        GameObject go = Instantiate(GO, new Vector3(0, -100.0f, 0), Quaternion.identity) as GameObject;
-
-        return go;
+        return Instantiate(prefab, new Vector3(0, -100.0f, 0), Quaternion.identity) as GameObject;
     }
 
     void OnApplicationQuit()

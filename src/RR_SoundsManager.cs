@@ -209,9 +209,9 @@ public class RR_SoundsManager : MonoBehaviour
 	/// Rain is switched by volume alone, so the loop keeps running. Setting true gives full volume
 	/// 1.0, not the 0.35 set in Awake.
 	/// </summary>
-	public void IsRaining(bool flag)
+	public void IsRaining(bool raining)
 	{
-		if(flag)
+		if(raining)
 		{
 			ambientSource.volume = 1.0f;
 		}
