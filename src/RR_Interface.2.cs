@@ -74,18 +74,17 @@ public partial class RR_Interface : FiniteStateMachine
 
 	public void OnTranslationBtnsEnter(LocalizedButton bt)
 	{
-		string name = bt.mc.name;
-		switch (name)
+		switch (bt.mc.name)
 		{
 		case "btChampionship":
 			this.mcLabelChampionship.visible = true;
-			Vector2 vector = this.btChampionship.localToGlobal(new Vector2(this.btChampionship.getChildByName<MovieClip>("mcButtonLeft").x, 0f));
-			this.mcLabelChampionship.x = vector.x;
+			Vector2 championshipPos = this.btChampionship.localToGlobal(new Vector2(this.btChampionship.getChildByName<MovieClip>("mcButtonLeft").x, 0f));
+			this.mcLabelChampionship.x = championshipPos.x;
 			break;
 		case "btEndurance":
 			this.mcLabelEndurance.visible = true;
-			Vector2 vector2 = this.btPlayEnduranceSP.localToGlobal(new Vector2(this.btPlayEnduranceSP.getChildByName<MovieClip>("mcButtonLeft").x, 0f));
-			this.mcLabelEndurance.x = vector2.x;
+			Vector2 endurancePos = this.btPlayEnduranceSP.localToGlobal(new Vector2(this.btPlayEnduranceSP.getChildByName<MovieClip>("mcButtonLeft").x, 0f));
+			this.mcLabelEndurance.x = endurancePos.x;
 			break;
 		case "btGarage":
 			if (this.garage.UnlockedCarUnshowed())
@@ -106,8 +105,7 @@ public partial class RR_Interface : FiniteStateMachine
 
 	public void OnTranslationBtnsLeave(LocalizedButton bt)
 	{
-		string name = bt.mc.name;
-		switch (name)
+		switch (bt.mc.name)
 		{
 		case "btChampionship":
 			this.mcLabelChampionship.visible = false;
@@ -141,8 +139,7 @@ public partial class RR_Interface : FiniteStateMachine
 			return;
 		}
 		this.offgameSoundsManager.SendMessage("PlayClick");
-		string name = bt.mc.name;
-		switch (name)
+		switch (bt.mc.name)
 		{
 		case "btGarage":
 			this.LoadGarage();
@@ -231,17 +228,16 @@ public partial class RR_Interface : FiniteStateMachine
 
 	public void OnOffgameBtnsClick(CEvent evt)
 	{
-		MovieClip movieClip = evt.currentTarget as MovieClip;
+		MovieClip button = evt.currentTarget as MovieClip;
 		// A release counts only when the same button first got MOUSE_DOWN while in "ov"; a release
 		// dragged in from elsewhere is ignored. A CLICK (the logo's only listener) is a whole press.
-		if (evt.type != MouseEvent.CLICK && !movieClip.currentLabel.Equals("dn"))
+		if (evt.type != MouseEvent.CLICK && !button.currentLabel.Equals("dn"))
 		{
 			return;
 		}
-		movieClip.gotoAndStop("ov");
+		button.gotoAndStop("ov");
 		this.offgameSoundsManager.SendMessage("PlayClick");
-		string name = movieClip.name;
-		switch (name)
+		switch (button.name)
 		{
 		case "btMenu":
 		case "btMenuReward":
@@ -328,31 +324,31 @@ public partial class RR_Interface : FiniteStateMachine
 
 	public void OnOffgameBtnsDown(CEvent evt)
 	{
-		MovieClip movieClip = evt.currentTarget as MovieClip;
+		MovieClip button = evt.currentTarget as MovieClip;
 		// A button goes to "dn" only from hover, so a press that began off the button does not arm
 		// it.
-		if (!movieClip.currentLabel.Equals("ov"))
+		if (!button.currentLabel.Equals("ov"))
 		{
 			return;
 		}
-		movieClip.gotoAndStop("dn");
+		button.gotoAndStop("dn");
 	}
 
     public void OnOffgameBtnsEnter(CEvent evt)
     {
-        MovieClip movieClip = evt.currentTarget as MovieClip;
+        MovieClip button = evt.currentTarget as MovieClip;
         // Entering with the button held keeps the current frame, so no hover look shows during a
         // drag.
         if (!Input.GetMouseButton(0))
         {
-            movieClip.gotoAndStop("ov");
+            button.gotoAndStop("ov");
         }
     }
 
     public void OnOffgameBtnsLeave(CEvent evt)
     {
-        MovieClip movieClip = evt.currentTarget as MovieClip;
-        movieClip.gotoAndStop("up");
+        MovieClip button = evt.currentTarget as MovieClip;
+        button.gotoAndStop("up");
     }
 
 	public void SetSmallButtonChildrenState(MovieClip mc, string stateLabel)
@@ -365,7 +361,7 @@ public partial class RR_Interface : FiniteStateMachine
 
     // Fin pantallas
 
-	private IEnumerator LoadLevel(string name)
+	private IEnumerator LoadLevel(string sceneName)
 	{
 		float startLevelTime = Time.realtimeSinceStartup;
 		int currentLevel = (!this.gameManager.persistentData.SpecialChampionshipMode) ? this.gameManager.persistentData.Level : this.gameManager.persistentData.LevelSpecialChampionship;
@@ -385,11 +381,11 @@ public partial class RR_Interface : FiniteStateMachine
 		// The map marker advances from the previous track's label toward this track's label; each
 		// loading percent moves it by incrementPercent frames. Example: startFrame 40, endFrame 90
 		// gives 0.5 frames per percent, so 60% shows frame 70.
-		float incrementPercent = Mathf.Clamp(((float)endFrame - (float)startFrame) / 100f, 0f, 100f);
+		float incrementPercent = Mathf.Clamp(((float)endFrame - startFrame) / 100f, 0f, 100f);
 		this.mcMapCheckAnim.gotoAndStop(startFrame);
-		while (!Application.CanStreamedLevelBeLoaded(name))
+		while (!Application.CanStreamedLevelBeLoaded(sceneName))
 		{
-			float streamPerc = Application.GetStreamProgressForLevel(name);
+			float streamPerc = Application.GetStreamProgressForLevel(sceneName);
 			// Streaming fills only the first 10% of the bar; fakeLoadingFrame caps the shown value
 			// so the bar never runs ahead of it. Example: stream progress 0.6 gives 6%.
 			this.currentLoadingFrame = Mathf.Min(Mathf.RoundToInt(streamPerc * 10f), this.fakeLoadingFrame);
@@ -403,14 +399,14 @@ public partial class RR_Interface : FiniteStateMachine
 			}
 			if (this.mcMapCheckAnim != null)
 			{
-				this.mcMapCheckAnim.gotoAndStop(startFrame + (int)((float)this.currentLoadingFrame * incrementPercent));
+				this.mcMapCheckAnim.gotoAndStop(startFrame + (int)(this.currentLoadingFrame * incrementPercent));
 			}
 			yield return new WaitForEndOfFrame();
 		}
 		// The parent is told before LoadLevelAsync starts, so it can react while the old scene is
 		// still present.
 		base.transform.parent.SendMessage("OnLoadNewLevel");
-		AsyncOperation asyncOp = Application.LoadLevelAsync(name);
+		AsyncOperation asyncOp = Application.LoadLevelAsync(sceneName);
 		while (!asyncOp.isDone)
 		{
 			// Scene loading fills the remaining 90%, starting at 10. Example: progress 0.5 gives
@@ -426,7 +422,7 @@ public partial class RR_Interface : FiniteStateMachine
 			}
 			if (this.mcMapCheckAnim != null)
 			{
-				this.mcMapCheckAnim.gotoAndStop(startFrame + (int)((float)this.currentLoadingFrame * incrementPercent));
+				this.mcMapCheckAnim.gotoAndStop(startFrame + (int)(this.currentLoadingFrame * incrementPercent));
 			}
 			yield return new WaitForEndOfFrame();
 		}
@@ -452,7 +448,7 @@ public partial class RR_Interface : FiniteStateMachine
 				{
 					// The offset is clamped to 1..100, so the marker always moves at least one
 					// frame past startFrame in this phase.
-					int nextFrame = Mathf.Clamp((int)((float)this.fakeLoadingFrame * incrementPercent), 1, 100);
+					int nextFrame = Mathf.Clamp((int)(this.fakeLoadingFrame * incrementPercent), 1, 100);
 					this.mcMapCheckAnim.gotoAndStop(startFrame + nextFrame);
 				}
 				yield return new WaitForEndOfFrame();
@@ -489,8 +485,8 @@ public partial class RR_Interface : FiniteStateMachine
 
 	public void SetupVehicle(GameObject vehicleGo, RR_GameManager.VehicleSetupInfo vehicleSetupInfo)
 	{
-		GameObject gameObject = null;
-		GameObject gameObject2 = null;
+		GameObject chassis = null;
+		GameObject chassisRb = null;
 		// Both chassis children are searched; the loop stops once each is found. "veh_chassis_rb"
 		// is tested first because it also begins with "veh_chassis".
 		for (int i = 0; i < vehicleGo.transform.childCount; i++)
@@ -498,16 +494,16 @@ public partial class RR_Interface : FiniteStateMachine
 			Transform child = vehicleGo.transform.GetChild(i);
 			if (child.name.StartsWith("veh_chassis_rb"))
 			{
-				gameObject2 = child.gameObject;
-				if (gameObject != null)
+				chassisRb = child.gameObject;
+				if (chassis != null)
 				{
 					break;
 				}
 			}
 			else if (child.name.StartsWith("veh_chassis"))
 			{
-				gameObject = child.gameObject;
-				if (gameObject2 != null)
+				chassis = child.gameObject;
+				if (chassisRb != null)
 				{
 					break;
 				}
@@ -517,54 +513,52 @@ public partial class RR_Interface : FiniteStateMachine
 		// instead.
 		if (!vehicleGo.CompareTag("Player"))
 		{
-			PlayerEventSignalerToWorld component = gameObject2.GetComponent<PlayerEventSignalerToWorld>();
-			UnityEngine.Object.DestroyImmediate(component);
-			TurboBoost component2 = gameObject2.GetComponent<TurboBoost>();
-			UnityEngine.Object.DestroyImmediate(component2);
-			gameObject2.AddComponent<AiTurbo>();
-			gameObject2.transform.parent.transform.Find("veh_chassis").transform.Find("SideTrails").gameObject.SetActive(false);
+			UnityEngine.Object.DestroyImmediate(chassisRb.GetComponent<PlayerEventSignalerToWorld>());
+			UnityEngine.Object.DestroyImmediate(chassisRb.GetComponent<TurboBoost>());
+			chassisRb.AddComponent<AiTurbo>();
+			chassisRb.transform.parent.transform.Find("veh_chassis").transform.Find("SideTrails").gameObject.SetActive(false);
 		}
 		else
 		{
-			gameObject2.transform.parent.transform.Find("veh_chassis").transform.Find("SideTrails").gameObject.SetActive(false);
-			gameObject2.AddComponent<PrecipiceSpecialCamEvents>();
-			gameObject.transform.Find("FxSpeed").gameObject.AddComponent<DraftController>();
-			gameObject.transform.parent.gameObject.AddComponent<PlayerEffectsManger>();
+			chassisRb.transform.parent.transform.Find("veh_chassis").transform.Find("SideTrails").gameObject.SetActive(false);
+			chassisRb.AddComponent<PrecipiceSpecialCamEvents>();
+			chassis.transform.Find("FxSpeed").gameObject.AddComponent<DraftController>();
+			chassis.transform.parent.gameObject.AddComponent<PlayerEffectsManger>();
 		}
-		AIBalancer component3 = gameObject2.GetComponent<AIBalancer>();
+		AIBalancer aiBalancer = chassisRb.GetComponent<AIBalancer>();
 		// Cars on "level_1" get 0.9 of their skill; every other level uses 1.
-		component3.levelSkillCoeff = ((!Application.loadedLevelName.Equals("level_1")) ? 1f : 0.9f);
-		component3.vehicleSkill = vehicleSetupInfo.skill;
+		aiBalancer.levelSkillCoeff = ((!Application.loadedLevelName.Equals("level_1")) ? 1f : 0.9f);
+		aiBalancer.vehicleSkill = vehicleSetupInfo.skill;
 		// Ids 4 and up get a wider skill range of -0.25..0.35, lower ids -0.05..0.2.
 		if (vehicleSetupInfo.vehicleId >= 4)
 		{
-			component3.minSkill = -0.25f;
-			component3.maxSkill = 0.35f;
+			aiBalancer.minSkill = -0.25f;
+			aiBalancer.maxSkill = 0.35f;
 		}
 		else
 		{
-			component3.minSkill = -0.05f;
-			component3.maxSkill = 0.2f;
+			aiBalancer.minSkill = -0.05f;
+			aiBalancer.maxSkill = 0.2f;
 		}
-		component3.nearDistance = 2f;
-		component3.backDistance = 8f;
-		component3.frontDistance = 30f;
+		aiBalancer.nearDistance = 2f;
+		aiBalancer.backDistance = 8f;
+		aiBalancer.frontDistance = 30f;
 		this.ChangeVehicleTexture(vehicleGo, vehicleSetupInfo.vehicleStrId, vehicleSetupInfo.opponentConf);
-		gameObject2.AddComponent<VehicleRaceData>();
+		chassisRb.AddComponent<VehicleRaceData>();
 		// The same VehicleRaceData is registered in RacingManager and mapped to its setup info, so
 		// the two stay keyed to one object.
-		RacingManager.Instance.vehicles.Add(gameObject2.GetComponent<VehicleRaceData>());
-		this.vehiclesRaceData.Add(gameObject2.GetComponent<VehicleRaceData>(), vehicleSetupInfo);
+		RacingManager.Instance.vehicles.Add(chassisRb.GetComponent<VehicleRaceData>());
+		this.vehiclesRaceData.Add(chassisRb.GetComponent<VehicleRaceData>(), vehicleSetupInfo);
 		if (vehicleGo.CompareTag("Player"))
 		{
-			this.playerVehicleRaceData = gameObject2.GetComponent<VehicleRaceData>();
+			this.playerVehicleRaceData = chassisRb.GetComponent<VehicleRaceData>();
 		}
-		gameObject2.GetComponent<VehicleCollisionHandler>().strength = this.gameManager.GetVehicleStrength(vehicleSetupInfo.vehicleStrId);
+		chassisRb.GetComponent<VehicleCollisionHandler>().strength = this.gameManager.GetVehicleStrength(vehicleSetupInfo.vehicleStrId);
 		RR_Interface.TrackCheckInfo trackCheckInfo = new RR_Interface.TrackCheckInfo();
 		trackCheckInfo.mc = new MovieClip(this.SWFPath + "mcProgressCheckClass");
 		string vehicleFrameLabel = this.GetVehicleFrameLabel(vehicleSetupInfo);
 		trackCheckInfo.mc.gotoAndStop(vehicleFrameLabel);
-		trackCheckInfo.trackData = gameObject2.GetComponent<VehicleTrackData>();
+		trackCheckInfo.trackData = chassisRb.GetComponent<VehicleTrackData>();
 		this.trackChecks.Add(trackCheckInfo);
 	}
 
@@ -720,11 +714,10 @@ public partial class RR_Interface : FiniteStateMachine
 		{
 			return;
 		}
-		GameObject gameObject = opponent.transform.Find("veh_chassis").gameObject;
-		Material material = gameObject.GetComponent<Renderer>().material;
+		GameObject chassis = opponent.transform.Find("veh_chassis").gameObject;
+		Material material = chassis.GetComponent<Renderer>().material;
 		OpponentTexturesList opponentTexturesList = null;
-		string text = opponentType;
-		switch (text)
+		switch (opponentType)
 		{
 		case "rally":
 			// Texture sets for each type are loaded once and cached for later cars.
@@ -733,8 +726,8 @@ public partial class RR_Interface : FiniteStateMachine
 				this.rallyAssets = this.gameManager.LoadAsset("OpponentTexturesRally");
 			}
 			opponentTexturesList = this.rallyAssets.GetComponent<OpponentTexturesList>();
-			GameObject gameObject2 = gameObject.transform.Find("fiesta_shields").gameObject;
-			gameObject2.GetComponent<Renderer>().material.mainTexture = opponentTexturesList.GetTextureByName("rallyWindows0");
+			GameObject shields = chassis.transform.Find("fiesta_shields").gameObject;
+			shields.GetComponent<Renderer>().material.mainTexture = opponentTexturesList.GetTextureByName("rallyWindows0");
 			break;
 		case "truck":
 			if (this.truckAssets == null)
@@ -756,11 +749,11 @@ public partial class RR_Interface : FiniteStateMachine
 				this.quadAssets = this.gameManager.LoadAsset("OpponentTexturesQuad");
 			}
 			opponentTexturesList = this.quadAssets.GetComponent<OpponentTexturesList>();
-			GameObject gameObject3 = gameObject.transform.parent.transform.Find("quad_playerRoot").transform.Find("quad_pilot").gameObject;
-			GameObject gameObject4 = gameObject3.transform.Find("helmet").gameObject;
-			GameObject gameObject5 = gameObject3.transform.Find("quad_pilot 1").gameObject;
-			gameObject4.GetComponent<Renderer>().material.mainTexture = opponentTexturesList.GetTextureByName("quadPilotHelmet" + opponentIdx);
-			gameObject5.GetComponent<Renderer>().material.mainTexture = opponentTexturesList.GetTextureByName("quadPilot" + opponentIdx);
+			GameObject quadPilot = chassis.transform.parent.transform.Find("quad_playerRoot").transform.Find("quad_pilot").gameObject;
+			GameObject helmet = quadPilot.transform.Find("helmet").gameObject;
+			GameObject pilotBody = quadPilot.transform.Find("quad_pilot 1").gameObject;
+			helmet.GetComponent<Renderer>().material.mainTexture = opponentTexturesList.GetTextureByName("quadPilotHelmet" + opponentIdx);
+			pilotBody.GetComponent<Renderer>().material.mainTexture = opponentTexturesList.GetTextureByName("quadPilot" + opponentIdx);
 			break;
 		}
 		if (opponentTexturesList != null)
@@ -774,51 +767,50 @@ public partial class RR_Interface : FiniteStateMachine
 
 	public List<RR_GameManager.VehicleSetupInfo> CreateVehicleSetupInfo()
 	{
-		List<RR_GameManager.VehicleSetupInfo> list = new List<RR_GameManager.VehicleSetupInfo>();
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		int num4 = 0;
+		List<RR_GameManager.VehicleSetupInfo> setupInfos = new List<RR_GameManager.VehicleSetupInfo>();
+		int rallyCount = 0;
+		int truckCount = 0;
+		int buggyCount = 0;
+		int quadCount = 0;
 		for (int i = 0; i < RR_GameManager.PlayerPersistentData.numVehicles; i++)
 		{
 			RR_GameManager.VehicleSetupInfo vehicleSetupInfo = new RR_GameManager.VehicleSetupInfo();
 			// The last slot is always the player; all earlier slots are opponents.
-			bool flag = i == RR_GameManager.PlayerPersistentData.numVehicles - 1;
-			vehicleSetupInfo.isPlayer = flag;
+			bool isPlayer = i == RR_GameManager.PlayerPersistentData.numVehicles - 1;
+			vehicleSetupInfo.isPlayer = isPlayer;
 			vehicleSetupInfo.skill = ((!this.gameManager.persistentData.SpecialChampionshipMode) ? this.gameManager.persistentData.skills[i] : this.gameManager.persistentData.skillsSpecialChampionship[i]);
 			// The player's vehicle comes from the saved choice in championship, or from the fixed
 			// list for the current endurance level.
-			vehicleSetupInfo.vehicleStrId = ((!flag) ? this.gameManager.GetVehicleStringId(i) : this.gameManager.GetVehicleStringId((!this.gameManager.persistentData.SpecialChampionshipMode) ? this.gameManager.persistentData.Vehicle : RR_GameManager.PlayerPersistentData.specialChampionshipVehicles[this.gameManager.persistentData.LevelSpecialChampionship]));
+			vehicleSetupInfo.vehicleStrId = ((!isPlayer) ? this.gameManager.GetVehicleStringId(i) : this.gameManager.GetVehicleStringId((!this.gameManager.persistentData.SpecialChampionshipMode) ? this.gameManager.persistentData.Vehicle : RR_GameManager.PlayerPersistentData.specialChampionshipVehicles[this.gameManager.persistentData.LevelSpecialChampionship]));
 			vehicleSetupInfo.vehicleId = i;
-			int num5 = -1;
-			if (!flag)
+			int opponentConf = -1;
+			if (!isPlayer)
 			{
-				string vehicleStrId = vehicleSetupInfo.vehicleStrId;
-				switch (vehicleStrId)
+				switch (vehicleSetupInfo.vehicleStrId)
 				{
 				// Opponents of one type are counted in order, so the first rally gets 0 and the
 				// second 1, choosing its colours and textures.
 				case "rally":
-					num5 = num;
-					num++;
+					opponentConf = rallyCount;
+					rallyCount++;
 					break;
 				case "truck":
-					num5 = num2;
-					num2++;
+					opponentConf = truckCount;
+					truckCount++;
 					break;
 				case "buggy":
-					num5 = num3;
-					num3++;
+					opponentConf = buggyCount;
+					buggyCount++;
 					break;
 				case "quad":
-					num5 = num4;
-					num4++;
+					opponentConf = quadCount;
+					quadCount++;
 					break;
 				}
 			}
-			vehicleSetupInfo.opponentConf = num5;
-			list.Add(vehicleSetupInfo);
+			vehicleSetupInfo.opponentConf = opponentConf;
+			setupInfos.Add(vehicleSetupInfo);
 		}
-		return list;
+		return setupInfos;
 	}
 }

@@ -28,17 +28,17 @@ public partial class RR_Interface : FiniteStateMachine
 
 		// Centres the grid on the track: with 4 vehicles posOffset is 1.5, so lateral slots run
 		// -1.5, -0.5, 0.5, 1.5 times 5 units, and each later vehicle also sits 0.5 further back.
-		float posOffset = -0.5f + (float) (RR_GameManager.PlayerPersistentData.numVehicles/2.0f); 
+		float posOffset = -0.5f + (RR_GameManager.PlayerPersistentData.numVehicles/2.0f); 
 		
 		for (int i = 0; i < RR_GameManager.PlayerPersistentData.numVehicles; ++i)
 		{
 			RR_GameManager.VehicleSetupInfo vsinfo = vsinfoList[i];
 			
-			string name = "player_"  + vsinfoList[i].vehicleStrId;
+			string assetName = "player_"  + vsinfoList[i].vehicleStrId;
 			// Asset names are built as "player_" plus the vehicle id; the index suffix added next
 			// keeps names unique when two vehicles share an id.
-			GameObject vehicle = gameManager.LoadAsset(name);
-			vehicle.name = name + "_" + i;
+			GameObject vehicle = gameManager.LoadAsset(assetName);
+			vehicle.name = assetName + "_" + i;
 			
 			if (vsinfo.isPlayer)
 				vehicle.tag = "Player";
@@ -88,12 +88,12 @@ public partial class RR_Interface : FiniteStateMachine
 		
 		List<RR_GameManager.VehicleSetupInfo> vsinfoList = CreateVehicleSetupInfo();
 
-		GameObject[] o = GameObject.FindGameObjectsWithTag("Opponent");
-		List<GameObject> opp = new List<GameObject>();
+		GameObject[] taggedOpponents = GameObject.FindGameObjectsWithTag("Opponent");
+		List<GameObject> opponents = new List<GameObject>();
 
-		for(int i = 0; i < o.Length; ++i)
+		for(int i = 0; i < taggedOpponents.Length; ++i)
 		{
-			opp.Add(o[i]);
+			opponents.Add(taggedOpponents[i]);
 		}
 
 		List<GameObject> orderedVehicles = new List<GameObject>();
@@ -103,16 +103,16 @@ public partial class RR_Interface : FiniteStateMachine
 		// index.
 		for(int i = 0; i < RR_GameManager.PlayerPersistentData.numVehicles - 1; ++i)
 		{
-			for(int j = 0; j < opp.Count; ++j)
+			for(int j = 0; j < opponents.Count; ++j)
 			{
 				// Matching is a substring test on the object name, so an id that is contained in
 				// another id can claim the wrong vehicle.
-				if(opp[j].name.Contains(vsinfoList[i].vehicleStrId))
+				if(opponents[j].name.Contains(vsinfoList[i].vehicleStrId))
 				{
-					orderedVehicles.Add(opp[j]);
+					orderedVehicles.Add(opponents[j]);
 					// Removing the matched opponent stops two setup entries with the same id from
 					// binding to one object; breaking right after keeps the index j valid.
-					opp.RemoveAt(j);
+					opponents.RemoveAt(j);
 					break;
 				}
 			}
@@ -135,22 +135,22 @@ public partial class RR_Interface : FiniteStateMachine
 		GoToReward();
 	}
 	
-	IEnumerator ReturnToStartPage(string name)
+	IEnumerator ReturnToStartPage(string sceneName)
 	{
 		State = Void;
 		
 		// Waits until the web player has streamed the scene; the measured progress is read but
 		// never shown here.
-		while (!Application.CanStreamedLevelBeLoaded(name))
+		while (!Application.CanStreamedLevelBeLoaded(sceneName))
 		{
-			float streamPerc = Application.GetStreamProgressForLevel( name );
+			float streamPerc = Application.GetStreamProgressForLevel( sceneName );
 			yield return new WaitForEndOfFrame();
 		}
 		
 		// Detaching the GameManagers grandparent from its parent only unparents that object;
 		// whether it survives the level load depends on how it is set up elsewhere.
 		GameObject.FindGameObjectWithTag("GameManagers").transform.parent.parent = null;
-		AsyncOperation asyncOp = Application.LoadLevelAsync(name);
+		AsyncOperation asyncOp = Application.LoadLevelAsync(sceneName);
 		
 		while(!asyncOp.isDone)
 		{
@@ -353,15 +353,15 @@ public partial class RR_Interface : FiniteStateMachine
 		mcPopupNewGame.gotoAndStop("quit");
 		localizationUtils.AddTranslationText(mcPopupNewGame.getChildByName<TextField>("tfPopup"), "{are_you_sure}");
 		
-		MovieClip btYes = mcPopupNewGame.getChildByName<MovieClip>("btYes");
+		MovieClip btPopupYes = mcPopupNewGame.getChildByName<MovieClip>("btYes");
 		// The buttons are renamed so the shared click handler can tell the popup's Yes/No apart
 		// from other Yes/No buttons.
-		btYes.name = "btYesNewGamePopup";
-		MovieClip btNo = mcPopupNewGame.getChildByName<MovieClip>("btNo");
-		btNo.name =  "btNoNewGamePopup";
+		btPopupYes.name = "btYesNewGamePopup";
+		MovieClip btPopupNo = mcPopupNewGame.getChildByName<MovieClip>("btNo");
+		btPopupNo.name =  "btNoNewGamePopup";
 	
-		SetupButton(btYes);
-		SetupButton(btNo);
+		SetupButton(btPopupYes);
+		SetupButton(btPopupNo);
 		
 		mcPopupNewGame.visible = false;
 		
@@ -629,15 +629,15 @@ public partial class RR_Interface : FiniteStateMachine
 	//for flags SWF
 	bool NotLangSelected()
 	{
-		bool notLangSelected = false;
+		bool flagHovered = false;
 		
 		for (int i = 0; i < mcLang.Length; i++) 
 		{
 			if (mcLang[i].getChildByName<MovieClip>("mcFlagOver").visible)
-				notLangSelected = true;
+				flagHovered = true;
 		}
 		
-		return notLangSelected;
+		return flagHovered;
 	}
 	
 	void OnLangClick(CEvent evt)
@@ -683,12 +683,12 @@ public partial class RR_Interface : FiniteStateMachine
 		if (!inputEnabled)
 			return;
 	
-		MovieClip btFlagType = evt.currentTarget as MovieClip;
+		MovieClip flag = evt.currentTarget as MovieClip;
 		
-		if (btFlagType.name.Equals("mcLangFlags") && disableInputForLang)
+		if (flag.name.Equals("mcLangFlags") && disableInputForLang)
 			return;
 		
-		btFlagType.getChildByName<MovieClip>("mcFlagOver").visible = true;
+		flag.getChildByName<MovieClip>("mcFlagOver").visible = true;
 	}
 	
 	void OnLangLeave(CEvent evt)
@@ -696,17 +696,16 @@ public partial class RR_Interface : FiniteStateMachine
 		if (!inputEnabled)
 			return;
 	
-		MovieClip btFlagType = evt.currentTarget as MovieClip;			
-		btFlagType.getChildByName<MovieClip>("mcFlagOver").visible = false;
+		MovieClip flag = evt.currentTarget as MovieClip;			
+		flag.getChildByName<MovieClip>("mcFlagOver").visible = false;
 	}
 	
-	IEnumerator TrackEvent(string evt)
+	IEnumerator TrackEvent(string url)
 	{
 		// A non-empty body makes WWW send a POST; the event is carried by the URL alone and the
 		// response is ignored.
-		byte[] bytes = new byte[1];		
-		WWW wwwLangEvent = new WWW(evt, bytes);
+		WWW request = new WWW(url, new byte[1]);
 		
-		yield return wwwLangEvent;
+		yield return request;
 	}
 }

@@ -242,7 +242,7 @@ public partial class RR_Interface : FiniteStateMachine
             localizationUtils.AddTranslationText(mcPopupOffgame.getChildByName<TextField>("tfMapTips"), string.Empty);
         }
 
-        int vehicleId = 1;
+        int carFrame = 1;
         // In special championship mode the vehicle comes from the fixed per-level table, not from
         // the player's choice, so specialChampionshipVehicles must have an entry for every
         // LevelSpecialChampionship value.
@@ -252,19 +252,19 @@ public partial class RR_Interface : FiniteStateMachine
         switch (vehicle)
         {
             case 0:
-                vehicleId = 3;
+                carFrame = 3;
                 break;
             case 1:
-                vehicleId = 4;
+                carFrame = 4;
                 break;
             case 2:
-                vehicleId = 2;
+                carFrame = 2;
                 break;
             case 3:
-                vehicleId = 1;
+                carFrame = 1;
                 break;
         }
-        mcPopupOffgame.getChildByName<MovieClip>("mcCar").gotoAndStop(vehicleId);
+        mcPopupOffgame.getChildByName<MovieClip>("mcCar").gotoAndStop(carFrame);
 
         mcCarStatsAnim = mcPopupOffgame.getChildByName<MovieClip>("mcCarStatsAnim");
         mcCarStats = mcCarStatsAnim.getChildByName<MovieClip>("mcCarStats");
@@ -305,17 +305,17 @@ public partial class RR_Interface : FiniteStateMachine
 
         tfLoading = mcPopupOffgame.getChildByName<TextField>("tfModeTrackLoading");
 
-        string text = string.Empty;
+        string loadingTextPrefix = string.Empty;
 
-        text += gameManager.persistentData.SpecialChampionshipMode ? Localizations.Instance.getString("play_endurance") : Localizations.Instance.getString("play_championship");
-        text += " | ";
+        loadingTextPrefix += gameManager.persistentData.SpecialChampionshipMode ? Localizations.Instance.getString("play_endurance") : Localizations.Instance.getString("play_championship");
+        loadingTextPrefix += " | ";
         // The level index is zero-based, so level 0 with levelMax 10 shows "1/10".
-        text += Localizations.Instance.getString("track") + " " + (level + 1) + "/" + gameManager.levelMax;
-        text += " | ";
-        text += Localizations.Instance.getString("loading") + " ";
+        loadingTextPrefix += Localizations.Instance.getString("track") + " " + (level + 1) + "/" + gameManager.levelMax;
+        loadingTextPrefix += " | ";
+        loadingTextPrefix += Localizations.Instance.getString("loading") + " ";
         // The percentage comes from currentLoadingFrame at the time this page is built; updating
         // it later is up to other code.
-        tfLoading.text = text + currentLoadingFrame.ToString() + "%";
+        tfLoading.text = loadingTextPrefix + currentLoadingFrame.ToString() + "%";
 
         mcNorronorLogo = mcPopupOffgame.getChildByName<MovieClip>("mcNorronor");
         if (!mcNorronorLogo.hasEventListener(MouseEvent.CLICK))
