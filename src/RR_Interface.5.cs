@@ -180,7 +180,7 @@ public partial class RR_Interface : FiniteStateMachine {
         tfTotalScoreLabel = mcRewTotalScore.getChildByName<Text>("tfTotalScoreLabel");
         tfTotalScore = mcRewTotalScore.getChildByName<Text>("tfTotalScore");
         // The title shows a 1-based track number out of a fixed total of 8 tracks.
-        tfTitlePanel.text = Localizations.Instance.replaceText(gameManager.persistentData.SpecialChampionshipMode ? "{play_endurance}" : "{play_championship}") + " " + Localizations.Instance.replaceText("{track}") + " " + (currentLevel + 1).ToString() + "/" + "8";
+        tfTitlePanel.text = Localizations.Instance.replaceText(gameManager.persistentData.SpecialChampionshipMode ? "{play_endurance}" : "{play_championship}") + " " + Localizations.Instance.replaceText("{track}") + " " + (currentLevel + 1).ToString() + "/" + gameManager.levelMax;
         localizationUtils.AddTranslationText(tfCurrentScoreLabel, "{reward_current_score}");
         localizationUtils.AddTranslationText(tfPlacementLabel, "{reward_placement_bonus}");
         localizationUtils.AddTranslationText(tfBonusNorronorLabel, "{reward_specialbonus}");
@@ -245,10 +245,10 @@ public partial class RR_Interface : FiniteStateMachine {
         }
         int score = gameManager.Score;
         int playerPosition = playerRaceData.Position;
-        int position = GetRewardPlacementScore(playerRaceData.Position);
+        int placementScore = GetRewardPlacementScore(playerRaceData.Position);
         if (gameManager.persistentData.SpecialChampionshipMode) {
             // Placement points count double in the special championship mode.
-            position *= 2;
+            placementScore *= 2;
         }
         // The 2000 bonus is given only when all three special bonuses were collected. This matches
         // the visibility rule for tfBonusNorronorScore set above.
@@ -265,7 +265,7 @@ public partial class RR_Interface : FiniteStateMachine {
         int speedScore = Mathf.FloorToInt(avrgSpeed * 10.0f);
         // Worked example: a score of 3000, placement points of 500, the bonus of 2000 and a speed
         // of 150 km/h (1500) give a total of 7000.
-        int totalScore = score + position + bonusScore + speedScore;
+        int totalScore = score + placementScore + bonusScore + speedScore;
         tfAverageSpeed.text = avrgSpeed.ToString() + " " + Localizations.Instance.replaceText("{kmh}");
         string complement = Localizations.Instance.getString("hud_th");
         if (playerPosition == 1) {
@@ -278,7 +278,7 @@ public partial class RR_Interface : FiniteStateMachine {
         tfPlacement.text = playerPosition.ToString() + complement;
         tfCurrentScore.text = score.ToString();
         tfAverageSpeedScore.text = speedScore.ToString();
-        tfPlacementScore.text = position.ToString();
+        tfPlacementScore.text = placementScore.ToString();
         tfBonusNorronorScore.text = bonusScore.ToString();
         tfTotalScore.text = totalScore.ToString();
         //v2.4 - Race rank
@@ -293,22 +293,22 @@ public partial class RR_Interface : FiniteStateMachine {
         localizationUtils.AddTranslationText(ptsLabel, "{reward_pts}");
         // Nine entries cover rank lines 1 to 9. A Position above 9, or one that is shifted past 9,
         // would index outside these arrays.
-        int[] secondPlacements = new int[9];
-        string[] pilotNamesFaster2000s = new string[] { "", "", "", "", "", "", "", "", "" };
+        int[] linePositions = new int[9];
+        string[] linePilotNames = new string[] { "", "", "", "", "", "", "", "", "" };
         foreach (VehicleRaceData vehicle in RacingManager.Instance.vehicles) {
-            int position2 = vehicle.Position;
+            int linePosition = vehicle.Position;
             // Two vehicles can report the same Position. The second one drawn shifts down one row,
-            // so it takes the next rank line instead of overwriting the first. secondPlacements
+            // so it takes the next rank line instead of overwriting the first. linePositions
             // marks which rows are already taken; a zero means the row is still free.
-            if (secondPlacements[position2 - 1] != 0) { position2++; }
-            MovieClip mcLine = mcRaceRank.getChildByName<MovieClip>("mcRankLine" + position2);
+            if (linePositions[linePosition - 1] != 0) { linePosition++; }
+            MovieClip mcLine = mcRaceRank.getChildByName<MovieClip>("mcRankLine" + linePosition);
             mcLine.getChildByName<MovieClip>("mcPlayerEvid").visible = vehicle.gameObject.transform.parent.gameObject.CompareTag("Player");
-            mcLine.getChildByName<Text>("tfPosition").text = position2.ToString();
+            mcLine.getChildByName<Text>("tfPosition").text = linePosition.ToString();
             RR_GameManager.VehicleSetupInfo setupInfo; vehiclesRaceData.TryGetValue(vehicle, out setupInfo);
             mcLine.getChildByName<Text>("tfPilotName").text = GetPilotName(setupInfo);
             mcLine.getChildByName<MovieClip>("mcColor").gotoAndStop(GetVehicleFrameLabel(setupInfo));
             mcLine.getChildByName<Text>("tfTime").text = DALTETEC.Core.StringUtils.MillisecondsToTime(vehicle.RaceTime, true);
-            int scoreRank = GetPlacementRankScore(position2);
+            int scoreRank = GetPlacementRankScore(linePosition);
             mcLine.getChildByName<Text>("tfPts").text = scoreRank.ToString();
             if (gameManager.persistentData.SpecialChampionshipMode) {
                 // Every vehicle's race points are added to the persistent ranking of the current
@@ -320,9 +320,9 @@ public partial class RR_Interface : FiniteStateMachine {
             }
             // A vehicle that was shifted to the next row does not claim that row, so a later
             // vehicle that truly holds that position can still land on it.
-            if (secondPlacements[position2 - 1] != 0) { continue; }
-            secondPlacements[position2 - 1] = vehicle.Position;
-            pilotNamesFaster2000s[position2 - 1] = GetPilotName(setupInfo);
+            if (linePositions[linePosition - 1] != 0) { continue; }
+            linePositions[linePosition - 1] = vehicle.Position;
+            linePilotNames[linePosition - 1] = GetPilotName(setupInfo);
         }
         // This must be read after the loop above, so that the championship table already includes
         // this race's points.
@@ -336,22 +336,21 @@ public partial class RR_Interface : FiniteStateMachine {
         Text modeRankPanelTitle = mcRaceRankPanelMode.getChildByName<Text>("tfTitlePanel");
         localizationUtils.AddTranslationText(modeRankPanelTitle, "{reward_championship_ranking}");
         for (int rankIndex = 0; rankIndex < rankSortedByScore.Count; rankIndex++) {
-            RR_GameManager.RankingData raceData = rankSortedByScore[rankIndex];
+            RR_GameManager.RankingData rankData = rankSortedByScore[rankIndex];
             // setup info
             RR_GameManager.VehicleSetupInfo setupInfo = new RR_GameManager.VehicleSetupInfo();
             // The player's ranking entry uses the last vehicle id. Its colour and name come from
             // the car the player is actually driving, not from that id.
-            setupInfo.isPlayer = raceData.vehicleId == RR_GameManager.PlayerPersistentData.numVehicles - 1;
-            setupInfo.vehicleStrId = setupInfo.isPlayer ? gameManager.GetVehicleStringId(gameManager.persistentData.SpecialChampionshipMode ? RR_GameManager.PlayerPersistentData.specialChampionshipVehicles[gameManager.persistentData.LevelSpecialChampionship] : gameManager.persistentData.Vehicle) : gameManager.GetVehicleStringId(raceData.vehicleId);
-            setupInfo.vehicleId = raceData.vehicleId;
+            setupInfo.isPlayer = rankData.vehicleId == RR_GameManager.PlayerPersistentData.numVehicles - 1;
+            setupInfo.vehicleStrId = setupInfo.isPlayer ? gameManager.GetVehicleStringId(gameManager.persistentData.SpecialChampionshipMode ? RR_GameManager.PlayerPersistentData.specialChampionshipVehicles[gameManager.persistentData.LevelSpecialChampionship] : gameManager.persistentData.Vehicle) : gameManager.GetVehicleStringId(rankData.vehicleId);
+            setupInfo.vehicleId = rankData.vehicleId;
             // Vehicle ids below 4 use opponent configuration 0, and the others use 1.
-            setupInfo.opponentConf = raceData.vehicleId < 4 ? 0 : 1;
+            setupInfo.opponentConf = rankData.vehicleId < 4 ? 0 : 1;
             // lines
             MovieClip mcLine = mcModeRank.getChildByName<MovieClip>("mcRankLine" + (rankIndex + 1));
             mcLine.getChildByName<Text>("tfPosition").text = (rankIndex + 1).ToString();
             mcLine.getChildByName<MovieClip>("mcColor").gotoAndStop(GetVehicleFrameLabel(setupInfo));
-            int pointsRank = raceData.score;
-            mcLine.getChildByName<Text>("tfPts").text = pointsRank.ToString();
+            mcLine.getChildByName<Text>("tfPts").text = rankData.score.ToString();
             mcLine.getChildByName<MovieClip>("mcPlayerEvid").visible = setupInfo.isPlayer;
             mcLine.getChildByName<Text>("tfPilotName").text = GetPilotName(setupInfo);
         }

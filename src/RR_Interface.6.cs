@@ -121,26 +121,25 @@ public partial class RR_Interface : FiniteStateMachine {
 		localizationUtils.AddTranslationText(mcRewDatas.getChildByName<TextField>("tfPlacementLabel"), "{reward_final_placement}");
 		
 		// Place player accordingly inside main loop
-		int index = -1;
+		int playerPlace = -1;
 		string suffixStr = Localizations.Instance.getString("hud_th");
 		int playerScore = 0;
-		List<RR_GameManager.RankingData> rank = gameManager.persistentData.SpecialChampionshipMode ?
+		List<RR_GameManager.RankingData> ranking = gameManager.persistentData.SpecialChampionshipMode ?
 						gameManager.persistentData.GetRankSortedByScoreSpecialChampionship() :
 						gameManager.persistentData.GetRankSortedByScore();
-		for (int i = 0; i < rank.Count; i++)
+		for (int i = 0; i < ranking.Count; i++)
 		{
-			RR_GameManager.RankingData data = rank[i];
-			RR_GameManager.VehicleSetupInfo s = new RR_GameManager.VehicleSetupInfo();
+			RR_GameManager.RankingData rankData = ranking[i];
+			RR_GameManager.VehicleSetupInfo setupInfo = new RR_GameManager.VehicleSetupInfo();
 			// The player is the entry whose vehicleId equals numVehicles - 1; the VehicleSetupInfo
 			// built here serves only to hold that flag.
-			s.isPlayer = data.vehicleId == (RR_GameManager.PlayerPersistentData.numVehicles - 1);
-			bool isPlayer = s.isPlayer;
-			if (isPlayer)
+			setupInfo.isPlayer = rankData.vehicleId == (RR_GameManager.PlayerPersistentData.numVehicles - 1);
+			if (setupInfo.isPlayer)
 			{
-				index = i + 1;
+				playerPlace = i + 1;
 				// Places 1 to 3 get their own suffix; every other place keeps the "hud_th" suffix
 				// set before the loop, so 4 becomes "4th" and 12 becomes "12th".
-				switch (index)
+				switch (playerPlace)
 				{
 					case 1:
 						suffixStr = Localizations.Instance.getString("hud_st");
@@ -153,19 +152,19 @@ public partial class RR_Interface : FiniteStateMachine {
 						break;
 				}
 
-				playerScore = data.score;
+				playerScore = rankData.score;
 			}
 		}
 		// Shows "-1" followed by the default suffix when no ranking entry matches the player.
-		mcRewDatas.getChildByName<TextField>("tfPlacement").text = index.ToString() + string.Empty + suffixStr;
+		mcRewDatas.getChildByName<TextField>("tfPlacement").text = playerPlace.ToString() + string.Empty + suffixStr;
 		mcRewDatas.getChildByName<TextField>("tfPlacementScore").text = playerScore.ToString();
 		mcRewDatas.getChildByName<TextField>("tfPts").text = Localizations.Instance.replaceText("{reward_pts}");
 				
 		#region --- CUP WINNER CODE ---
 		// Only placements 1 to 3 play the cup animation, and the cup icon frame equals the
-		// placement. If the player is not in the ranking, index stays -1, also passes this test,
+		// placement. If the player is not in the ranking, playerPlace stays -1, also passes this test,
 		// and is used as the frame.
-		if (index < 4)
+		if (playerPlace < 4)
 		{
 			mcRewCupIcoAnim.gotoAndPlay("start");
 			mcRewCupIcoAnim.addFrameScript(
@@ -173,7 +172,7 @@ public partial class RR_Interface : FiniteStateMachine {
 					delegate(CEvent n) {
 						mcRewCupIcoAnim.gotoAndStop("end");
 				});
-			mcRewCupIcoAnim.getChildByName<MovieClip>("mcRewCupIco").gotoAndStop(index);
+			mcRewCupIcoAnim.getChildByName<MovieClip>("mcRewCupIco").gotoAndStop(playerPlace);
 		}
 		else
 		{

@@ -69,9 +69,9 @@ public partial class RR_Interface : FiniteStateMachine {
         mcFlyier.x = flyierOptions.x;
         mcFlyier.y = flyierOptions.y;
 
-        MovieClip mcText1 = mcFlyier.getChildByName<MovieClip>("mcText");
-        if (mcText1 != null)
-            localizationUtils.AddTranslationText(mcText1.getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
+        MovieClip mcFlyierText = mcFlyier.getChildByName<MovieClip>("mcText");
+        if (mcFlyierText != null)
+            localizationUtils.AddTranslationText(mcFlyierText.getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
         if (mcFlyier.getChildByName<MovieClip>("mcTextFX") != null)
             localizationUtils.AddTranslationText(mcFlyier.getChildByName<MovieClip>("mcTextFX").getChildByName<TextField>("tfLabel"), flyierOptions.flyierText);
 
@@ -127,8 +127,8 @@ public partial class RR_Interface : FiniteStateMachine {
         mcFlyier.x = flyierOptions.x;
         mcFlyier.y = flyierOptions.y;
 
-        MovieClip mcText2 = mcFlyier.getChildByName<MovieClip>("mcText");
-        TextField tfText = mcText2.getChildByName<TextField>("tfText");
+        MovieClip mcText = mcFlyier.getChildByName<MovieClip>("mcText");
+        TextField tfText = mcText.getChildByName<TextField>("tfText");
         localizationUtils.AddTranslationText(tfText, flyierOptions.flyierText);
 
         string sText = tfText.text;
@@ -170,8 +170,8 @@ public partial class RR_Interface : FiniteStateMachine {
         mcFlyier.x = flyierOptions.x;
         mcFlyier.y = flyierOptions.y;
 
-        MovieClip mcText2 = mcFlyier.getChildByName<MovieClip>("mcText");
-        TextField tfText = mcText2.getChildByName<TextField>("tfText");
+        MovieClip mcText = mcFlyier.getChildByName<MovieClip>("mcText");
+        TextField tfText = mcText.getChildByName<TextField>("tfText");
         localizationUtils.AddTranslationText(tfText, flyierOptions.flyierText);
 
         string sText = tfText.text;
@@ -317,8 +317,7 @@ public partial class RR_Interface : FiniteStateMachine {
 
         for (int j = 0; j < mc.numChildren; j++)
         {
-            Sprite child = mc.getChildAt<Sprite>(j);
-            FixUVs(child);
+            FixUVs(mc.getChildAt<Sprite>(j));
         }
     }
 
@@ -433,8 +432,7 @@ public partial class RR_Interface : FiniteStateMachine {
 
         MovieClip mcNavBar = mcIngame.getChildByName<MovieClip>("mcNavBarIngame");
 
-        Effects2DController controller = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Effects2DController>() as Effects2DController;
-        controller.SendMessage("Initialize");
+        GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Effects2DController>().SendMessage("Initialize");
 
         InitializeFade();
         StartFadeOut(0);
@@ -479,8 +477,7 @@ public partial class RR_Interface : FiniteStateMachine {
         localizationUtils.AddTranslationText(mcHudNitro.getChildByName<MovieClip>("mcNitroLabel").getChildByName<TextField>("tfNitroLabel"), "{nitro}");
 
         int mcHudNitroId = 1;
-        string vehicleId = gameManager.GetVehicleStringIdFromName(player.name);
-        switch (vehicleId)
+        switch (gameManager.GetVehicleStringIdFromName(player.name))
         {
             case "rally": mcHudNitroId = 2; break;
             case "truck": mcHudNitroId = 1; break;

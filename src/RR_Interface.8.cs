@@ -105,7 +105,7 @@ public partial class RR_Interface : FiniteStateMachine
                 break;
             #endregion
             case "btPlayPopup":            
-                string popupTarget = RemovePopup();
+                RemovePopup();
                 break;
             case "btPlay":
                 RemoveAllPopupsExceptTutorial();
@@ -504,8 +504,7 @@ public partial class RR_Interface : FiniteStateMachine
 
         Debug.Log("*** OnHelpBtLeftRightRelease - mcHelpOffgame.currentLabel: " + mcHelpOffgame.currentLabel);
         // There are only two help pages, so every arrow press toggles between them.
-        string labelName = mcHelpOffgame.currentLabel == "page1" ? "page2" : "page1";
-        HelpPageSetup(labelName);
+        HelpPageSetup(mcHelpOffgame.currentLabel == "page1" ? "page2" : "page1");
     }
 
     private class TrackCheckInfo
