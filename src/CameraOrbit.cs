@@ -195,19 +195,19 @@ public class CameraOrbit : MonoBehaviour {
 		// sub-rectangle; a screenArea with zero width or height divides by zero.
 		float desiredHalfHeightAtDefaultDistance = halfHeightAtDefaultDistance * camera.pixelHeight/screenArea.height;
 		float desiredHalfWidthAtDefaultDistance = halfWidthAtDefaultDistance * camera.pixelWidth/screenArea.width;
-		float heightDiffOverTanHalfFovX = ( desiredHalfWidthAtDefaultDistance - halfWidthAtDefaultDistance  ) / tanHalfFovX;
-		float widthDiffOverTanHalfFovY = ( desiredHalfHeightAtDefaultDistance - halfHeightAtDefaultDistance ) / tanHalfFovY;
+		float widthDiffOverTanHalfFovX = ( desiredHalfWidthAtDefaultDistance - halfWidthAtDefaultDistance  ) / tanHalfFovX;
+		float heightDiffOverTanHalfFovY = ( desiredHalfHeightAtDefaultDistance - halfHeightAtDefaultDistance ) / tanHalfFovY;
 		// Backs off by whichever axis needs more distance, then derives the other half-size from
 		// the aspect.
-		if( widthDiffOverTanHalfFovY >= heightDiffOverTanHalfFovX )
+		if( heightDiffOverTanHalfFovY >= widthDiffOverTanHalfFovX )
 		{
 			desiredHalfWidthAtDefaultDistance = camera.aspect * desiredHalfHeightAtDefaultDistance;
-			transform.position -= transform.forward * widthDiffOverTanHalfFovY;
+			transform.position -= transform.forward * heightDiffOverTanHalfFovY;
 		}
 		else
 		{
 			desiredHalfHeightAtDefaultDistance = desiredHalfWidthAtDefaultDistance/camera.aspect;
-			transform.position -= transform.forward * heightDiffOverTanHalfFovX;
+			transform.position -= transform.forward * widthDiffOverTanHalfFovX;
 		}
 		
 		float offsetX = -(Screen.width - screenArea.width)*0.5f;
@@ -319,11 +319,11 @@ public class CameraOrbit : MonoBehaviour {
 		{
 			// Integrates r by dq = 0.5 * w * q * dt, then renormalises to undo drift.
 			Quaternion spin = new Quaternion( w.x, w.y, w.z, 0.0f ) * r;
-			float a = dt * 0.5f;
-			r.x += spin.x * a;
-			r.y += spin.y * a;
-			r.z += spin.z * a;
-			r.w += spin.w * a;
+			float halfDt = dt * 0.5f;
+			r.x += spin.x * halfDt;
+			r.y += spin.y * halfDt;
+			r.z += spin.z * halfDt;
+			r.w += spin.w * halfDt;
 			float d = r.x*r.x + r.y*r.y + r.z*r.z + r.w*r.w;
 			if( d > float.Epsilon ) 
 			{

@@ -355,15 +355,15 @@ public class FollowVehicle : MonoBehaviour
 		// Strips the vertical part from the rear axle so roll is measured against the horizon. If
 		// the axle is almost vertical, as when the car lies on its side, the axis is rebuilt from
 		// forward crossed with world up.
-		DALTETECVector3 r = right - DALTETECVector3.Dot(right, DALTETECVector3.up) * DALTETECVector3.up;
+		DALTETECVector3 flatRight = right - DALTETECVector3.Dot(right, DALTETECVector3.up) * DALTETECVector3.up;
 
-		if (r.sqrMagnitude < DALTETECMath.SqrEpsilon) {
-			r = DALTETECVector3.Cross(forward, DALTETECVector3.up);
+		if (flatRight.sqrMagnitude < DALTETECMath.SqrEpsilon) {
+			flatRight = DALTETECVector3.Cross(forward, DALTETECVector3.up);
 		}
 
-		r.Normalize();
+		flatRight.Normalize();
 
-		DALTETECVector3 side = DALTETECVector3.Rotate(r, right, rollValue);
+		DALTETECVector3 side = DALTETECVector3.Rotate(flatRight, right, rollValue);
 		
 		DALTETECVector3 upDir = DALTETECVector3.Cross(side, DALTETECVector3.up);
 		upDir.Normalize();
@@ -503,39 +503,39 @@ public class FollowVehicle : MonoBehaviour
 		// that case the target and source distances shrink a little.
 		float offsetMult = offset-1f;
 		
-		DALTETECVector3 targetOffset = DALTETECVector3.up * (DALTETECVector3.Dot(this.targetOffset, DALTETECVector3.up) * offsetMult);
-		targetOffset.IncrementBy(this.targetOffset);
-		targetOffset = transf * targetOffset;
+		DALTETECVector3 lookTarget = DALTETECVector3.up * (DALTETECVector3.Dot(this.targetOffset, DALTETECVector3.up) * offsetMult);
+		lookTarget.IncrementBy(this.targetOffset);
+		lookTarget = transf * lookTarget;
 
 		GameObject truck = null;
 		bool hasTruck = false;
 		VehicleAISensor sensor = vehicle.gameObject.GetComponentInChildren<VehicleAISensor>();
 
-		GameObject nn = sensor.GetNearestNeighbour(VehicleAISensor.Region.Frontal);
-		GameObject nt = sensor.GetNearestNeighbour(VehicleAISensor.Region.Left);
-		GameObject nd = sensor.GetNearestNeighbour(VehicleAISensor.Region.Right);
+		GameObject frontNeighbour = sensor.GetNearestNeighbour(VehicleAISensor.Region.Frontal);
+		GameObject leftNeighbour = sensor.GetNearestNeighbour(VehicleAISensor.Region.Left);
+		GameObject rightNeighbour = sensor.GetNearestNeighbour(VehicleAISensor.Region.Right);
 		
 		// Checks are made in the order front, right, left, so a qualifying left-side truck wins. A
 		// truck counts only when its lateral track position is within 0.28 of the player's, and
 		// only within 16 units.
-		if (nn != null &&
-		    nn.transform.parent.gameObject.name.Contains("truck") &&
-		    Mathf.Abs(nn.GetComponent<VehicleTrackData>().Trasversal - trackData.Trasversal) < 0.28f) {
+		if (frontNeighbour != null &&
+		    frontNeighbour.transform.parent.gameObject.name.Contains("truck") &&
+		    Mathf.Abs(frontNeighbour.GetComponent<VehicleTrackData>().Trasversal - trackData.Trasversal) < 0.28f) {
 			
-			truck = nn;
+			truck = frontNeighbour;
 		}
 		
-		if (nd != null &&
-		    nd.transform.parent.gameObject.name.Contains("truck") &&
-		    Mathf.Abs(nd.GetComponent<VehicleTrackData>().Trasversal - trackData.Trasversal) < 0.28f) {
+		if (rightNeighbour != null &&
+		    rightNeighbour.transform.parent.gameObject.name.Contains("truck") &&
+		    Mathf.Abs(rightNeighbour.GetComponent<VehicleTrackData>().Trasversal - trackData.Trasversal) < 0.28f) {
 			
-			truck = nd;
+			truck = rightNeighbour;
 		}
-		if (nt != null &&
-		    nt.transform.parent.gameObject.name.Contains("truck") &&
-		    Mathf.Abs(nt.GetComponent<VehicleTrackData>().Trasversal - trackData.Trasversal) < 0.28f) {
+		if (leftNeighbour != null &&
+		    leftNeighbour.transform.parent.gameObject.name.Contains("truck") &&
+		    Mathf.Abs(leftNeighbour.GetComponent<VehicleTrackData>().Trasversal - trackData.Trasversal) < 0.28f) {
 			
-			truck = nt;
+			truck = leftNeighbour;
 		}
 		if (truck != null) {
 			hasTruck = (trackData.transform.position - truck.transform.position).magnitude < 16f;
@@ -551,12 +551,12 @@ public class FollowVehicle : MonoBehaviour
 				
 		Vector3 currentSourceOffset = new Vector3(this.sourceOffset.x, this.sourceOffset.y + vehicleOnBackCoeff * 2.5f, this.sourceOffset.z);
 		
-		DALTETECVector3 sourceOffset = DALTETECVector3.forward * (DALTETECVector3.Dot(currentSourceOffset, DALTETECVector3.forward) * offsetMult);
-		sourceOffset.IncrementBy(currentSourceOffset + translateToken);
-		sourceOffset.x += latOffset;
+		DALTETECVector3 cameraOffset = DALTETECVector3.forward * (DALTETECVector3.Dot(currentSourceOffset, DALTETECVector3.forward) * offsetMult);
+		cameraOffset.IncrementBy(currentSourceOffset + translateToken);
+		cameraOffset.x += latOffset;
 
 		DALTETECQuaternion yawRotation = DALTETECQuaternion.AngleAxis(yawAngle, DALTETECVector3.up) * pivotRot;
-		DALTETECVector3 position = pivotPos + yawRotation * sourceOffset;
+		DALTETECVector3 position = pivotPos + yawRotation * cameraOffset;
 
 		// yawRotation is reused here only as the roll rotation that gives the LookAt up vector.
 		yawRotation.SetAngleAxis(rollAngle, upVecRaw);
@@ -574,14 +574,14 @@ public class FollowVehicle : MonoBehaviour
 				mult = (noiseTimer - time) / (noiseDuration);
 
 			}
-			DALTETECVector3 r1;
-			r1 = new DALTETECVector3 ();
-			r1.x = UnityEngine.Random.Range(-noiseIntensity, noiseIntensity) ;
-			r1.y = UnityEngine.Random.Range(-noiseIntensity, noiseIntensity) ;
-			r1.z = UnityEngine.Random.Range(-noiseIntensity, noiseIntensity) ;
-			r1 *= mult;
+			DALTETECVector3 randomOffset;
+			randomOffset = new DALTETECVector3 ();
+			randomOffset.x = UnityEngine.Random.Range(-noiseIntensity, noiseIntensity) ;
+			randomOffset.y = UnityEngine.Random.Range(-noiseIntensity, noiseIntensity) ;
+			randomOffset.z = UnityEngine.Random.Range(-noiseIntensity, noiseIntensity) ;
+			randomOffset *= mult;
 
-			noise = DALTETECVector3.Lerp(noise, r1, DALTETECMath.Min(deltaTime*3f, 1f));
+			noise = DALTETECVector3.Lerp(noise, randomOffset, DALTETECMath.Min(deltaTime*3f, 1f));
 
 		} else {
 			// When no shake is active, speed starts a new 0.5 s shake. In turbo this always
@@ -609,7 +609,7 @@ public class FollowVehicle : MonoBehaviour
 		}
 		
 		gameObject.transform.position = position;
-		gameObject.transform.LookAt(targetOffset + noise, yawRotation * DALTETECVector3.up);
+		gameObject.transform.LookAt(lookTarget + noise, yawRotation * DALTETECVector3.up);
 		
 		
 		VehiclePhysics vp = vehicle.GetComponent<VehiclePhysics>();
@@ -719,32 +719,32 @@ public class FollowVehicle : MonoBehaviour
 		LevelRoot.Instance.BroadcastMessage("StopRallenty", SendMessageOptions.DontRequireReceiver);
 	}
 	
-	public void OnSpectacularCrash(GameObject g) {
+	public void OnSpectacularCrash(GameObject crashedVehicle) {
 		
 		if (gameManager.GameState != RR_GameManager.GameStates.Race) {
 			return;
 		}
 		
-		if (GameCamera.Instance.State != 0) {
+		if (GameCamera.Instance.State != (int)GameCamera.States.FollowVehicle) {
 			return;
 		}
 		
-		Rigidbody rigidBody = g.GetComponentInChildren<Rigidbody>();
+		Rigidbody rigidBody = crashedVehicle.GetComponentInChildren<Rigidbody>();
 		
 		Vector3 vecDir = rigidBody.transform.position - gameObject.camera.transform.position;
 		
-		float a = Vector3.Dot(vecDir, gameObject.camera.transform.forward);
+		float aheadDistance = Vector3.Dot(vecDir, gameObject.camera.transform.forward);
 		
 		int rand = UnityEngine.Random.Range(0, 100);
 		
 		// Only crashes more than 5 units ahead of the camera are followed. rand > 0 skips 1 in
 		// 100.
-		if (rand > 0 && a > 5f) {
+		if (rand > 0 && aheadDistance > 5f) {
 			crashObject = rigidBody.gameObject;
 			crashTimer = TimeManager.Instance.MasterSource.TotalTime;
 			// When the player's own car crashes, the motion terms are frozen until it is upright
 			// again.
-			if (g == vehicle.gameObject) {
+			if (crashedVehicle == vehicle.gameObject) {
 				SetPitchValueTo(0f);
 				SetRollValueTo(0f);
 				SetMaxAngleTo(0f);

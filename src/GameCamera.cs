@@ -141,8 +141,7 @@ public class GameCamera : FiniteStateMachine {
     // Needs camSetupList[0]; with no matching vehicleID the list is empty and this index fails.
     ChangeCamSetup(currentCam);
 
-    FollowVehicle followVehicle = gameObject.GetComponent<FollowVehicle>();
-    followVehicle.Init();
+    gameObject.GetComponent<FollowVehicle>().Init();
 
     backCamOn = false;
     
