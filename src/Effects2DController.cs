@@ -54,7 +54,7 @@ public class Effects2DController : MonoBehaviour {
           mcScreenDirt.alpha += Mathf.Abs(alphaFactor);
         }
         if(dropsCounter < 6) {
-          CreateMudDrop((int)UnityEngine.Random.Range(0f, (float)Screen.width), (int)UnityEngine.Random.Range(0f, (float)Screen.height));
+          CreateMudDrop((int)UnityEngine.Random.Range(0f, Screen.width), (int)UnityEngine.Random.Range(0f, Screen.height));
         }
       }
 
@@ -62,7 +62,7 @@ public class Effects2DController : MonoBehaviour {
       if(alphaFactor == 0.5f) {
         if(dropsCounter < 6) {
           for(int i = 0; i < 3; ++i) {
-            CreateMudDrop((int)UnityEngine.Random.Range(0f, (float)Screen.width), (int)UnityEngine.Random.Range(0f, (float)Screen.height));
+            CreateMudDrop((int)UnityEngine.Random.Range(0f, Screen.width), (int)UnityEngine.Random.Range(0f, Screen.height));
           }
         }
         mcScreenDirt.alpha = alphaFactor;

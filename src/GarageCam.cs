@@ -39,7 +39,7 @@ public class GarageCam : MonoBehaviour {
     startChangeVehicleTimer = -1;
     // Height kept for the garage transition, which always ends at (0, camY, 0).
     camY = transform.position.y;
-    camOrbit = gameObject.AddComponent<CameraOrbit>() as CameraOrbit;
+    camOrbit = gameObject.AddComponent<CameraOrbit>();
     
     camOrbit.pivotOffset = new Vector3(0, 0, 0);
     camOrbit.targetOffset = new Vector3(0, 1, 0);

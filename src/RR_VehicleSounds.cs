@@ -128,7 +128,7 @@ public class RR_VehicleSounds : MonoBehaviour
 		// With the min RPM equal to the full-gain min, and the max equal to the full-gain max,
 		// there is no fade at either end. Volume is full from 1 rpm up to RPMLimit+1000, and pitch
 		// is rpm/5000.
-		EngineSoundData data1 = new EngineSoundData(
+		EngineSoundData engineData = new EngineSoundData(
 			1.0f,	//min rpm on whitch the pitch is 1 (because the original sound was taken for this point)
 			engine.RPMLimit + 1000, //max rpm - the higher rpm graphics didn't used
 			5000,	//rpm curve of wrapped graph
@@ -147,8 +147,8 @@ public class RR_VehicleSounds : MonoBehaviour
 		audioSource.velocityUpdateMode = AudioVelocityUpdateMode.Fixed;
 		SoundsManager.Instance.PlaySource(audioSource);
 
-		data1.audioSource = audioSource;		
-		engineSoundDatas.Add(data1);
+		engineData.audioSource = audioSource;		
+		engineSoundDatas.Add(engineData);
 
 		outOfTrackSource = gameObject.AddComponent<AudioSource>();
 		outOfTrackSource.playOnAwake = false;
@@ -339,9 +339,9 @@ public class RR_VehicleSounds : MonoBehaviour
 			DALTETEC.Racing.ContactData contactData = vehiclePhysics.GetWheelContactProperties(i);
 			// Wheels with no contact fall back to Dynamic. The surface enum value picks a slide
 			// clip and is clamped to the last clip in the array.
-			DALTETEC.Racing.ContactData.SurfaceType mat = contactData == null ? DALTETEC.Racing.ContactData.SurfaceType.Dynamic : contactData.TypeOfSurface;
-			outOfTrackFlag |= (mat == DALTETEC.Racing.ContactData.SurfaceType.Grass);
-			AudioClip newClip = slideClips[Mathf.Clamp((int)mat, 0, slideClips.Length - 1)];
+			DALTETEC.Racing.ContactData.SurfaceType surface = contactData == null ? DALTETEC.Racing.ContactData.SurfaceType.Dynamic : contactData.TypeOfSurface;
+			outOfTrackFlag |= (surface == DALTETEC.Racing.ContactData.SurfaceType.Grass);
+			AudioClip newClip = slideClips[Mathf.Clamp((int)surface, 0, slideClips.Length - 1)];
 			// The source is restarted only when the surface clip changes, because calling Play
 			// every frame would restart the loop each frame.
 			if(newClip != source.clip)
@@ -350,12 +350,12 @@ public class RR_VehicleSounds : MonoBehaviour
 				SoundsManager.Instance.PlaySource(source);
 			}
 			
-			Vector3 speed = vehiclePhysics.GetWheelVelocity(i);					
+			Vector3 wheelVelocity = vehiclePhysics.GetWheelVelocity(i);					
 			source.volume = onGroundCached ? _tireSlide * basicVolume * volCoeff : 0;
 			
 			// For example, at 5 m/s or less the pitch is 0.025+0.975-0.28=0.72, and at 15 m/s or
 			// more it is 0.695. So the pitch only falls slightly as speed rises.
-			float dopplerPitch = 1.0f - Mathf.Clamp01((speed.magnitude - 5) * 0.1f);//ALMOST in [0..1] range
+			float dopplerPitch = 1.0f - Mathf.Clamp01((wheelVelocity.magnitude - 5) * 0.1f);//ALMOST in [0..1] range
 			dopplerPitch *= basicPitch;//in [0...basicPitch] range
 			dopplerPitch = dopplerPitch + (1.0f - basicPitch) - 0.28f; //in [1-basicPitch...1]-0.28f range
 			dopplerPitch = Mathf.Clamp(dopplerPitch, 0.1f, 3);

@@ -80,9 +80,9 @@ public class RR_WheelGraphics : MonoBehaviour {
 		// Parented to the level root rather than the wheel, because trail points are world
 		// positions and the mark must stay on the ground as the car moves.
 		polylineGo.transform.parent = LevelRoot.Instance.Root;
-		MeshFilter mf = polylineGo.AddComponent<MeshFilter>() as MeshFilter;
+		MeshFilter mf = polylineGo.AddComponent<MeshFilter>();
 		mf.sharedMesh = polyline.Mesh;
-		Renderer r = polylineGo.AddComponent<MeshRenderer>() as MeshRenderer;
+		Renderer r = polylineGo.AddComponent<MeshRenderer>();
 		r.sharedMaterial = polylineMaterial;
 
 		// Create special polyline for items.
@@ -104,11 +104,10 @@ public class RR_WheelGraphics : MonoBehaviour {
 				particles[i] = null;
 			} else {
 				GameObject go = Instantiate(particleSystems[psi]) as GameObject;
-				Transform particleTransform = go.transform;
 				particles[i] = go;
 				// Placed under the wheel's parent, but Update moves and aims these objects every
 				// frame.
-				particleTransform.parent = transform.parent;
+				go.transform.parent = transform.parent;
 			}
 		}
 		
