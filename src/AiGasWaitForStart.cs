@@ -31,14 +31,14 @@ public class AiGasWaitForStart : MonoBehaviour {
 		
 		float idealRPM = 8000.0f;
 		
-		VehicleInputs tgInputs = gameObject.GetComponent<VehicleInputs>();
+		VehicleInputs inputs = gameObject.GetComponent<VehicleInputs>();
 		// Throttle is cleared every frame, so it stays on only while the RPM is below idealRPM.
-		tgInputs.Throttle = 0.0f;
+		inputs.Throttle = 0.0f;
 		
 		// After each rev peak the pause is 1 s plus -1.5 to 1.5 s, so 0 to 2.5 s.
 		if(time - lastchangeGearOnStartlineTimer > 1.0f) {
 			if(engineRPM < idealRPM) {
-				tgInputs.Throttle = 1.0f;
+				inputs.Throttle = 1.0f;
 			}
 			else {
 				lastchangeGearOnStartlineTimer = time + Random.Range(-1.5f, 1.5f);

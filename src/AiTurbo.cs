@@ -24,9 +24,9 @@ public class AiTurbo : MonoBehaviour {
 		lastTurboUseTime = -1.0f;
 		turboEndTime = -1.0f;
 
-        var gameObjectWithTag = GameObject.FindGameObjectWithTag("Player");
+        var humanPlayer = GameObject.FindGameObjectWithTag("Player");
         // Needs a Player-tagged object with a VehicleTrackData in its children.
-        humanTrackData = gameObjectWithTag.GetComponentInChildren<VehicleTrackData>();
+        humanTrackData = humanPlayer.GetComponentInChildren<VehicleTrackData>();
         vehicleTrackData = GetComponent<VehicleTrackData>();
         vehiclePhysics = GetComponent<VehiclePhysics>();
 
@@ -79,8 +79,7 @@ public class AiTurbo : MonoBehaviour {
 		turboEndTime = time + 1.0f + Random.Range(1, 4);
 		vehiclePhysics.EngineNitroPower = 0.45f;
 
-        var parent = this.gameObject.transform.parent;
-		parent.BroadcastMessage("IsConsumingBoost", true, SendMessageOptions.DontRequireReceiver);
+		this.gameObject.transform.parent.BroadcastMessage("IsConsumingBoost", true, SendMessageOptions.DontRequireReceiver);
 	}
 
 	private void EndBoost(float time) {
@@ -93,8 +92,7 @@ public class AiTurbo : MonoBehaviour {
 			vehiclePhysics.EngineNitroPower = 0.0f;
 		}
 		
-		Transform parent = gameObject.transform.parent;
-		parent.BroadcastMessage("IsConsumingBoost", false, SendMessageOptions.DontRequireReceiver);
+		gameObject.transform.parent.BroadcastMessage("IsConsumingBoost", false, SendMessageOptions.DontRequireReceiver);
 	}
 	
 	void OnLevelStarted() {

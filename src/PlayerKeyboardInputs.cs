@@ -29,10 +29,10 @@ public class PlayerKeyboardInputs : VehicleInputs
         }
     }
 
-	void SetAIEnabled(bool flag)
+	void SetAIEnabled(bool aiEnabled)
 	{
 		// Keyboard input turns off while AI drives and back on when it stops.
-		enabled = !flag;
+		enabled = !aiEnabled;
 	}
 
     void DisableInputs()

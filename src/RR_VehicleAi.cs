@@ -545,10 +545,10 @@ public class RR_VehicleAi : MonoBehaviour {
             float trasvObj1 = trackData.Trasversal;
             float trasvObj3 = trackData.Trasversal - 0.075f;
             float trasvObj5 = trackData.Trasversal + 0.075f;
-            List<AvoidObstacleInfo> listObstaclesInfo2 = GetTrasversalMalus(trasvMalus, trackData.TrackPosition + 5f);
-            bool limit1 = AvoidTrasversalMalus(listObstaclesInfo2, ref trasvObj1);
-            bool limit3 = AvoidTrasversalMalus(listObstaclesInfo2, ref trasvObj3);
-            bool limit5 = AvoidTrasversalMalus(listObstaclesInfo2, ref trasvObj5);
+            List<AvoidObstacleInfo> nearObstacles = GetTrasversalMalus(trasvMalus, trackData.TrackPosition + 5f);
+            bool limit1 = AvoidTrasversalMalus(nearObstacles, ref trasvObj1);
+            bool limit3 = AvoidTrasversalMalus(nearObstacles, ref trasvObj3);
+            bool limit5 = AvoidTrasversalMalus(nearObstacles, ref trasvObj5);
             if (limit1)
             {
                 mustLerpTrasv = false;
@@ -625,10 +625,10 @@ public class RR_VehicleAi : MonoBehaviour {
                 }
             }
         }
-        DALTETECVector3 dalteTecVector3;
-        dalteTecVector3 = new DALTETECVector3();
-        DALTETECVector3 dalteTecVector4;
-        dalteTecVector4 = new DALTETECVector3();
+        DALTETECVector3 targetPoint;
+        targetPoint = new DALTETECVector3();
+        DALTETECVector3 targetTangent;
+        targetTangent = new DALTETECVector3();
         if (mustLerpTrasv)
         {
             // Normal steering changes lateral position by at most 0.65 per second. Obstacle snaps
@@ -639,9 +639,9 @@ public class RR_VehicleAi : MonoBehaviour {
         {
             targetTrasv = targetSensorTrasv;
         }
-        RacingManager.Instance.track.EvaluateAt(trackBranch, trackData.TrackPosition + lookAheadDistance, targetTrasv, trackData.branchesMask, out dalteTecVector3, out dalteTecVector4);
+        RacingManager.Instance.track.EvaluateAt(trackBranch, trackData.TrackPosition + lookAheadDistance, targetTrasv, trackData.branchesMask, out targetPoint, out targetTangent);
         aiBase.targetSpeed = limitSpeed;
-        aiBase.targetPosition = (Vector3)dalteTecVector3;
+        aiBase.targetPosition = targetPoint;
 
         aiBase.forceBrake = false;
         // A car within 12 ahead and within half the sensor width laterally forces a brake. The
@@ -666,7 +666,7 @@ public class RR_VehicleAi : MonoBehaviour {
 
         if (debugTarget != null)
         {
-            debugTarget.position = (Vector3)dalteTecVector3 + new Vector3(0f, transform.position.y, 0f);
+            debugTarget.position = (Vector3)targetPoint + new Vector3(0f, transform.position.y, 0f);
         }
 
 	}

@@ -101,11 +101,11 @@ public class TurboBoost : MonoBehaviour {
 			vehiclePhysics.EngineNitroPower = 0.0f;
 		}
 		
-		TimeSource time = TimeManager.Instance.MasterSource;
-		float totalTime = time.TotalTime;
+		TimeSource timeSource = TimeManager.Instance.MasterSource;
+		float totalTime = timeSource.TotalTime;
 		
 		if (gameManager.GameState == RR_GameManager.GameStates.Race && !_aiEnabled) {
-			float deltaTime = time.DeltaTime;
+			float deltaTime = timeSource.DeltaTime;
 
 			if (( Input.GetKey(KeyCode.X)) || Input.GetKey(KeyCode.J) ) { // Consumiamo
 				if (_turboValue > Mathf.Epsilon) {

@@ -62,13 +62,13 @@ public class VehicleAISensor : MonoBehaviour
 
 	protected bool InRegion(Region region, float bearing)
 	{
-		float side = Mathf.Abs(bearing);
+		float absBearing = Mathf.Abs(bearing);
 		switch (region)
 		{
 			case Region.Front:
-				return side <= 15.0f;
+				return absBearing <= 15.0f;
 			case Region.Frontal:
-				return side <= 45.0f;
+				return absBearing <= 45.0f;
 			case Region.FrontLeft:
 				return bearing < -15.0f && bearing >= -60.0f;
 			case Region.FrontRight:

@@ -375,12 +375,12 @@ using System;
 		/// Only affects the player vehicle and only after race init. Enabling AI hands control over
 		/// and turns the keyboard off.
 		/// </summary>
-		public void SetAIEnabled(bool flag){
+		public void SetAIEnabled(bool aiEnabled){
 			
 			if (!raceInitialized) return;
 			
 			if (!isOpponent){
-				if (flag){
+				if (aiEnabled){
 					aiRace.enabled = true;
 					aiBase.enabled = true;
 					aiBase.ResetStuck();
@@ -453,10 +453,10 @@ using System;
 			
 			VehicleTrackData trackData = restoreGo.GetComponent<VehicleTrackData>();
 			
-			DALTETEC.Math.DALTETECVector3 longitudinal = new DALTETEC.Math.DALTETECVector3();
-			DALTETEC.Math.DALTETECVector3 trasversal = new DALTETEC.Math.DALTETECVector3();
-			trackData.Token.TokenToWorld (trackData.Longitudinal, trackData.Trasversal, out longitudinal, out trasversal);
-			Vector3 pos = longitudinal;
+			DALTETEC.Math.DALTETECVector3 trackPoint = new DALTETEC.Math.DALTETECVector3();
+			DALTETEC.Math.DALTETECVector3 tangent = new DALTETEC.Math.DALTETECVector3();
+			trackData.Token.TokenToWorld (trackData.Longitudinal, trackData.Trasversal, out trackPoint, out tangent);
+			Vector3 pos = trackPoint;
 			
 			
 			
@@ -470,10 +470,10 @@ using System;
 				int safe_check = 0;
 				for(int i = 0; i < RacingManager.Instance.vehicles.Count; i++) 
 				{
-					Vector3 off_0 = restoreGo.transform.position + restoreGo.transform.right * (-startOffset + i) * 5;
-					safe = CheckSafePoint(off_0);		
+					Vector3 slotPos = restoreGo.transform.position + restoreGo.transform.right * (-startOffset + i) * 5;
+					safe = CheckSafePoint(slotPos);		
 					if(safe) {
-						pos = off_0;
+						pos = slotPos;
 						break;
 					} else {
 						safe_check++;
@@ -622,8 +622,8 @@ using System;
 				rigidbody.AddForce(resultForce, ForceMode.Impulse);
 			
 				
-				Vector3 attackForceDown = vehicleSensibilityFactor*1500*Vector3.up;
-				rigidbody.AddForceAtPosition(attackForceDown, explosiveObject.gameObject.transform.position, ForceMode.Impulse);
+				Vector3 upwardForce = vehicleSensibilityFactor*1500*Vector3.up;
+				rigidbody.AddForceAtPosition(upwardForce, explosiveObject.gameObject.transform.position, ForceMode.Impulse);
 			}
 		}
 }

@@ -38,9 +38,7 @@ public class VehicleInputSignalerToVehicle : MonoBehaviour {
 					
 
 			if (vehiclePhysics != null) {
-				GameObject vehicleGameObject = vehiclePhysics.gameObject;
-				
-				engine = vehicleGameObject.GetComponent<VehiclePhysics>().Engine;
+				engine = vehiclePhysics.gameObject.GetComponent<VehiclePhysics>().Engine;
 				if (engine != null) {
 					initialized = true;
 				}
