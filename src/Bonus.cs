@@ -44,10 +44,10 @@ public class Bonus : MonoBehaviour {
 		if( verticalSpeed != 0.0f )
 		{
 			// Time since Start, so every pickup begins its bob at the sine's zero crossing.
-			float realTime = TimeManager.Instance.MasterSource.TotalTime - startTime;
+			float timeSinceStart = TimeManager.Instance.MasterSource.TotalTime - startTime;
 			// Bobs within plus or minus verticalDistance of the start height; verticalSpeed is in
 			// radians per second.
-			float y = startPosition.y + verticalDistance * Mathf.Sin( realTime * verticalSpeed );
+			float y = startPosition.y + verticalDistance * Mathf.Sin( timeSinceStart * verticalSpeed );
 			transform.localPosition = new Vector3( startPosition.x, y, startPosition.z );
 		}
 	}

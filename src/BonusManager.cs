@@ -27,8 +27,7 @@ public class BonusManager : MonoBehaviour
             VehicleTrackData trackX = x.GetComponent<VehicleTrackData>();
             VehicleTrackData trackY = y.GetComponent<VehicleTrackData>();
 
-            int comp = trackX.TrackPosition.CompareTo(trackY.TrackPosition);
-            return comp;
+            return trackX.TrackPosition.CompareTo(trackY.TrackPosition);
         }
     }
 
@@ -52,8 +51,7 @@ public class BonusManager : MonoBehaviour
             specialBonusesList.Add(specialBonusesObjs[i]);
         }
 
-        SpecialBonusesComparer bonusComparer = new SpecialBonusesComparer();
-        specialBonusesList.Sort(bonusComparer);
+        specialBonusesList.Sort(new SpecialBonusesComparer());
 
         // Indices follow order along the track, so the first special pickup reached is 0.
         for (int i = 0; i < specialBonusesList.Count; i++)

@@ -25,7 +25,7 @@ public class DamagedSmokeController : MonoBehaviour {
 	void Start () {
 		smokeActive=false;
 		
-		this.smokeParticleGo = (GameObject)Instantiate(damagedSmokeSource) as GameObject; 
+		this.smokeParticleGo = (GameObject)Instantiate(damagedSmokeSource); 
 		this.smokeParticleGo.transform.position = this.gameObject.transform.TransformPoint(offsetPos);
 		DALTETECQuaternion rotXQuat = DALTETECQuaternion.AngleAxis(rotX, Vector3.right);
 		// Position is taken from offsetPos in car space, but rotation is world space, rotX about

@@ -67,16 +67,16 @@ public class Health : MonoBehaviour {
 				}
 			}
 
-			// Shake only for the player. Damage 100 gives intensity 4 and decay 2; both
+			// Shake only for the player. Damage 100 gives intensity 4 and duration 2; both
 			// caps are reached at 250.
 			if(this.gameObject.transform.parent.CompareTag("Player")) {
 				float time = TimeManager.Instance.MasterSource.TotalTime;
 				float intensity = damage * 0.04f;
 				if(intensity > 10.0f) { intensity = 10.0f; }
-				float decay = damage * 0.02f;
-				if(decay > 5.0f) { decay = 5.0f; }
+				float duration = damage * 0.02f;
+				if(duration > 5.0f) { duration = 5.0f; }
 
-				GameCamera.ShakeData data = new GameCamera.ShakeData(time, decay, intensity, true);
+				GameCamera.ShakeData data = new GameCamera.ShakeData(time, duration, intensity, true);
 				GameCamera.Instance.StartShake(data);
 
                 achievements.SendMessage("PlayerDamageChanged", _energy);

@@ -74,9 +74,7 @@ public class LandController : MonoBehaviour {
 			info.velocity = rigidbody.velocity;
 			info.distanceOnAir = distanceOnAir;
 
-			Transform parent = gameObject.transform.parent;
-
-			parent.BroadcastMessage("OnLand", info);
+			gameObject.transform.parent.BroadcastMessage("OnLand", info);
 			
 			// Sound plays only when falling faster than 5 downward.
 			if(this.rigidbody.velocity.y < -5) {

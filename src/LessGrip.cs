@@ -34,22 +34,22 @@ public class LessGrip : MonoBehaviour {
 		isActive = true;
 	}
 
-	void OnCollisionWithStrength(float strengthDiff) {
-		// Only moves the end time, to now + 0.15 + strengthDiff, if that is later than both now
+	void OnCollisionWithStrength(float impactStrength) {
+		// Only moves the end time, to now + 0.15 + impactStrength, if that is later than both now
 		// and the current end. Grip is left unchanged.
-		float curTime = TimeManager.Instance.MasterSource.TotalTime + 0.15f + strengthDiff;
-		if(curTime > TimeManager.Instance.MasterSource.TotalTime && curTime > this.endEffectTime)
+		float newEndTime = TimeManager.Instance.MasterSource.TotalTime + 0.15f + impactStrength;
+		if(newEndTime > TimeManager.Instance.MasterSource.TotalTime && newEndTime > this.endEffectTime)
 		{
-			this.endEffectTime = curTime;
+			this.endEffectTime = newEndTime;
 		}
 	}
 
 	void StartSpectacularCrash(Vector3 collisionPos) {
-		float curTime = TimeManager.Instance.MasterSource.TotalTime + 1.5f;
+		float newEndTime = TimeManager.Instance.MasterSource.TotalTime + 1.5f;
 		
-		if(curTime > TimeManager.Instance.MasterSource.TotalTime && curTime > this.endEffectTime) {
+		if(newEndTime > TimeManager.Instance.MasterSource.TotalTime && newEndTime > this.endEffectTime) {
 			vehiclePhysics.Grip = 0.15f;
-			this.endEffectTime = curTime;
+			this.endEffectTime = newEndTime;
 		}
 	}
 

@@ -14,13 +14,13 @@ public class OpponentTexturesList : MonoBehaviour {
 	/// <summary>
 	/// Returns the first texture whose id matches, or null when none does or the list is empty.
 	/// </summary>
-	public Texture GetTextureByName(string name) {
+	public Texture GetTextureByName(string textureId) {
 		Texture result = null;
 		foreach(TextureDescr curDescr in this.texturesList) {
-			if(name == "fiesta_glass_02") {
+			if(textureId == "fiesta_glass_02") {
 				Debug.Log("--< " + curDescr.id + " " + this.texturesList.Count);
 			}
-			if(curDescr.id == name) {
+			if(curDescr.id == textureId) {
 				result = curDescr.texture;
 				break;
 			}

@@ -63,12 +63,12 @@ public class PlayerEffectsManger : MonoBehaviour
         mainCamera = GameObject.FindGameObjectWithTag("MainCamera").gameObject;
     }
 
-    private void OnGlassCollision(float strengthDiff)
+    private void OnGlassCollision(float impactStrength)
     {
         // The integer Range excludes 100, so 71 to 99 pass: about a 29% chance.
         bool randomVal = Random.Range(0, 100) > 70;
 
-        if (strengthDiff > 0.6f || randomVal)
+        if (impactStrength > 0.6f || randomVal)
         {
             ShowGlass();
         }

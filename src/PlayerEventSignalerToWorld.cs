@@ -13,13 +13,13 @@ public class PlayerEventSignalerToWorld : MonoBehaviour
         gameManager = GameObject.FindGameObjectWithTag("GameManagers").GetComponent<RR_GameManager>();
 	}
 	
-    void SetAIEnabled(bool enabled)
+    void SetAIEnabled(bool aiEnabled)
     {
         // Nothing is broadcast while inactive or before the time manager and level root exist.
         if (TimeManager.Instance != null && isActive && LevelRoot.Instance != null)
         {
             // DontRequireReceiver lets objects without a handler ignore the message.
-            LevelRoot.Instance.BroadcastMessage("IsPlayerAiEnabled", enabled, SendMessageOptions.DontRequireReceiver);
+            LevelRoot.Instance.BroadcastMessage("IsPlayerAiEnabled", aiEnabled, SendMessageOptions.DontRequireReceiver);
         }
 
     }    

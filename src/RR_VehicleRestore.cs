@@ -63,9 +63,9 @@ public class RR_VehicleRestore : MonoBehaviour {
 		if (collision.collider.gameObject.name.Contains("ground")) {
 			if (crashingActive) {
 				withSpectacularTorque = false;
-				DALTETECVector3 up = rb.transform.up;
-				if (Vector3.Dot(Vector3.up,up) > 0.35f || isOpponent) {
-					rigidbody.AddForceAtPosition((Vector3)(collision.contacts[0].normal) * 2500,collision.contacts[0].point,ForceMode.Impulse);
+				DALTETECVector3 carUp = rb.transform.up;
+				if (Vector3.Dot(Vector3.up,carUp) > 0.35f || isOpponent) {
+					rigidbody.AddForceAtPosition(collision.contacts[0].normal * 2500,collision.contacts[0].point,ForceMode.Impulse);
 					rigidbody.angularVelocity *= 15;
 				}
 			}
@@ -106,31 +106,31 @@ public class RR_VehicleRestore : MonoBehaviour {
 			vehiclePhysics.onAirAngularDrag = onAirAngularDrag;
         }
 
-		DALTETECVector3 up = rb.transform.up;
+		DALTETECVector3 carUp = rb.transform.up;
 		// A human car tilted more than about 70° from vertical (dot < 0.35) is left alone.
 		// Opponents are always righted.
-		if (Vector3.Dot (Vector3.up, up) < 0.35f && !isOpponent) {
+		if (Vector3.Dot (Vector3.up, carUp) < 0.35f && !isOpponent) {
 			return;
 		}
 
-		float angle = DALTETECVector3.Angle(up, this.up);
-		DALTETECVector3 c = DALTETECVector3.Cross(up, this.up);
+		float angle = DALTETECVector3.Angle(carUp, this.up);
+		DALTETECVector3 axis = DALTETECVector3.Cross(carUp, this.up);
 
-		float mx = maxAngle;
+		float allowedAngle = maxAngle;
 
 		float k = restoreStrength;
 		float damping = restoreDamping;
-		int cnt = 0;
+		int wheelsOnGround = 0;
 		for (int i = 0; i < 4; i++)
 		{
 			if (vehiclePhysics.wheelOnGround(i))
 			{
-				cnt++;
+				wheelsOnGround++;
 			}
 		}
 		// After 0.4 s fully airborne, the allowed tilt drops from maxAngle to 2°, so the car is
 		// levelled for landing.
-		if (cnt == 0)
+		if (wheelsOnGround == 0)
 		{
 			if (onAirTime < 0)
 			{
@@ -138,7 +138,7 @@ public class RR_VehicleRestore : MonoBehaviour {
 			}
 			else if (totalTime - onAirTime > 0.4f)
 			{
-				mx = 2f;
+				allowedAngle = 2f;
 			} 
 		}
 		else
@@ -146,16 +146,16 @@ public class RR_VehicleRestore : MonoBehaviour {
 			onAirTime = -1f;
 		}
 
-		if (angle > mx)
+		if (angle > allowedAngle)
 		{
 			// Normalize returns the cross product's length. When it is zero (level, or exactly
 			// upside down) the axis is undefined and no torque is applied.
-			if (c.Normalize() > 0)
+			if (axis.Normalize() > 0)
 			{
 				// The spring torque grows with the tilt beyond the allowed angle. Example: 40°
 				// with maxAngle 30 and strength 800 gives 8000.
-				rb.AddTorque((angle - mx) * k * (Vector3)c, ForceMode.Force);
-				rb.AddTorque(-DALTETECVector3.Dot(rb.angularVelocity, c) * (1 - (float)DALTETECMath.Pow(1 - damping, Time.fixedDeltaTime)) * (Vector3)c, ForceMode.VelocityChange);
+				rb.AddTorque((angle - allowedAngle) * k * (Vector3)axis, ForceMode.Force);
+				rb.AddTorque(-DALTETECVector3.Dot(rb.angularVelocity, axis) * (1 - DALTETECMath.Pow(1 - damping, Time.fixedDeltaTime)) * (Vector3)axis, ForceMode.VelocityChange);
 			}
 		}
 	}
@@ -165,7 +165,7 @@ public class RR_VehicleRestore : MonoBehaviour {
 		spectacularHitTime = -1;
 	}
 
-	private void OnCollisionWithStrength(float strengthDiff)
+	private void OnCollisionWithStrength(float impactStrength)
 	{
 		float totalTime = TimeManager.Instance.MasterSource.TotalTime;
 		// A new hit is ignored while the window is open, but only if the last hit is logged later
@@ -174,9 +174,9 @@ public class RR_VehicleRestore : MonoBehaviour {
 		{
 			return;
 		}
-		// The recovery window is 1 s plus 4 s per unit of strength difference, and it is only ever
+		// The recovery window is 1 s plus 4 s per unit of impact strength, and it is only ever
 		// extended. Example: 0.5 gives 3 s.
-		float newSpectacularHitTime = totalTime + 1f + strengthDiff * 4f;
+		float newSpectacularHitTime = totalTime + 1f + impactStrength * 4f;
 		if (newSpectacularHitTime > spectacularHitTime)
 		{
 			spectacularHitTime = newSpectacularHitTime;
@@ -194,18 +194,18 @@ public class RR_VehicleRestore : MonoBehaviour {
 			return;
 		}
 		// Restoring is suspended for at least 2 s after the flip.
-		float num = totalTime + 2f;
-		if (num > spectacularHitTime)
+		float newSpectacularHitTime = totalTime + 2f;
+		if (newSpectacularHitTime > spectacularHitTime)
 		{
-			spectacularHitTime = num;
+			spectacularHitTime = newSpectacularHitTime;
 		}
 
 		// The flip axis is perpendicular to the vehicle's up vector and to the lever from its
 		// centre to the hit, so the car rolls away from the hit point.
-		Vector3 v = collisionPos - rigidbody.position;
-		Vector3 vector = Vector3.Cross(v, transform.up);
+		Vector3 lever = collisionPos - rigidbody.position;
+		Vector3 flipAxis = Vector3.Cross(lever, transform.up);
         rigidbody.AddForce(15000f * Vector3.up, ForceMode.Impulse);
-		spectacularTorque = vector * 850000;
+		spectacularTorque = flipAxis * 850000;
 		rigidbody.AddTorque(spectacularTorque, ForceMode.Impulse);
 		withSpectacularTorque = true;
 		lastSpectacularHitTime = totalTime;

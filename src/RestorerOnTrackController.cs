@@ -57,7 +57,6 @@ public class RestorerOnTrackController : MonoBehaviour {
       }
 
       protected void StartRestoreOnTrack() {
-	      RaycastHit hit;
          DALTETECVector3 p, t;
          t = new DALTETECVector3();
          Vector3 restorePos = new Vector3();
@@ -165,7 +164,7 @@ public class RestorerOnTrackController : MonoBehaviour {
 
          // Wrong way.
          if (vehicleTrackData.Token != null) {
-            if (Vector3.Dot(transform.forward, (Vector3)vehicleTrackData.TokenTangent) < 0f) {
+            if (Vector3.Dot(transform.forward, vehicleTrackData.TokenTangent) < 0f) {
                 if (wrongWayTime < 0) {
                    wrongWayTime = currTime;
                 } else {
@@ -186,10 +185,10 @@ public class RestorerOnTrackController : MonoBehaviour {
          if (vehicleTrackData.Token == null) {
             if (!isOpponent) {
                // Shake strength is speed / 10. Shaking starts at speed 10, and speed 15 gives 1.5.
-               float gForce = Mathf.Abs(vehiclePhysics.Speed * 0.1F);
-               if (gForce >= 1.0f) {
+               float shakeStrength = Mathf.Abs(vehiclePhysics.Speed * 0.1F);
+               if (shakeStrength >= 1.0f) {
                    GameCamera.ShakeData shakeData = 
-                      new GameCamera.ShakeData(TimeManager.Instance.MasterSource.TotalTime, 1.0f, gForce, true );
+                      new GameCamera.ShakeData(TimeManager.Instance.MasterSource.TotalTime, 1.0f, shakeStrength, true );
                    GameCamera.Instance.StartShake(shakeData);
                }
             }

@@ -58,15 +58,15 @@ public class SideTrailsController: MonoBehaviour {
 		leftTrail.renderer.material.mainTextureOffset = shiftOffset;
 		rightTrail.renderer.material.mainTextureOffset = shiftOffset;
 
-		bool cond1 = scaleFactor > 0.1f;
-		bool cond2 = !vehiclePhysics.wheelOnGround(0) && !vehiclePhysics.wheelOnGround(2) && !vehiclePhysics.wheelOnGround(1) && !vehiclePhysics.wheelOnGround(3);
+		bool fastEnough = scaleFactor > 0.1f;
+		bool allWheelsInAir = !vehiclePhysics.wheelOnGround(0) && !vehiclePhysics.wheelOnGround(2) && !vehiclePhysics.wheelOnGround(1) && !vehiclePhysics.wheelOnGround(3);
 
 		// Below 10% of maxScaleSpeed, or with all four wheels airborne, the trail shrinks out over
 		// 0.25 s (the timer falls from 1 at 4 per second). Activate does not cancel a shrink that
 		// is already running.
-		if(!cond1 || cond2) {
+		if(!fastEnough || allWheelsInAir) {
 			PrepareDeactivation();
-		} else if(cond1) {
+		} else if(fastEnough) {
 			Activate();
 		}
 		
@@ -80,7 +80,7 @@ public class SideTrailsController: MonoBehaviour {
 
 
 		// Facing against the track tangent hides the trail at once, without shrinking.
-		if( Vector3.Dot((Vector3)vehicleTrackData.TokenTangent,playerChassisRbRef.transform.forward) < 0) {
+		if( Vector3.Dot(vehicleTrackData.TokenTangent,playerChassisRbRef.transform.forward) < 0) {
 			Deactivate();
 		}
 

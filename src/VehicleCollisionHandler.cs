@@ -164,14 +164,14 @@ public class VehicleCollisionHandler : MonoBehaviour
             if (hitAnotherVehicle)
             {
                 //se calculan fuerzas...
-                float oppLength = hitVehiclePhysics.gameObject.GetComponent<VehicleCollisionHandler>().strength;
+                float oppStrength = hitVehiclePhysics.gameObject.GetComponent<VehicleCollisionHandler>().strength;
 
-                float F1 = 0.0f;
-                if ((strength + oppLength) > 0.0f)
+                float pushShare = 0.0f;
+                if ((strength + oppStrength) > 0.0f)
                 {
                     // Share of the push taken by this vehicle: a weaker car gets more. Example:
                     // strength 1 against 3 gives 0.75. Stays 0 when both strengths are zero.
-                    F1 = (oppLength / (strength + oppLength));
+                    pushShare = (oppStrength / (strength + oppStrength));
                 }
 
                 // The push is flat on the ground plane, along the relative velocity.
@@ -179,9 +179,9 @@ public class VehicleCollisionHandler : MonoBehaviour
                 impactDir.y = 0.0f;
                 Vector3 relVel = vehicleCollisionHit.collision.relativeVelocity;
 
-                // Even a zero-intensity hit keeps 35% of the force. Example: F1 0.75 and intensity
+                // Even a zero-intensity hit keeps 35% of the force. Example: pushShare 0.75 and intensity
                 // 0.6 give 0.75 * 0.74 = 0.555.
-                float impactStrength = F1 * (0.35f + 0.65f * vehicleCollisionHit.intensity);
+                float impactStrength = pushShare * (0.35f + 0.65f * vehicleCollisionHit.intensity);
 
                 rigidbody.AddForce(relVel.magnitude * impactDir * impactStrength * 800.0f, ForceMode.Impulse);
 
@@ -275,12 +275,12 @@ public class VehicleCollisionHandler : MonoBehaviour
 
 
                 // Shake only when the player is the weaker or equal car. Example: intensity 0.5
-                // and a strength gap of 2 give str 1.1, amplitude 2.2 and frequency 5.5.
-                if (!isOpponent && this.strength <= oppLength)
+                // and a strength gap of 2 give shakeStrength 1.1, duration 2.2 and intensity 5.5.
+                if (!isOpponent && this.strength <= oppStrength)
                 {
-                    float str = 0.1f + vehicleCollisionHit.intensity * (oppLength - this.strength);
+                    float shakeStrength = 0.1f + vehicleCollisionHit.intensity * (oppStrength - this.strength);
 
-                    GameCamera.ShakeData shake = new GameCamera.ShakeData(TimeManager.Instance.MasterSource.TotalTime, 2.0f * str, 5.0f * str, true);
+                    GameCamera.ShakeData shake = new GameCamera.ShakeData(TimeManager.Instance.MasterSource.TotalTime, 2.0f * shakeStrength, 5.0f * shakeStrength, true);
                     GameCamera.Instance.StartShake(shake);
                 }
 
@@ -288,7 +288,7 @@ public class VehicleCollisionHandler : MonoBehaviour
                 {
                     // Blur length and strength scale with push share times intensity, so a hit
                     // where this car did the hitting adds no blur.
-                    float depthTime = F1 * vehicleCollisionHit.intensity;
+                    float depthTime = pushShare * vehicleCollisionHit.intensity;
 
                     DepthOfFieldController.DepthOfFieldEffectData depthOfFieldData = new DepthOfFieldController.DepthOfFieldEffectData();
                     depthOfFieldData.startTime = time;

@@ -47,10 +47,10 @@ public class VehicleCollisionsManager : MonoBehaviour
     /// </summary>
     public bool CanAttack(string vehicleId, string opponentVehicleId)
     {
-        string humanVehicleStringId = gameManager.GetVehicleStringIdFromName(vehicleId);
+        string vehicleStringId = gameManager.GetVehicleStringIdFromName(vehicleId);
         string opponentStringId = gameManager.GetVehicleStringIdFromName(opponentVehicleId);
 
-        switch (humanVehicleStringId)
+        switch (vehicleStringId)
         {
             case "quad":
                 if (opponentStringId.Equals("truck"))
@@ -268,12 +268,12 @@ public class VehicleCollisionsManager : MonoBehaviour
     public void OnCollision(GameObject go, Collision collision)
     {
         // unicidad
-        string s1 = go.GetInstanceID().ToString();
-        string s2 = collision.gameObject.GetInstanceID().ToString();
+        string goId = go.GetInstanceID().ToString();
+        string otherId = collision.gameObject.GetInstanceID().ToString();
         // Keys join the two objects' ids in both orders, so A-hits-B and B-hits-A in the same step
         // are processed once; B's report of the contact is kept for B's side.
-        string key1 = s1 + "-" + s2;
-        string key2 = s2 + "-" + s1;
+        string key1 = goId + "-" + otherId;
+        string key2 = otherId + "-" + goId;
 
         VehicleCollisionData reported;
         if (collisions.TryGetValue(key2, out reported))
