@@ -51,7 +51,7 @@ public class AIBalancer : MonoBehaviour {
 
 	void Update () {
 		// Update does nothing until OnInitRace sets started; gameManager is assigned in
-		// OnLevelStarted, which line 99 relies on.
+		// OnLevelStarted, which the end-of-track check below relies on.
 		if(!started) return;
 		if(finished) return;
 

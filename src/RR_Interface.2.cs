@@ -363,7 +363,6 @@ public partial class RR_Interface : FiniteStateMachine
 
 	private IEnumerator LoadLevel(string sceneName)
 	{
-		float startLevelTime = Time.realtimeSinceStartup;
 		int currentLevel = (!this.gameManager.persistentData.SpecialChampionshipMode) ? this.gameManager.persistentData.Level : this.gameManager.persistentData.LevelSpecialChampionship;
 		string loadingTextPrefix = string.Empty;
 		loadingTextPrefix += ((!this.gameManager.persistentData.SpecialChampionshipMode) ? Localizations.Instance.getString("play_championship") : Localizations.Instance.getString("play_endurance"));

@@ -139,11 +139,9 @@ public partial class RR_Interface : FiniteStateMachine
 	{
 		State = Void;
 		
-		// Waits until the web player has streamed the scene; the measured progress is read but
-		// never shown here.
+		// Waits until the web player has streamed the scene.
 		while (!Application.CanStreamedLevelBeLoaded(sceneName))
 		{
-			float streamPerc = Application.GetStreamProgressForLevel( sceneName );
 			yield return new WaitForEndOfFrame();
 		}
 		
@@ -456,9 +454,6 @@ public partial class RR_Interface : FiniteStateMachine
 		mcLangFlags.addEventListener(MouseEvent.MOUSE_ENTER, OnLangEnter);
 		mcLangFlags.addEventListener(MouseEvent.MOUSE_LEAVE, OnLangLeave);
 		
-		string initialLang = Localizations.Instance.currentLanguage;	
-		string systemLanguage = Localizations.Instance.mcLanguage;
-		
 		// available is true when the system language does not resolve to "en", meaning it is a
 		// supported non-English language.
 		bool available = !Localizations.Instance.CheckValidLanguage(Localizations.Instance.mcLanguage).Equals("en");
@@ -586,7 +581,7 @@ public partial class RR_Interface : FiniteStateMachine
 		// or the main flag.
 		if(Input.GetMouseButtonDown(0) && langSelType == LangSelectorType.menu)
 		{
-			if(!NotLangSelected())
+			if(!IsLangFlagHovered())
 			{
 				// The main flag's hover marker is the test for whether the pointer is over it.
 				if(!mcLangFlags.getChildByName<MovieClip>("mcFlagOver").visible)
@@ -627,7 +622,7 @@ public partial class RR_Interface : FiniteStateMachine
 	}
 	
 	//for flags SWF
-	bool NotLangSelected()
+	bool IsLangFlagHovered()
 	{
 		bool flagHovered = false;
 		

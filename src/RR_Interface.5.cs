@@ -414,8 +414,6 @@ public partial class RR_Interface : FiniteStateMachine {
         MovieClipOverlayCameraBehaviour.overlayCameraName = "UICamera";
         stage = MovieClipOverlayCameraBehaviour.instance.stage;
         rewardAnimSndId = 0;
-        // The defeat screen always reads the normal-mode level, even in special championship mode.
-        int currentLevel = gameManager.persistentData.Level;
         offgameSoundsManager.SendMessage("PlayMusic");
         InitOffgame("negreward");
         InitOffgameHelp();

@@ -589,7 +589,6 @@ public partial class RR_Interface : FiniteStateMachine {
 #endif
 
 #region timers
-        float now = TimeManager.Instance.MasterSource.TotalTime;
         float deltaTime = TimeManager.Instance.MasterSource.DeltaTime;
 #endregion
 
